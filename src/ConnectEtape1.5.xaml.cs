@@ -1,0 +1,1028 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ObdDiagScanWpf
+{
+	public sealed partial class ConnectEtape1
+	{
+		/// <summary>
+		/// Sends the setup commands in a fixed order. Each step retries until it succeeds or until
+		/// ahq attempts are used, and then moves on either way. Any exception not caught inside a
+		/// step shows a message box and shuts the application down.
+		/// </summary>
+		private void RunConnectSequence2()
+		{
+			Variables_globales.amf("麝艟悞杳臟麯湿笓杘艞麞");
+			ControlMessageAction setText = new ControlMessageAction(SetControlText);
+
+			// Envoi message ATZ 
+			try
+			{
+				int nbr_essai = 0;
+				bool found = false;
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					// Dispatcher.Invoke runs SetControlText on the UI thread and waits for it to
+					// finish before the command exchange continues.
+					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATZ " });   // envoi OBD
+
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATZ
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					// The ATZ, ATE0 and ATH1 steps succeed only when the reply decodes as bitmap
+					// block 0, 1 or 2. Any other reply counts as a failed attempt.
+					StoreKeyBlock(data, 0);
+					if (Variables_globales.agf == true)
+					{
+						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.afq.ajg = data;
+						break;
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajg = "啕 KO 覂觀";
+					nbr_essai = nbr_essai + 1;
+					// The count is checked after it is incremented, so every step makes at least
+					// one attempt even when ahq is zero or negative.
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					// Called only between failed attempts. It is not called after a success or
+					// after the last failed attempt.
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				// The attempt counter is shared by all steps, so it must be reset before each new
+				// loop.
+				nbr_essai = 0;
+
+				// Envoi message ATE0
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATE0 " });   // envoi OBD
+
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATE0
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					StoreKeyBlock(data, 1);
+					if (Variables_globales.agf == true)
+					{
+						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.afq.ajh = data;
+						break;
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajh = "啕 KO 觀觏";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				nbr_essai = 0;
+
+				// Envoi message ATH1
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATH1 " });   // envoi OBD
+
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATH1
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					StoreKeyBlock(data, 2);
+					if (Variables_globales.agf == true)
+					{
+						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.afq.aji = data;
+						break;
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.aji = "啕 KO 覂觀";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				// This runs after the three bitmap steps whatever their outcome, so the last flag
+				// of aif is false from here on.
+				Variables_globales.aif[Variables_globales.aif.Length - 1] = false; // echange par defaut
+				nbr_essai = 0;
+
+				// Envoi message ATH3
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATH3 " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATH3
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					// StoreKeyBlock is not called for this step. The success test below reads agf
+					// as air(data) leaves it.
+					Variables_globales.air(data);
+					if (Variables_globales.agf == true)
+					{
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.afq.ajj = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajj = "啕 KO 覂觀";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				nbr_essai = 0;
+
+				// Envoi message ATSP0
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATSP0 " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATSP0
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					// A null reply throws here, which ends in the outer catch and shuts the
+					// application down. Success means the reply contains "SEARCHING".
+					Variables_globales.ahr = data.Contains("SEARCHING");
+					if (Variables_globales.ahr == true)
+					{
+						// found is set before the try. If the logging or the store below throws,
+						// the catch still breaks, so the step counts as done.
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajk = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajk = "啕 KO 覂觀";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				// Only this step's found is tested. It is reset below so that each later step
+				// starts from false.
+				if (found == false)
+				{
+					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATDPN
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATDPN " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATDPN
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					// Success means the reply contains "UNABLE TO CONNECT". Unlike the other steps
+					// from ATSP0 on, no global flag keeps the result; it is only logged and
+					// stored.
+					if (data.Contains("UNABLE TO CONNECT") == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
+							Variables_globales.aip("脪 Protocole OBD = Connection impossibla", false);
+							Variables_globales.afq.ajl = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajl = "啕 KO 觀脝";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATSH3 B0 10 F1
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATSH3 B0 10 F1 " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 B0 10 F1
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					Variables_globales.ahs = data.Contains("OK");
+					if (Variables_globales.ahs == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajm = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajm = "啕 KO 觀觀";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATSH3C B0 10 F1
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATSH3C B0 10 F1 " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATSH3C B0 10 F1
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					Variables_globales.aht = data.Contains("STOPPED");
+					if (Variables_globales.aht == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajn = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajn = "啕 KO CAN_MSZ";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATMA
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATMA " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATMA
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					// The ATMA step runs twice. The first result is kept in ahu and the second in
+					// ahw, so the two results are not merged.
+					Variables_globales.ahu = data.Contains("ACT");
+					if (Variables_globales.ahu == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajo = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajo = "啕 KO 觀观";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("\n", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATSH3 A0 2F 11
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATSH3 A0 2F 11 " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 A0 2F 11
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					Variables_globales.ahv = data.Contains("STOPPED");
+					if (Variables_globales.ahv == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajp = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajp = "啕 KO";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+				}
+				nbr_essai = 0;
+				found = false;
+
+				// Envoi message ATMA
+				Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATMA " });   // envoi OBD
+				while (true)
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					string data;
+					// lecture des donn忙es du vehicule apr峄s envoi ATMA
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					Variables_globales.ahw = data.Contains("ACT");
+					if (Variables_globales.ahw == true)
+					{
+						found = true;
+						try
+						{
+							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
+							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.afq.ajq = data;
+							break;
+						}
+						catch
+						{
+							break;
+						}
+					}
+					// erreur de lecture
+					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.afq.ajq = "啕 KO 觀虜";
+					nbr_essai = nbr_essai + 1;
+					if (nbr_essai >= Variables_globales.ahq)
+					{
+						break;
+					}
+					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+				}
+				if (found == false)
+				{
+					Variables_globales.aip("\n", false);
+				}
+
+				// Runs even when every step has failed, because failures only end the retry loops.
+				Variables_globales.ais();
+				Variables_globales.aiv();
+			}
+			catch
+			{
+				MessageBox.Show("EXP Utilisation Sous Programme mm", "Interface FENROREX", MessageBoxButton.OK, MessageBoxImage.Error);
+				Variables_globales.agx = false;
+				Application.Current.Shutdown();
+			}
+		}
+
+		/// <summary>
+		/// Decodes one reply carrying four bitmap bytes into 32 flags of aif and reports the
+		/// outcome in agf. Every early return sets agf to false, and agf becomes true only after
+		/// all 32 flags are written. A typical reply is "41 00 BE 1F A8 13": a five-character
+		/// header plus a separator, then four two-digit bytes.
+		/// </summary>
+		private void StoreKeyBlock(string response, int blockIndex)
+		{
+			string buffer = response;
+
+			// An empty reply fails at once. A null reply is not caught by this test and throws at
+			// the Length check below, so it reaches the caller's catch.
+			if (response == string.Empty)
+			{
+				Variables_globales.agf = false;
+				return;
+			}
+
+			int byte_qty = 4; // 32 capteurs sur 4 octets
+			// 5 + 3 * 4 - 1 = 16 characters is the minimum accepted. The sample reply "41 00 BE 1F
+			// A8 13" is 17 characters.
+			int response_length = 5 + 3 * byte_qty - 1;
+
+			if (response.Length < response_length)
+			{
+				Variables_globales.agf = false;
+				return;
+			}
+
+			string response_ok = response.Substring(0, 5); // header
+			// Blocks 0, 1 and 2 are checked against ahk[0], ahk[2] and ahk[4]. Only the even
+			// entries of ahk are used here.
+			string Resp_ok = "41 " + Variables_globales.ahk[blockIndex * 2] + " ";
+			if (response_ok != Resp_ok)
+			{
+				Variables_globales.agf = false;
+				return;
+			}
+
+			//6th char from x bit is begining of frame
+			buffer = response.Substring(6, response.Length - 6);
+
+			//make array from characters
+			int[] temp = new int[byte_qty];
+			// Bytes are read at offsets 0, 3, 6 and 9 of the buffer, two characters each, skipping
+			// the separating spaces.
+			for (int i = 0; i < byte_qty; i++)
+			{
+				temp[i] = Variables_globales.aip(buffer.Substring(i * 3, 2));
+			}
+
+			//переобразуем полученные байты в значения капитеров
+			for (int i = 0; i < 4; i++)
+			{
+				// The mask starts at 0x80 and halves each pass, so n = 0 reads the top bit and the
+				// shift by 7 - n brings every bit down to 0 or 1.
+				int x = 128;
+				int y = 0;
+				for (int n = 0; n < 8; n++)
+				{
+					y = temp[i] & x;
+					y = y >> (7 - n);
+					// The bits go most significant first, offset by one. Block 0 fills aif[1..32],
+					// block 1 fills aif[33..64] and block 2 fills aif[65..96]; aif[0] is never
+					// written here. For example, 0xBE in byte 0 of block 0 gives aif[1..8] = T F T
+					// T T T T F.
+					Variables_globales.aif[blockIndex * 32 + i * 8 + n + 1] = Convert.ToBoolean(y);
+					x = x / 2;
+				}
+			}
+			Variables_globales.agf = true;
+		}
+
+		/************************************************************
+        * 
+        *              Initialisation OBD-2 Standard
+        * 
+        * Input   : /
+        * 
+        * Output  : True = Connexion OK
+        *           False = Connexion no OK
+        * 
+        ***********************************************************/
+		public bool RunBootCommands()
+		{
+			// Every adapter command follows the same pattern: log it, send it, set ahl to 1, read
+			// the reply, and log the error text and count when ahm is non-zero.
+			try
+			{
+				//Select Protocol 
+				Variables_globales.aip("easyls / iso / all / obd2", true);
+				Variables_globales.ahh.fj("easyls / iso / all / obd2");
+				// ahl is passed by ref, so it is set back to 1 before each read in case the
+				// previous call changed it.
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				// This reads ahn[0] even when ahm reported an error. If ahn is null or empty, it
+				// throws and the method returns false.
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				// Select CAN
+				Variables_globales.aip("can_negotiation", true);
+				Variables_globales.ahh.fj("can_negotiation");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, false);
+
+				// protocole de connection
+				Variables_globales.aip("protocol = " + Variables_globales.agp, true);
+				Variables_globales.ahh.fj("protocol = " + Variables_globales.agp);
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, false);
+
+				Variables_globales.aip("iso_segment_a_tx_id", true);
+				Variables_globales.ahh.fj("iso_segment_a_tx_id");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				Variables_globales.aip("iso_segment_b_tx_id = " + Variables_globales.agp + " 10 F1", true);
+				Variables_globales.ahh.fj("iso_segment_b_tx_id = " + Variables_globales.agp + " 10 F1");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				Variables_globales.aip("iso_segment_b_rx_id = " + Variables_globales.agp + " 10 F1", true);
+				Variables_globales.ahh.fj("iso_segment_b_rx_id = " + Variables_globales.agp + " 10 F1");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				// effacer buffer
+				Variables_globales.ahh.fk();
+
+				// Connection au v認hicule
+				int nbr_essai = 0;
+				// Makes at most 5 attempts and always at least one. The loop ends as soon as
+				// StoreKeyBlock decodes block 0.
+				do
+				{
+					// clear vehicle receive buffer
+					Variables_globales.ahh.fj("麝艟悞杳臟麯湿笓杘艞麞");
+
+					// Data
+					Variables_globales.aip("Message Envoy=", true);
+					ResponseLine com = Variables_globales.amc();
+					StoreKeyBlock(com.dc, 0);
+					nbr_essai = nbr_essai + 1;
+				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+
+				if (Variables_globales.agf == true)
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur OK", false);
+				}
+				else
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", false);
+				}
+				return Variables_globales.agf;
+			}
+			catch
+			{
+				Variables_globales.aip("EXP Utilisation Sous Programme alh", false);
+				return false; // Invalide connection
+			}
+		}
+
+		/************************************************************
+        * 
+        *              Initialisation OBD-2
+        * 
+        * Input   : /
+        * 
+        * Output  : True = Connexion OK
+        *           False = Connexion no OK
+        * 
+        ***********************************************************/
+		public bool ReceiveSecurityKeyA()
+		{
+			// Sends the request on the bus configured below. It accepts the first received frame
+			// only if the last two hex digits of its id equal agp, then decodes block 0 from its
+			// data bytes.
+			try
+			{
+				//Conversion Adresse source
+				int source_int = Variables_globales.aip(Variables_globales.agp);
+				Variables_globales.agq = "68 6A F1 " + source_int.ToString("X2") + " 10 F1";
+
+				//Conversion Entete
+				uint header = ((uint)0x18DAF1 << 8) + (uint)Variables_globales.aip(Variables_globales.agp) << 3;
+
+				/* flags = ISO-15765 frame settings */
+				uint flags = (uint)(0x00000000);
+
+				//Init Segment Vehicule
+				if (Variables_globales.agk == 0x07)
+				{
+					// header is ((0x18DAF1 << 8) + aip(agp)) << 3, because + binds tighter than
+					// <<, so the shift applies to the sum. If aip returns 0x10: 0x18DAF110 << 3 =
+					// 0xC6D78880. When agk is neither 0x07 nor 0x09, no init call is made.
+					Variables_globales.aip(500, header, flags);
+				}
+				else if (Variables_globales.agk == 0x09)
+				{
+					Variables_globales.aip(250, header, flags);
+				}
+
+				int nbr_essai = 0;
+				do
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
+
+					Variables_globales.aip("Envoi : " + Variables_globales.agq + "01 00 21 5F ", true);
+
+					CanAdapter.CanFrame[] frames;
+					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
+					Variables_globales.aip("num_msg = " + num_msg.ToString(), false);
+
+					if (num_msg > 0)
+					{
+						string temp_data_id = frames[0].hn.ToString("X8");
+
+						temp_data_id = temp_data_id + '\n' + frames[0].ht.ToString("X2") + ' ';
+						for (int j = 0; j < frames[0].ht; j++)
+						{
+							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
+						}
+						Variables_globales.aip(temp_data_id, false);
+
+						// This is an exact string comparison against upper-case "X8" output, so
+						// agp must be written in upper-case hex to match.
+						if ((frames[0].hn.ToString("X8").Substring(6, 2)) != Variables_globales.agp)
+						{
+							Variables_globales.aip("Connexion Vehicule non OK", false);
+							Variables_globales.agf = false;
+						}
+						else
+						{
+							string en = string.Empty;
+							for (int i = 0; i < 6; i++)
+							{
+								// Data bytes hu[1..6] are joined, skipping hu[0]. For example, 06
+								// 41 00 BE 1F A8 13 becomes "41 00 BE 1F A8 13", which is the
+								// layout StoreKeyBlock expects. If hu holds fewer than 7 bytes,
+								// this throws and the method returns false.
+								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
+							}
+							en = en.TrimEnd();
+							Variables_globales.aip("Echange Requete Vitesse Moteur = " + en, false);
+							StoreKeyBlock(en, 0);
+						}
+					}
+					else
+					{
+						Variables_globales.agf = false;
+					}
+					nbr_essai = nbr_essai + 1;
+				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+
+				if (Variables_globales.agf == true)
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+				}
+				else
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+				}
+
+				return Variables_globales.agf;
+			}
+			catch
+			{
+				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				return false;
+			}
+		}
+
+		/************************************************************
+         * 
+         *              Initialisation OBD-2
+         * 
+         * Input   : /
+         * 
+         * Output  : True = Connexion OK
+         *           False = Connexion no OK
+         * 
+         ***********************************************************/
+		public bool ReceiveSecurityKeyB()
+		{
+			// Same exchange as ReceiveSecurityKeyA, with a different header and a different id
+			// check. agp must be at least three characters long, or the Substring calls throw.
+			try
+			{
+				//Conversion Adresse source
+				int source_int = Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) - 8;
+				Variables_globales.agq = "C1 33 F1 " + source_int.ToString("X2");
+
+				//Conversion Entete
+				uint header = (uint)((Variables_globales.aip(" " + Variables_globales.agp.Substring(0, 1)) << 8) +
+						   Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) << 21);
+
+				/* flags = ISO-15765 frame settings */
+				uint flags = (uint)(0x00000000);
+
+				// Initialisation
+				if (Variables_globales.agk == 0x06)
+				{
+					// header is ((aip(first char) << 8) + aip(next two chars)) << 21, computed in
+					// int and then cast. For example, 0x7 and 0xE8 give 0x7E8 << 21 = 0xFD000000.
+					// Bits shifted past bit 31 are dropped, and the cast keeps the bit pattern.
+					// Only agk values 0x06 and 0x08 trigger an init call.
+					Variables_globales.aip(500, header, flags);
+				}
+				else if (Variables_globales.agk == 0x08)
+				{
+					Variables_globales.aip(250, header, flags);
+				}
+
+				int nbr_essai = 0;
+				do
+				{
+					// clear vehicle receive buffer
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
+
+					Variables_globales.aip("Envoi : " + Variables_globales.agq + "01 00 21 5F ", true);
+
+					CanAdapter.CanFrame[] frames;
+					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
+					Variables_globales.aip("num_msg = " + num_msg.ToString(), false);
+
+					if (num_msg > 0)
+					{
+						string temp_data_id = frames[0].hn.ToString("X8");
+
+						temp_data_id = temp_data_id + '\n' + frames[0].ht.ToString("X2") + ' ';
+						for (int j = 0; j < frames[0].ht; j++)
+						{
+							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
+						}
+						Variables_globales.aip(temp_data_id, false);
+
+						// The whole 8-digit id must equal agp exactly, unlike ReceiveSecurityKeyA,
+						// which compares only the last two digits.
+						if ((frames[0].hn.ToString("X8")) != Variables_globales.agp)
+						{
+							Variables_globales.aip("Connexion Vehicule non OK", false);
+							Variables_globales.agf = false;
+						}
+						else
+						{
+							string en = string.Empty;
+							for (int i = 0; i < 6; i++)
+							{
+								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
+							}
+							en = en.TrimEnd();
+							Variables_globales.aip("Echange Requete Vitesse Moteur = " + en, false);
+							StoreKeyBlock(en, 0);
+						}
+					}
+					else
+					{
+						Variables_globales.agf = false;
+					}
+					nbr_essai = nbr_essai + 1;
+				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+
+				if (Variables_globales.agf == true)
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+				}
+				else
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+				}
+				return Variables_globales.agf;
+			}
+			catch
+			{
+				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				return false;
+			}
+		}
+
+		/************************************************************
+        * 
+        *              Initialisation OBD-2
+        * 
+        * Input   : /
+        * 
+        * Output  : True = Connexion OK
+        *           False = Connexion no OK
+        * 
+        ***********************************************************/
+		public bool RunFallbackInit()
+		{
+			// Same command pattern as RunBootCommands, with two extra requests built from agq. agq
+			// is computed before the protocol command, so both requests below include it.
+			try
+			{
+				//Select Protocol 
+				Variables_globales.aip("easyls / iso / all / obd2", true);
+				Variables_globales.ahh.fj("easyls / iso / all / obd2");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				// Select CAN
+				Variables_globales.aip("can_negotiation", true);
+				Variables_globales.ahh.fj("can_negotiation");
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				//Conversion Adresse source
+				int source_int = Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) - 8;
+				Variables_globales.agq = "C1 33 F1 " + source_int.ToString("X2");
+
+				// protocole de connection
+				Variables_globales.aip("protocol = " + Variables_globales.agp, true);
+				Variables_globales.ahh.fj("protocol = " + Variables_globales.agp);
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				// Envoi requete
+				Variables_globales.aip("02 30 00 B0 " + Variables_globales.agq, true);
+				Variables_globales.ahh.fj("02 30 00 B0 " + Variables_globales.agq);
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				Variables_globales.aip(Localizer.ge(617568544) + Variables_globales.agq, true);
+				Variables_globales.ahh.fj(Localizer.ge(617568544) + Variables_globales.agq);
+				Variables_globales.ahl = 1;
+				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
+				if (Variables_globales.ahm != 0)
+				{
+					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
+					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+				}
+
+				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+
+				// effacer buffer
+				Variables_globales.ahh.fk();
+
+				// Connection au v認hicule
+				int nbr_essai = 0;
+				// Makes at most 5 attempts and always at least one. The result is agf as left by
+				// the last StoreKeyBlock call.
+				do
+				{
+					// clear vehicle receive buffer
+					Variables_globales.ahh.fj("麝艟悞杳臟麯湿笓杘艞麞");
+
+					// Data
+					Variables_globales.aip("Message Envoy=", true);
+					ResponseLine com = Variables_globales.amc();
+					StoreKeyBlock(com.dc, 0);
+					nbr_essai = nbr_essai + 1;
+				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+
+				if (Variables_globales.agf == true)
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+				}
+				else
+				{
+					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+				}
+				return Variables_globales.agf;
+			}
+			catch
+			{
+				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				return false;
+			}
+		}
+	}
+}

@@ -1,0 +1,942 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+
+namespace ObdDiagScanWpf
+{
+    public sealed partial class ConnectEtape1 : Page
+    {
+        /// <summary>
+        /// Set on the worker thread when a set-up step fails and the registry flag is not true. It
+        /// is read on the UI thread after the worker finishes, to decide whether DialogFlowControl
+        /// is shown before moving on. Each click resets it.
+        /// </summary>
+        public bool NeedsDialog;
+        /// <summary>
+        /// 0 shows an error and shuts down, 1 goes to ConnectEtape2, 2 goes to ConnectManuel, and 3
+        /// goes to ConnectSelectEcu.
+        /// </summary>
+        private short ResultCode;
+
+        private bool IsBusy;
+        private bool Connected;
+        private System.ComponentModel.BackgroundWorker worker;
+
+        internal Label TitleLabel;
+
+        internal Image StatusImage;
+
+        internal Label StatusLabel;
+
+        internal Button ActionButton;
+
+        internal Label HintLabel;
+
+        private bool componentLoaded;
+
+        public ConnectEtape1()
+        {
+            InitializeComponent();
+            // The named controls are only assigned by InitializeComponent, so StatusLabel can be
+            // used only after that call.
+            StatusLabel.Content = Localizer.ge(617575328) + Variables_globales.ahd;
+        }
+
+        /// <summary>
+        /// Each click builds a fresh worker. RunWorkerCompleted is raised on the UI thread, so
+        /// OnConnectionCompleted may touch controls and NavigationService directly.
+        /// </summary>
+        private void OnConnectClicked(object sender, RoutedEventArgs e)
+        {
+            NeedsDialog = false;
+            IsBusy = false;
+            worker = new System.ComponentModel.BackgroundWorker();
+            worker.DoWork += RunConnectionAttempts;
+            worker.RunWorkerCompleted += OnConnectionCompleted;
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Runs on the BackgroundWorker thread, and the outcome is left in ResultCode for
+        /// OnConnectionCompleted. There are three paths. With agi set, probing is skipped and the
+        /// stored set-up runs at once. With agj set, one attempt is made with agv as given.
+        /// Otherwise the saved protocol, automatic mode and then a fixed list of protocols are
+        /// tried in turn.
+        /// </summary>
+        private void RunConnectionAttempts(object sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+            IsBusy = false;
+            var updateStatus = new ControlMessageAction(SetControlText);
+            if (Variables_globales.agi)
+            {
+                Variables_globales.amf(Localizer.ge(617575986) + Variables_globales.agp);
+                var statusUpdate = new ControlMessageAction(SetControlText);
+                // Controls belong to the UI thread, so every status change from the worker goes
+                // through Dispatcher.Invoke. The call is synchronous, and the worker waits until
+                // the label is set.
+                Dispatcher.Invoke(statusUpdate, StatusLabel, Localizer.ge(617575936) + Variables_globales.agp);
+                // The agk value sets used by these blocks are disjoint: {9,7}, {8,6}, {4,5}, 3, 2
+                // and 1. At most one set-up block runs for a given agk, and the per-interface
+                // sequence below runs in every case.
+                if (Variables_globales.agk == 9 | Variables_globales.agk == 7)
+                {
+                    bool keyReceived;
+                    switch (Variables_globales.ahd)
+                    {
+                        case Variables_globales.Interface.USBCAN_2A:
+                            keyReceived = ReceiveSecurityKeyA();
+                            break;
+                        case Variables_globales.Interface.GODIAG_J2534:
+                            keyReceived = InitCanExtendedSession();
+                            break;
+                        default:
+                            keyReceived = RunBootCommands();
+                            break;
+                    }
+
+                    if (keyReceived == false)
+                    {
+                        var registryRoot = Registry.CurrentUser;
+                        bool flagSet;
+                        try
+                        {
+                            // OpenSubKey returns null when the key is missing, and the null
+                            // dereference lands in the catch. Convert.ToBoolean gives false for a
+                            // missing value, true for a non-zero number, parses "True" or "False",
+                            // and throws on any other string. Every failure counts as unset and
+                            // makes NeedsDialog true.
+                            flagSet = Convert.ToBoolean(registryRoot.OpenSubKey(Localizer.ge(617571472)).GetValue(Localizer.ge(617575712)));
+                        }
+                        catch
+                        {
+                            flagSet = false;
+                        }
+
+                        if (flagSet == false) NeedsDialog = true;
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                ProbeEcuResponse();
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                RunDiagnosticSequence();
+                                break;
+                            default:
+                                ReadAdapterInfo();
+                                break;
+                        }
+
+                        Variables_globales.aip(Localizer.ge(617575702), false);
+                    }
+                }
+
+                if (Variables_globales.agk == 8 | Variables_globales.agk == 6)
+                {
+                    bool sessionReady;
+                    switch (Variables_globales.ahd)
+                    {
+                        case Variables_globales.Interface.USBCAN_2A:
+                            sessionReady = ReceiveSecurityKeyB();
+                            break;
+                        case Variables_globales.Interface.GODIAG_J2534:
+                            sessionReady = InitCanSession();
+                            break;
+                        default:
+                            sessionReady = RunFallbackInit();
+                            break;
+                    }
+
+                    if (sessionReady == false)
+                    {
+                        var registryKey = Registry.CurrentUser;
+                        bool optionSet;
+                        try
+                        {
+                            optionSet = Convert.ToBoolean(registryKey.OpenSubKey(Localizer.ge(617571472), true).GetValue(Localizer.ge(617575712)));
+                        }
+                        catch
+                        {
+                            optionSet = false;
+                        }
+
+                        if (optionSet == false) NeedsDialog = true;
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                ScanEcuAddresses();
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                InitiateEcuSession();
+                                break;
+                            default:
+                                ReadAdapterDetails();
+                                break;
+                        }
+
+                        Variables_globales.aip(Localizer.ge(617575781), false);
+                    }
+                }
+
+                // The | operator binds tighter than &&, so this reads as (agk is 4 or 5) and the
+                // interface is GODIAG_J2534. Both sides of | are always evaluated, which is
+                // harmless here because they are plain comparisons.
+                if (Variables_globales.agk == 4 | Variables_globales.agk == 5 &&
+                    Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
+                if (Variables_globales.agk == 3 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                    InitIso9141Session();
+                if (Variables_globales.agk == 2 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                    ConnectVpwScan();
+                if (Variables_globales.agk == 1 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                    ConnectPwmScan();
+                // This runs whether or not a set-up block above matched or succeeded.
+                switch (Variables_globales.ahd)
+                {
+                    case Variables_globales.Interface.USBCAN_2A:
+                        RunConnectSequence2();
+                        break;
+                    case Variables_globales.Interface.GODIAG_J2534:
+                        RunConnectSequence();
+                        break;
+                    default:
+                        RunConnectSequenceExtended();
+                        break;
+                }
+
+                ResultCode = 1;
+                // This return leaves before the Connected block, so on the agi path SaveProtocol
+                // is never called and agg and ago are not consulted.
+                return;
+            }
+            else
+            {
+                if (Variables_globales.agj)
+                {
+                    Variables_globales.aip(Localizer.ge(617575326), false);
+                    Variables_globales.aip(Localizer.ge(617575380) + Variables_globales.agv, false);
+                    Variables_globales.aip(Localizer.ge(617575326), false);
+                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                    switch (Variables_globales.ahd)
+                    {
+                        case Variables_globales.Interface.USBCAN_2A:
+                            // With agj set, only the protocol already in agv is tried, with no
+                            // fallback. A failure reaches the message box at the end and then the
+                            // manual page.
+                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                            break;
+                        case Variables_globales.Interface.GODIAG_J2534:
+                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                            break;
+                        case Variables_globales.Interface.GALRAZO_Usb:
+                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                            break;
+                        case Variables_globales.Interface.GALRAZO_Bluetooth:
+                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                            break;
+                        default:
+                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                            break;
+                    }
+                }
+                else
+                {
+                    var savedProtocolConnected = false;
+                    // When LoadSavedProtocol returns false, the saved-protocol attempt is skipped
+                    // and the search starts with automatic mode.
+                    if (LoadSavedProtocol())
+                    {
+                        Variables_globales.aip(Localizer.ge(617575326), false);
+                        Variables_globales.aip(Localizer.ge(617575194) + Variables_globales.agv, false);
+                        Variables_globales.aip(Localizer.ge(617575326), false);
+                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            case Variables_globales.Interface.GALRAZO_Usb:
+                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            default:
+                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                        }
+
+                        savedProtocolConnected = Connected;
+                    }
+
+                    if (savedProtocolConnected == false)
+                    {
+                        // Every step in this chain writes agv before its attempt. After the chain,
+                        // agv holds the last protocol tried, and on success the one that answered;
+                        // that is the value SaveProtocol stores. The order is CAN 11-bit 500,
+                        // ISO14230 fast, ISO14230 slow, ISO9141, CAN 11-bit 250, CAN 29-bit 500,
+                        // CAN 29-bit 250, J1850 VPW, J1850 PWM, then J1939.
+                        Variables_globales.agv = ProtocolType.automatique;
+                        Variables_globales.aip(Localizer.ge(617575326), false);
+                        Variables_globales.aip(Localizer.ge(617575294) + Variables_globales.agv, false);
+                        Variables_globales.aip(Localizer.ge(617575326), false);
+                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                            case Variables_globales.Interface.GALRAZO_Usb:
+                                // Automatic mode is not attempted on either GALRAZO interface. It
+                                // is logged and counted as a failure, so these interfaces go
+                                // straight to the explicit protocol list.
+                                Variables_globales.aip(Localizer.ge(617575257), true);
+                                Connected = false;
+                                break;
+                            case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                Variables_globales.aip(Localizer.ge(617575584), true);
+                                Connected = false;
+                                break;
+                            default:
+                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                break;
+                        }
+
+                        if (Connected == false)
+                        {
+                            Variables_globales.agv = ProtocolType.CAN_11bit_500;
+                            Variables_globales.aip(Localizer.ge(617575326), false);
+                            Variables_globales.aip(Localizer.ge(617575665) + Variables_globales.agv, false);
+                            Variables_globales.aip(Localizer.ge(617575326), false);
+                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                            switch (Variables_globales.ahd)
+                            {
+                                case Variables_globales.Interface.USBCAN_2A:
+                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                    break;
+                                case Variables_globales.Interface.GODIAG_J2534:
+                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                    break;
+                                case Variables_globales.Interface.GALRAZO_Usb:
+                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                    break;
+                                case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                    break;
+                                default:
+                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                    break;
+                            }
+
+                            if (Connected == false)
+                            {
+                                Variables_globales.agv = ProtocolType.ISO14230_fast;
+                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                Variables_globales.aip(Localizer.ge(617575660) + Variables_globales.agv, false);
+                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                switch (Variables_globales.ahd)
+                                {
+                                    case Variables_globales.Interface.USBCAN_2A:
+                                        Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                        break;
+                                    case Variables_globales.Interface.GODIAG_J2534:
+                                        Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        break;
+                                    case Variables_globales.Interface.GALRAZO_Usb:
+                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                        break;
+                                    case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                        break;
+                                    default:
+                                        Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        break;
+                                }
+
+                                if (Connected == false)
+                                {
+                                    Variables_globales.agv = ProtocolType.ISO14230_slow;
+                                    Variables_globales.aip(Localizer.ge(617575326), false);
+                                    Variables_globales.aip(Localizer.ge(617575631) + Variables_globales.agv, false);
+                                    Variables_globales.aip(Localizer.ge(617575326), false);
+                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                    switch (Variables_globales.ahd)
+                                    {
+                                        case Variables_globales.Interface.USBCAN_2A:
+                                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                            break;
+                                        case Variables_globales.Interface.GODIAG_J2534:
+                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                            break;
+                                        case Variables_globales.Interface.GALRAZO_Usb:
+                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                            break;
+                                        case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                            break;
+                                        default:
+                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                            break;
+                                    }
+
+                                    if (Connected == false)
+                                    {
+                                        Variables_globales.agv = ProtocolType.ISO9141;
+                                        Variables_globales.aip(Localizer.ge(617575326), false);
+                                        Variables_globales.aip(Localizer.ge(617575466) + Variables_globales.agv, false);
+                                        Variables_globales.aip(Localizer.ge(617575326), false);
+                                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                        // Unlike the other steps, only GODIAG_J2534 gets
+                                        // RunProtocolSequence here. Every other interface,
+                                        // USBCAN_2A and GALRAZO included, goes through
+                                        // RunConnectionSequence.
+                                        if (Variables_globales.ahd != Variables_globales.Interface.GODIAG_J2534)
+                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        else
+                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+
+                                        if (Connected == false)
+                                        {
+                                            Variables_globales.agv = ProtocolType.CAN_11bit_250;
+                                            Variables_globales.aip(Localizer.ge(617575326), false);
+                                            Variables_globales.aip(Localizer.ge(617575429) + Variables_globales.agv, false);
+                                            Variables_globales.aip(Localizer.ge(617575326), false);
+                                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                            // This step has no GALRAZO_Bluetooth case, so
+                                            // Bluetooth falls to the default and uses
+                                            // RunConnectionSequence instead of ConnectToEcu.
+                                            switch (Variables_globales.ahd)
+                                            {
+                                                case Variables_globales.Interface.USBCAN_2A:
+                                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    break;
+                                                case Variables_globales.Interface.GODIAG_J2534:
+                                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    break;
+                                                case Variables_globales.Interface.GALRAZO_Usb:
+                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    break;
+                                                default:
+                                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    break;
+                                            }
+
+                                            if (Connected == false)
+                                            {
+                                                Variables_globales.agv = ProtocolType.CAN_29bit_500;
+                                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                                Variables_globales.aip(Localizer.ge(617575520) + Variables_globales.agv, false);
+                                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                                switch (Variables_globales.ahd)
+                                                {
+                                                    case Variables_globales.Interface.USBCAN_2A:
+                                                        Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        break;
+                                                    case Variables_globales.Interface.GODIAG_J2534:
+                                                        Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        break;
+                                                    case Variables_globales.Interface.GALRAZO_Usb:
+                                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        break;
+                                                    case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        break;
+                                                    default:
+                                                        Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        break;
+                                                }
+
+                                                if (Connected == false)
+                                                {
+                                                    Variables_globales.agv = ProtocolType.CAN_29bit_250;
+                                                    Variables_globales.aip(Localizer.ge(617575326), false);
+                                                    Variables_globales.aip(Localizer.ge(617575491) + Variables_globales.agv, false);
+                                                    Variables_globales.aip(Localizer.ge(617575326), false);
+                                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                                    switch (Variables_globales.ahd)
+                                                    {
+                                                        case Variables_globales.Interface.USBCAN_2A:
+                                                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            break;
+                                                        case Variables_globales.Interface.GODIAG_J2534:
+                                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            break;
+                                                        case Variables_globales.Interface.GALRAZO_Usb:
+                                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            break;
+                                                        case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            break;
+                                                        default:
+                                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            break;
+                                                    }
+
+                                                    if (Connected == false)
+                                                    {
+                                                        Variables_globales.agv = ProtocolType.SAEJ1850_VPW;
+                                                        Variables_globales.aip(Localizer.ge(617575326), false);
+                                                        Variables_globales.agv = ProtocolType.SAEJ1850_VPW;
+                                                        Variables_globales.aip(Localizer.ge(617575326), false);
+                                                        Variables_globales.aip(Localizer.ge(617575870) + Variables_globales.agv, false);
+                                                        Dispatcher.Invoke(updateStatus, StatusLabel,
+                                                            Localizer.ge(617575226) + Variables_globales.agv);
+                                                        switch (Variables_globales.ahd)
+                                                        {
+                                                            case Variables_globales.Interface.USBCAN_2A:
+                                                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                break;
+                                                            case Variables_globales.Interface.GODIAG_J2534:
+                                                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                break;
+                                                            case Variables_globales.Interface.GALRAZO_Usb:
+                                                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                break;
+                                                            case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                break;
+                                                            default:
+                                                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                break;
+                                                        }
+
+                                                        if (Connected == false)
+                                                        {
+                                                            Variables_globales.agv = ProtocolType.SAEJ1850_PWM;
+                                                            Variables_globales.aip(Localizer.ge(617575326), false);
+                                                            Variables_globales.aip(Localizer.ge(617575833) + Variables_globales.agv, false);
+                                                            Variables_globales.aip(Localizer.ge(617575326), false);
+                                                            Dispatcher.Invoke(updateStatus, StatusLabel,
+                                                                Localizer.ge(617575226) + Variables_globales.agv);
+                                                            switch (Variables_globales.ahd)
+                                                            {
+                                                                case Variables_globales.Interface.USBCAN_2A:
+                                                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw,
+                                                                        3);
+                                                                    break;
+                                                                case Variables_globales.Interface.GODIAG_J2534:
+                                                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw,
+                                                                        3);
+                                                                    break;
+                                                                case Variables_globales.Interface.GALRAZO_Usb:
+                                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw,
+                                                                        3);
+                                                                    break;
+                                                                case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw,
+                                                                        3);
+                                                                    break;
+                                                                default:
+                                                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw,
+                                                                        3);
+                                                                    break;
+                                                            }
+
+                                                            if (Connected == false)
+                                                            {
+                                                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                                                Variables_globales.agv = ProtocolType.SAEJ1939;
+                                                                Variables_globales.aip(Localizer.ge(617575326), false);
+                                                                Variables_globales.aip(Localizer.ge(617575924) +
+                                                                                       Variables_globales.agv, false);
+                                                                Dispatcher.Invoke(updateStatus, StatusLabel,
+                                                                    Localizer.ge(617575226) + Variables_globales.agv);
+                                                                switch (Variables_globales.ahd)
+                                                                {
+                                                                    case Variables_globales.Interface.USBCAN_2A:
+                                                                        Connected = TryConnectProtocol(Variables_globales.agv,
+                                                                            Variables_globales.agw, 3);
+                                                                        break;
+                                                                    case Variables_globales.Interface.GODIAG_J2534:
+                                                                        Connected = RunProtocolSequence(Variables_globales.agv,
+                                                                            Variables_globales.agw, 3);
+                                                                        break;
+                                                                    case Variables_globales.Interface.GALRAZO_Usb:
+                                                                        Connected = ConnectToEcu(Variables_globales.agv,
+                                                                            Variables_globales.agw, 3);
+                                                                        break;
+                                                                    case Variables_globales.Interface.GALRAZO_Bluetooth:
+                                                                        Connected = ConnectToEcu(Variables_globales.agv,
+                                                                            Variables_globales.agw, 3);
+                                                                        break;
+                                                                    default:
+                                                                        Connected = RunConnectionSequence(Variables_globales.agv,
+                                                                            Variables_globales.agw, 3);
+                                                                        break;
+                                                                }
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            if (Connected)
+            {
+                SaveProtocol(Variables_globales.agv);
+                Variables_globales.afq.ajf = Variables_globales.agv.ToString();
+                // agg of 0 and agg of 1 both take this path. ago[0] is then read, and an empty or
+                // null ago lands in the catch, which sets ResultCode 0 and leads to shutdown. An
+                // agg above 1 skips the set-up below and sends the user to ConnectSelectEcu with
+                // ResultCode 3.
+                if (Variables_globales.agg <= 1)
+                {
+                    try
+                    {
+                        // The indexer throws on an empty list, and the catch turns that into
+                        // ResultCode 0.
+                        Variables_globales.agp = Variables_globales.ago[0];
+                    }
+                    catch
+                    {
+                        ResultCode = 0;
+                        Variables_globales.aip(Localizer.ge(617575894), false);
+                        return;
+                    }
+
+                    // This is the same set-up as the agi path near the top, run here after a
+                    // successful search with agk as the connect call left it.
+                    if (Variables_globales.agk == 9 | Variables_globales.agk == 7)
+                    {
+                        bool keyOk;
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                keyOk = ReceiveSecurityKeyA();
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                keyOk = InitCanExtendedSession();
+                                break;
+                            default:
+                                keyOk = RunBootCommands();
+                                break;
+                        }
+
+                        if (keyOk == false)
+                        {
+                            var userRoot = Registry.CurrentUser;
+                            bool settingOn;
+                            try
+                            {
+                                settingOn = Convert.ToBoolean(userRoot.OpenSubKey(Localizer.ge(617571472)).GetValue(Localizer.ge(617575712)));
+                            }
+                            catch
+                            {
+                                settingOn = false;
+                            }
+
+                            if (settingOn == false) NeedsDialog = true;
+                            switch (Variables_globales.ahd)
+                            {
+                                case Variables_globales.Interface.USBCAN_2A:
+                                    ProbeEcuResponse();
+                                    break;
+                                case Variables_globales.Interface.GODIAG_J2534:
+                                    RunDiagnosticSequence();
+                                    break;
+                                default:
+                                    ReadAdapterInfo();
+                                    break;
+                            }
+
+                            Variables_globales.aip(Localizer.ge(617575702), true);
+                        }
+                    }
+
+                    if (Variables_globales.agk == 8 | Variables_globales.agk == 6)
+                    {
+                        bool sessionOk;
+                        switch (Variables_globales.ahd)
+                        {
+                            case Variables_globales.Interface.USBCAN_2A:
+                                sessionOk = ReceiveSecurityKeyB();
+                                break;
+                            case Variables_globales.Interface.GODIAG_J2534:
+                                sessionOk = InitCanSession();
+                                break;
+                            default:
+                                sessionOk = RunFallbackInit();
+                                break;
+                        }
+
+                        if (sessionOk == false)
+                        {
+                            var userKey = Registry.CurrentUser;
+                            bool enabled;
+                            try
+                            {
+                                enabled = Convert.ToBoolean(userKey.OpenSubKey(Localizer.ge(617571472), true)
+                                    .GetValue(Localizer.ge(617575712)));
+                            }
+                            catch
+                            {
+                                enabled = false;
+                            }
+
+                            if (enabled == false) NeedsDialog = true;
+                            switch (Variables_globales.ahd)
+                            {
+                                case Variables_globales.Interface.USBCAN_2A:
+                                    ScanEcuAddresses();
+                                    break;
+                                case Variables_globales.Interface.GODIAG_J2534:
+                                    InitiateEcuSession();
+                                    break;
+                                default:
+                                    ReadAdapterDetails();
+                                    break;
+                            }
+
+                            Variables_globales.aip(Localizer.ge(617575781), false);
+                        }
+                    }
+
+                    if (Variables_globales.agk == 4 | Variables_globales.agk == 5 &&
+                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
+                    if (Variables_globales.agk == 3 &&
+                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitIso9141Session();
+                    if (Variables_globales.agk == 2 &&
+                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) ConnectVpwScan();
+                    if (Variables_globales.agk == 1 &&
+                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) ConnectPwmScan();
+                    switch (Variables_globales.ahd)
+                    {
+                        case Variables_globales.Interface.USBCAN_2A:
+                            RunConnectSequence2();
+                            break;
+                        case Variables_globales.Interface.GODIAG_J2534:
+                            RunConnectSequence();
+                            break;
+                        default:
+                            RunConnectSequenceExtended();
+                            break;
+                    }
+
+                    ResultCode = 1;
+                    return;
+                }
+
+                ResultCode = 3;
+                return;
+            }
+
+            // This message box is shown from the worker thread and blocks it. The completion
+            // handler, and with it the move to ConnectManuel, waits until the box is dismissed.
+            MessageBox.Show(Localizer.ge(617576113), Localizer.ge(617576158), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            ResultCode = 2;
+        }
+
+        /// <summary>
+        /// ResultCode and NeedsDialog are written by DoWork and read here only after it has
+        /// returned.
+        /// </summary>
+        private void OnConnectionCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+            StatusLabel.Content = Localizer.ge(617576032);
+            switch (ResultCode)
+            {
+                case 0:
+                    MessageBox.Show(Localizer.ge(617576018), Localizer.ge(617576158), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    Application.Current.Shutdown();
+                    break;
+
+                case 1:
+                    if (NeedsDialog)
+                    {
+                        var dialog = new DialogFlowControl();
+                        // ShowDialog is modal, so navigation to ConnectEtape2 waits until the
+                        // dialog closes.
+                        bool dialogResult = dialog.ShowDialog().Value;
+                    }
+
+                    Variables_globales.agh = false;
+                    var nextPage = new ConnectEtape2();
+                    NavigationService.Navigate(nextPage);
+                    break;
+
+                case 2:
+                    var manualPage = new ConnectManuel();
+                    NavigationService.Navigate(manualPage);
+                    break;
+
+                case 3:
+                    var selectEcuPage = new ConnectSelectEcu();
+                    NavigationService.Navigate(selectEcuPage);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The cast means only Labels may be passed in; any other control throws
+        /// InvalidCastException.
+        /// </summary>
+        private void SetControlText(Control control, string text)
+        {
+            ((Label) control).Content = text;
+        }
+
+        private void SetButtonEnabled(bool enabled)
+        {
+            ActionButton.IsEnabled = enabled;
+        }
+
+        /// <summary>
+        /// Applies to CAN protocols only. It configures the adapter for the requested rate and
+        /// identifier width, reads the frames that come back, and records accepting units in agg
+        /// and ago.
+        /// </summary>
+        private bool TryConnectProtocol(ProtocolType protocol, ConnectionSettings settings, int retries)
+        {
+            var frameAccepted = true;
+            // agk is written before the protocol is checked, so it holds this protocol's numeric
+            // value even when the default case rejects it. The agk tests in RunConnectionAttempts
+            // compare against whatever the last connect call left here.
+            Variables_globales.agk = (int) protocol;
+            var busyUpdate = new BusyFlagUpdate(SetButtonEnabled);
+            IsBusy = false;
+            Dispatcher.Invoke(busyUpdate, true);
+            var statusUpdate = new ControlMessageAction(SetControlText);
+            Dispatcher.Invoke(statusUpdate, StatusLabel, Localizer.ge(617576331) + protocol);
+            // Both counters are zeroed before configuration, because cn and cm are passed to cr
+            // and cs below.
+            CanAdapter.cm = 0;
+            CanAdapter.cn = 0;
+            switch (protocol)
+            {
+                case ProtocolType.CAN_11bit_500:
+                    Variables_globales.agm = Localizer.ge(617576422);
+                    // Both 11-bit rates use this same filter pair, and the 29-bit rates share
+                    // another; only the rate argument differs between them.
+                    var filterCode = 4244635648u;
+                    var filterMask = 14680064u;
+                    Variables_globales.aip(500, filterCode, filterMask);
+                    Variables_globales.agq = Localizer.ge(617576394);
+                    Variables_globales.aip(Localizer.ge(617576240), true);
+                    break;
+
+                case ProtocolType.CAN_11bit_250:
+                    Variables_globales.agm = Localizer.ge(617576195);
+                    filterCode = 4244635648u;
+                    filterMask = 14680064u;
+                    Variables_globales.aip(250, filterCode, filterMask);
+                    Variables_globales.agq = Localizer.ge(617576394);
+                    Variables_globales.aip(Localizer.ge(617576240), true);
+                    break;
+
+                case ProtocolType.CAN_29bit_500:
+                    filterCode = 3336013824u;
+                    filterMask = 2040u;
+                    Variables_globales.aip(500, filterCode, filterMask);
+                    Variables_globales.agm = Localizer.ge(617576295);
+                    Variables_globales.agq = Localizer.ge(617576267);
+                    Variables_globales.aip(Localizer.ge(617576628), true);
+                    break;
+
+                case ProtocolType.CAN_29bit_250:
+                    filterCode = 3336013824u;
+                    filterMask = 2040u;
+                    Variables_globales.aip(250, filterCode, filterMask);
+                    Variables_globales.agm = Localizer.ge(617576582);
+                    Variables_globales.agq = Localizer.ge(617576267);
+                    Variables_globales.aip(Localizer.ge(617576628), true);
+                    break;
+
+                // automatique and every protocol not listed here return false before the adapter
+                // is touched. On USBCAN_2A, the automatic step and the ISO14230 and J1850 steps of
+                // the search therefore fail at once, and the next protocol is tried.
+                default:
+                    Variables_globales.aip(Localizer.ge(617576682) + protocol + Localizer.ge(617576649), false);
+                    return false;
+            }
+
+            CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cn, Localizer.ge(617576486));
+            Variables_globales.aip(Localizer.ge(617576466) + Variables_globales.agq + Localizer.ge(617576551), true);
+            CanAdapter.CanFrame[] frames;
+            var frameCount = CanAdapter.cs(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cm, out frames, 1000u);
+            Variables_globales.aip(Localizer.ge(617576528) + frameCount, false);
+            if (frameCount == 0u)
+            {
+                return false;
+            }
+
+            // found is set to true on the first pass, so this method returns true whenever
+            // frameCount is above 0, even if agf accepts none of the frames. With 0 frames it has
+            // already returned false above, and the search moves on to the next protocol.
+            var found = false;
+            for (var i = 0; i < (long) (ulong) frameCount; i++)
+            {
+                found = true;
+                var line = frames[i].hn.ToString(Localizer.ge(617576525));
+                line = line + Localizer.ge(617576884) +
+                       frames[i].ht.ToString(Localizer.ge(617576892)) + Localizer.ge(617576875);
+                for (var j = 0; j < frames[i].ht; j++)
+                {
+                    line = line + Localizer.ge(617571137) +
+                           frames[i].hu[j].ToString(Localizer.ge(617576892));
+                }
+
+                Variables_globales.aip(line, false);
+                string identifier = frames[i].hn.ToString(Localizer.ge(617576525));
+                string payload = string.Empty;
+                // Bytes hu[1] to hu[6] are read whatever ht says, so hu must always hold at least
+                // 7 entries. For example, a frame with ht of 3 still yields six payload bytes.
+                for (var k = 0; k < 6; k++)
+                {
+                    payload = payload +
+                              frames[i].hu[k + 1].ToString(Localizer.ge(617576892)) +
+                              Localizer.ge(617576851);
+                }
+
+                payload = payload.TrimEnd();
+                Variables_globales.aip(Localizer.ge(617576859) + payload, false);
+                // StoreKeyBlock runs for every frame, whether or not agf accepts it.
+                StoreKeyBlock(payload, 0);
+                if (Variables_globales.agf)
+                {
+                    found |= frameAccepted;
+                    Variables_globales.aip(Localizer.ge(617576947), false);
+                    // agg goes up before the length switch below. An identifier of any length
+                    // other than 3 or 8 still counts in agg but adds nothing to ago, so agg can be
+                    // larger than ago.Count.
+                    Variables_globales.agg++;
+                    // A three-character identifier is added whole. An eight-character one adds
+                    // only its last two characters, so ABCDEF12 adds 12.
+                    switch (identifier.Length)
+                    {
+                        case 3:
+                            Variables_globales.ago.Add(identifier);
+                            break;
+
+                        case 8:
+                            Variables_globales.ago.Add(identifier.Substring(6, 2));
+                            break;
+
+                        default:
+                            Variables_globales.aip(Localizer.ge(617576932), false);
+                            break;
+                    }
+                }
+                else
+                {
+                    Variables_globales.aip(Localizer.ge(617576896), false);
+                }
+            }
+
+            return found;
+        }
+    }
+}
