@@ -8,7 +8,7 @@ namespace ObdDiagScanWpf
     /// <summary>
     /// Managed wrapper around the GODIAG J2534 pass-thru driver.
     /// </summary>
-    public sealed class WrapperGodiagJ2534
+    public sealed partial class WrapperGodiagJ2534
     {
         #region PUBLIC STRUCTS
         /// <summary>
