@@ -10,7 +10,6 @@ using System.Data;
 using HtmlAgilityPack;
 using Microsoft.Win32;
 using ObdDiagScanWpf.Properties;
-using Microsoft.WindowsAPICodePack.Taskbar;
 
 namespace ObdDiagScanWpf
 {

@@ -1,7 +1,6 @@
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using ObdDiagScan;
 using Point = System.Windows.Point;
 
@@ -31,16 +30,16 @@ namespace ObdDiagScanWpf
 
             if (Variables_globales.amd() == false)
             {
-                Variables_globales.aip(Language.GetMessage("Appareil_non"), false);
-                MessageLabel.Content = Language.GetMessage("Appareil_non");
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
 
                 NextButton.IsEnabled = false;
             }
             else
             {
-                Variables_globales.aip(Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
                     false);
-                MessageLabel.Content = Language.GetMessage("Appareil_ok");
+                MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
             }
 
             // This switch runs after the amd() check, so it decides the result: a Bluetooth value
@@ -66,8 +65,8 @@ namespace ObdDiagScanWpf
                 // reset to Inconnue, and Appareil_non replaces the Appareil_ok message set above.
                 default:
                     NextButton.IsEnabled = false;
-                    MessageLabel.Content = Language.GetMessage("Appareil_non");
-                    Variables_globales.aip(Language.GetMessage("Appareil_non"), false);
+                    MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
+                    Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
                     Variables_globales.ahd = Variables_globales.Interface.Inconnue;
                     break;
             }
@@ -80,8 +79,8 @@ namespace ObdDiagScanWpf
         private void button_choix_B16(object sender, RoutedEventArgs e)
         {
             Variables_globales.ahd = Variables_globales.Interface.STN_Bluetooth_16bits;
-            TitleLabel.Content = Language.GetMessage("B16_interface_1");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_1");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             StnButton.Background = _myBrush;
             GalraZoButton.Background = _myrush;
@@ -93,8 +92,8 @@ namespace ObdDiagScanWpf
         {
             Variables_globales.ahd = Variables_globales.Interface.GALRAZO_Bluetooth;
 
-            TitleLabel.Content = Language.GetMessage("B16_interface_2");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_2");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             StnButton.Background = _myrush;
             GalraZoButton.Background = _myBrush;
@@ -106,8 +105,8 @@ namespace ObdDiagScanWpf
         {
             Variables_globales.ahd = Variables_globales.Interface.ELM_Bluetooth_8bits;
 
-            TitleLabel.Content = Language.GetMessage("B16_interface_3");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_3");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             StnButton.Background = _myrush;
             GalraZoButton.Background = _myrush;
@@ -119,14 +118,14 @@ namespace ObdDiagScanWpf
         {
             // ahd is logged before leaving the page. amh() only picks which message is logged, and
             // every Bluetooth choice goes to BluetoothEtape0.
-            Variables_globales.amf(Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
+            Variables_globales.amf(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
             if (Variables_globales.amh())
             {
-                Variables_globales.aip(Language.GetMessage("Recharger_db"), false);
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
             }
             else
             {
-                Variables_globales.aip(Language.GetMessage("Pas_recharger_db"), false);
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
             }
 
             var destinationPage = new BluetoothEtape0();

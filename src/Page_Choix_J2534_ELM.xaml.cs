@@ -1,7 +1,6 @@
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using ObdDiagScan;
 using Point = System.Windows.Point;
 
@@ -32,15 +31,15 @@ namespace ObdDiagScanWpf
 
             if (Variables_globales.amd() == false)
             {
-                Variables_globales.aip(Language.GetMessage("Appareil_non"), false);
-                MessageLabel.Content = Language.GetMessage("Appareil_non");
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
                 NextButton.IsEnabled = false;
             }
             else
             {
-                Variables_globales.aip(Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
                     false);
-                MessageLabel.Content = Language.GetMessage("Appareil_ok");
+                MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
             }
 
             // This switch runs after the amd() check, so it decides the result: a matching case
@@ -85,8 +84,8 @@ namespace ObdDiagScanWpf
                 // Appareil_non replaces the Appareil_ok message set above.
                 default:
                     NextButton.IsEnabled = false;
-                    MessageLabel.Content = Language.GetMessage("Appareil_non");
-                    Variables_globales.aip(Language.GetMessage("Appareil_non"), false);
+                    MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
+                    Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
                     Variables_globales.ahd = Variables_globales.Interface.Inconnue;
                     break;
             }
@@ -99,8 +98,8 @@ namespace ObdDiagScanWpf
         private void button_choix_ELM(object sender, RoutedEventArgs e)
         {
             Variables_globales.ahd = Variables_globales.Interface.ELM_undefined;
-            TitleLabel.Content = Language.GetMessage("J2534_interface_1");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_1");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             ElmButton.Background = _myBrush;
             GalraZoButton.Background = _myrush;
@@ -113,8 +112,8 @@ namespace ObdDiagScanWpf
         {
             Variables_globales.ahd = Variables_globales.Interface.GALRAZO_Usb;
 
-            TitleLabel.Content = Language.GetMessage("J2534_interface_2");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_2");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             ElmButton.Background = _myrush;
             GalraZoButton.Background = _myBrush;
@@ -127,8 +126,8 @@ namespace ObdDiagScanWpf
         {
             Variables_globales.ahd = Variables_globales.Interface.USBCAN_2A;
 
-            TitleLabel.Content = Language.GetMessage("J2534_interface_3");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_3");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             ElmButton.Background = _myrush;
             GalraZoButton.Background = _myrush;
@@ -141,8 +140,8 @@ namespace ObdDiagScanWpf
         {
             Variables_globales.ahd = Variables_globales.Interface.GODIAG_J2534;
 
-            TitleLabel.Content = Language.GetMessage("J2534_interface_4");
-            MessageLabel.Content = Language.GetMessage("Appareil_ok");
+            TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_4");
+            MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
             ElmButton.Background = _myrush;
             GalraZoButton.Background = _myrush;
@@ -155,14 +154,14 @@ namespace ObdDiagScanWpf
         {
             // amh() only picks which message is logged, and the navigation below does not depend
             // on it.
-            Variables_globales.amf(Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
+            Variables_globales.amf(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
             if (Variables_globales.amh())
             {
-                Variables_globales.aip(Language.GetMessage("Recharger_db"), false);
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
             }
             else
             {
-                Variables_globales.aip(Language.GetMessage("Pas_recharger_db"), false);
+                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
             }
 
             // The next page depends on ahd. USBCAN_2A and GODIAG_J2534 have their own steps, and

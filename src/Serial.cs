@@ -19,7 +19,7 @@ public struct TimedLine
 	}
 }
 
-public sealed class SerialPortClient
+public sealed partial class SerialPortClient
 {
 	/// <summary>
 	/// Tick reference for TimedLine stamps. Reset by Open and Flush.

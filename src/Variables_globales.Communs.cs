@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Data.SQLite;
+
+namespace ObdDiagScanWpf
+{
+	/// <summary>
+	/// Données partagées par plusieurs parties du programme (connexion, menus, diagnostics).
+	/// </summary>
+	public static partial class Variables_globales
+	{
+		///<summary>
+		/// Mode démo : aucune interface connectée, le menu renvoie vers le choix de l'interface
+		///</summary>
+		public static bool agh = true;
+		public static bool DemoMode { get { return agh; } set { agh = value; } }
+
+		///<summary>
+		/// Interface connectée ; effacé par ConnectEtape2 quand le calculateur ne supporte rien
+		///</summary>
+		public static bool age = true;
+		public static bool is_adapter_connected { get { return age; } set { age = value; } }
+
+		///<summary>
+		/// Port série et vitesse de l'interface
+		///</summary>
+		public static string comPort;
+		public static int Baudrate5;
+
+		///<summary>
+		/// Numéro du protocole détecté (numérotation ELM327, voir ProtocolType)
+		///</summary>
+		public static int agk;
+
+		///<summary>
+		/// Lecture des réponses de l'interface : nombre de lignes demandées puis lues (passé par
+		/// ref), état de la lecture, lignes lues (passé par out)
+		///</summary>
+		public static uint ahl;
+		public static uint ahm;
+		public static ResponseLine[] ahn = new ResponseLine[8];
+		public static ref uint MessageCount => ref ahl;
+		public static ref uint glo_nb_msgs => ref ahl;
+		public static ref uint RequestNbrInterfaces => ref ahl;
+		public static uint ReceiveStatus { get { return ahm; } set { ahm = value; } }
+		public static uint glo_status { get { return ahm; } set { ahm = value; } }
+		public static uint RequestPhysicalInterfacesAvailable { get { return ahm; } set { ahm = value; } }
+		public static ref ResponseLine[] Responses => ref ahn;
+		public static ref ResponseLine[] glo_msgs => ref ahn;
+		public static ref ResponseLine[] RequestPhysicalInterface => ref ahn;
+
+		///<summary>
+		/// PID supportés par le calculateur (index 1 à 96)
+		///</summary>
+		public static bool[] aif = new bool[97];
+
+		///<summary>
+		/// Identifiants J2534 : appareil, canal, filtre
+		///</summary>
+		public static uint ulDeviceId;
+		public static uint ulChannelID;
+		public static uint ulFilterId;
+
+		///<summary>
+		/// Rapport de diagnostic
+		///</summary>
+		public static RapportDiagnostic Rapport = new RapportDiagnostic { ListeReportItem = new List<ReportItem>() };
+
+		///<summary>
+		/// Connexion à la base SQLite ObdDiagScan.DataBase
+		///</summary>
+		public static SQLiteConnection Sql_con;
+
+		///<summary>
+		/// Constructeur (ligne de la table Constructeur_Parameter)
+		///</summary>
+		public partial class Constructeur
+		{
+			public string Var_Constr_name;
+			public string Var_Constr_reg;
+			public string Var_Constr_image_nom_fichier;
+			public bool Required;
+
+			public string constructeurAlias { get { return Var_Constr_name; } }
+		}
+
+		///<summary>
+		/// Liste des constructeurs lue dans la base
+		///</summary>
+		public static List<Constructeur> List_Constr = new List<Constructeur>();
+		public static List<Constructeur> listeDesConstructeurs { get { return List_Constr; } }
+
+		///<summary>
+		/// Constructeur choisi (Dialog_Choix_Constructeur), lu par les pages des défauts
+		///</summary>
+		public static Constructeur constructeur = new Constructeur();
+	}
+}
