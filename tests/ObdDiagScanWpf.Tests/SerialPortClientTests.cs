@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using ObdDiagScanWpf;
 using Xunit;
 
@@ -90,6 +91,8 @@ public class SerialPortClientTests : IDisposable
 
 		Assert.Equal(7u, status);
 		Assert.Equal(0u, count);
+		// The reply is still waiting on the port, untouched.
+		Thread.Sleep(200);
 		Assert.Equal("41 00 BE 3F A8 13\r" + Terminator, client.ReadAvailable());
 	}
 }
