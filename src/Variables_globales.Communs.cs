@@ -21,6 +21,46 @@ namespace ObdDiagScanWpf
 		public static bool is_adapter_connected { get { return age; } set { age = value; } }
 
 		///<summary>
+		/// Autres noms de la fonction du journal
+		///</summary>
+		public static void Log(string texte, bool trame)
+		{
+			aip(texte, trame);
+		}
+
+		public static void writeInTrace(string texte)
+		{
+			aip(texte, false);
+		}
+
+		public static void amf(string texte)
+		{
+			aip(texte, false);
+		}
+
+		///<summary>
+		/// Profil du véhicule et de l'interface : marché / version (ajr), fichier de l'image (ajt)
+		///</summary>
+		public class ProfilVehicule
+		{
+			public string ajr = string.Empty;
+			public string ajt = string.Empty;
+		}
+
+		public static ProfilVehicule afp = new ProfilVehicule();
+
+		///<summary>
+		/// Choix du véhicule (aiz à aje, MenuVehicle), nom du protocole (ajf) et résultat de
+		/// chaque étape de la recherche (ajg à ajq, ConnectEtape1)
+		///</summary>
+		public class ChoixVehicule
+		{
+			public string aiz, aja, ajb, ajc, ajd, aje, ajf, ajg, ajh, aji, ajj, ajk, ajl, ajm, ajn, ajo, ajp, ajq;
+		}
+
+		public static ChoixVehicule afq = new ChoixVehicule();
+
+		///<summary>
 		/// Port série et vitesse de l'interface
 		///</summary>
 		public static string comPort;
