@@ -378,13 +378,14 @@ namespace ObdDiagScanWpf
             if (bConnectPort == true)
             {
                 Variables_globales.portCOM = ConnectedPortName;
+                Variables_globales.Baudrate5 = 38400;
                 StatusLabel.Content = Variables_globales.DiagnosticO;
                 //Collect the user information for later use
                 try
                 {
                   // The list entry as shown or typed is remembered, not the rebuilt "COM" name, so
                   // the next load can find it among the combo box entries.
-                  Optionsu.OpenSubKey(Variables_globales.k_registrykey, true).SetValue(Variables_globales.k_pong, PortItem);
+                  Optionsu.CreateSubKey(Variables_globales.k_registrykey).SetValue(Variables_globales.k_pong, PortItem);
                 }
                 catch
                 {

@@ -39,7 +39,7 @@ namespace ObdDiagScanWpf
             }
 
             // On supprime les filtres de messages
-            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_device_id);
+            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_channel_id);
             if (retval != 0)
             {
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcaa + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
@@ -72,7 +72,7 @@ namespace ObdDiagScanWpf
             swt_msg1.Data[0] = 0xFF;
             swt_msg1.Data[1] = 0xFF;
             swt_msg1.Data[2] = 0xFF;
-            swt_msg2.ProtocolID = 3;
+            swt_msg2.ProtocolID = 1;
             swt_msg2.RxStatus = 0;
             swt_msg2.TxFlags = 0;
             swt_msg2.Timestamp = 0;
@@ -84,7 +84,7 @@ namespace ObdDiagScanWpf
             swt_msg2.Data[0] = 0x48;
             swt_msg2.Data[1] = 0x6B;
             swt_msg2.Data[2] = (byte)Variables_globales.Hex2decimal(Variables_globales.glo_ECU);
-            swt_msg3.ProtocolID = 3;
+            swt_msg3.ProtocolID = 1;
             swt_msg3.RxStatus = 0;
             swt_msg3.TxFlags = 0;
             swt_msg3.Timestamp = 0;
@@ -238,7 +238,7 @@ namespace ObdDiagScanWpf
             }
 
             // On supprime les filtres de messages
-            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_device_id);
+            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_channel_id);
             if (retval != 0)
             {
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcaa + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
@@ -266,7 +266,7 @@ namespace ObdDiagScanWpf
             swt_msg1.Data[0] = 0xFF;
             swt_msg1.Data[1] = 0xFF;
             swt_msg1.Data[2] = 0xFF;
-            swt_msg2.ProtocolID = 3;
+            swt_msg2.ProtocolID = 2;
             swt_msg2.RxStatus = 0;
             swt_msg2.TxFlags = 0;
             swt_msg2.Timestamp = 0;
@@ -277,7 +277,7 @@ namespace ObdDiagScanWpf
             swt_msg2.Data[0] = 0x41;
             swt_msg2.Data[1] = 0x6B;
             swt_msg2.Data[2] = (byte)Variables_globales.Hex2decimal(Variables_globales.glo_ECU);
-            swt_msg3.ProtocolID = 3;
+            swt_msg3.ProtocolID = 2;
             swt_msg3.RxStatus = 0;
             swt_msg3.TxFlags = 0;
             swt_msg3.Timestamp = 0;
@@ -573,7 +573,7 @@ namespace ObdDiagScanWpf
             WrapperGodiagJ2534.PASSTHRU_MSG[] swt_msg = new WrapperGodiagJ2534.PASSTHRU_MSG[0];
             WrapperGodiagJ2534.PASSTHRU_MSG[] rcv_msg = new WrapperGodiagJ2534.PASSTHRU_MSG[0];
             uint retval;
-            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_device_id);
+            retval = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.glo_channel_id);
             if (retval != 0)
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcaa + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
             Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcab, false);
@@ -654,7 +654,7 @@ namespace ObdDiagScanWpf
             // The request payload follows them.
             swt_msg = new WrapperGodiagJ2534.PASSTHRU_MSG[1];
             swt_msg[0] = new WrapperGodiagJ2534.PASSTHRU_MSG(4128);
-            swt_msg[0].ProtocolID = 64;
+            swt_msg[0].ProtocolID = 6;
             swt_msg[0].TxFlags = 64;
             swt_msg[0].Data[0] = 0x00;
             swt_msg[0].Data[1] = 0x00;

@@ -252,8 +252,8 @@ namespace ObdDiagScanWpf
                     cmd1Msg[0].Data[3] = 0xdf;
                     // The channel is raw CAN, not ISO15765, so the transport byte and the padding
                     // are written by hand. 02 is the single-frame length (two payload bytes
-                    // follow), 3E 00 is Tester Present, and five 00 bytes pad the frame to 8.
-                    lemsg = new string[] { "02", "3e", "00", "00", "00", "00", "00", "00" };
+                    // follow), 01 00 asks for PIDs 01 to 20, and five 00 bytes pad the frame to 8.
+                    lemsg = new string[] { "02", "01", "00", "00", "00", "00", "00", "00" };
                     // 8 payload bytes plus 4 identifier bytes give DataSize 12. Convert.ToByte
                     // throws OverflowException above 255, so lemsg can hold at most 251 entries.
                     cmd1Msg[0].DataSize = Convert.ToByte(lemsg.Length + 4);
@@ -336,11 +336,11 @@ namespace ObdDiagScanWpf
                                     for (int l = 0; l < Rmsg.DataSize; l++)
                                         mesg = mesg + Rmsg.Data[l].ToString("x2") + Localizer.Tx557;
                                     Variables_globales.Scrive_Form(Localizer.Tx550 + n0.ToString() + Localizer.Tx576 + mesg, true);
-                                    // The responder's identifier as 4 lowercase hex digits: a
-                                    // reply from 0x7E8 stores "07e8". The 29-bit cases store only
-                                    // 2 digits, so entries in premier_reponseOBD_mm differ in
-                                    // length by protocol.
-                                    string resp_byte1 = Rmsg.Data[2].ToString("x2") + Rmsg.Data[3].ToString("x2");
+                                    // The responder's identifier as 3 upper-case hex digits, the
+                                    // form the set-up splits: a reply from 0x7E8 stores "7E8". The
+                                    // 29-bit cases store only 2 digits, so entries in
+                                    // premier_reponseOBD_mm differ in length by protocol.
+                                    string resp_byte1 = Rmsg.Data[2].ToString("X1") + Rmsg.Data[3].ToString("X2");
                                     // The second argument differs per protocol in this method: 5
                                     // for CAN, 4 for KWP, 3 for ISO 9141, 1 for J1850 VPW and 2
                                     // for J1850 PWM. Keep it matched to the protocol when copying
@@ -533,7 +533,7 @@ namespace ObdDiagScanWpf
                     cmd1Msg[0].Data[1] = 0x00;
                     cmd1Msg[0].Data[2] = 0x07;
                     cmd1Msg[0].Data[3] = 0xdf;
-                    lemsg = new string[] { "02", "3e", "00", "00", "00", "00", "00", "00" };
+                    lemsg = new string[] { "02", "01", "00", "00", "00", "00", "00", "00" };
                     cmd1Msg[0].DataSize = Convert.ToByte(lemsg.Length + 4);
                     for (int n = 0; n < lemsg.Length; n++)
                     {
@@ -589,8 +589,8 @@ namespace ObdDiagScanWpf
                                     for (int l = 0; l < Rmsg.DataSize; l++)
                                         mesg = mesg + Rmsg.Data[l].ToString("x2") + Localizer.Tx557;
                                     Variables_globales.Scrive_Form(Localizer.Tx550 + n0.ToString() + Localizer.Tx576 + mesg, false);
-                                    // Stores the 11-bit id as 4 hex digits, for example "07e8".
-                                    string resp_byte1 = Rmsg.Data[2].ToString("x2") + Rmsg.Data[3].ToString("x2");
+                                    // Stores the 11-bit id as 3 hex digits, for example "7E8".
+                                    string resp_byte1 = Rmsg.Data[2].ToString("X1") + Rmsg.Data[3].ToString("X2");
                                     string TxtMsg = Variables_globales.Trame_PASSTHRU_MSG_to_string(Rmsg, 5);
                                     Variables_globales.Scrive_Form(Localizer.Tx577 + TxtMsg, false);
                                     StoreKeyBlock(TxtMsg, 0);
@@ -761,8 +761,8 @@ namespace ObdDiagScanWpf
                     cmd1Msg[0].Data[1] = 0xdb;
                     cmd1Msg[0].Data[2] = 0x33;
                     cmd1Msg[0].Data[3] = 0xf1; // tester
-                    // Same 8-byte Tester Present payload as the 11-bit cases, giving DataSize 12.
-                    lemsg = new string[] { "02", "3e", "00", "00", "00", "00", "00", "00" };
+                    // Same 8-byte 01 00 payload as the 11-bit cases, giving DataSize 12.
+                    lemsg = new string[] { "02", "01", "00", "00", "00", "00", "00", "00" };
                     cmd1Msg[0].DataSize = Convert.ToByte(lemsg.Length + 4);
                     for (int n = 0; n < lemsg.Length; n++)
                     {
@@ -983,7 +983,7 @@ namespace ObdDiagScanWpf
                     cmd1Msg[0].Data[1] = 0xdb;
                     cmd1Msg[0].Data[2] = 0x33;
                     cmd1Msg[0].Data[3] = 0xf1; // tester
-                    lemsg = new string[] { "02", "3e", "00", "00", "00", "00", "00", "00" };
+                    lemsg = new string[] { "02", "01", "00", "00", "00", "00", "00", "00" };
                     cmd1Msg[0].DataSize = Convert.ToByte(lemsg.Length + 4);
                     for (int n = 0; n < lemsg.Length; n++)
                     {

@@ -340,9 +340,10 @@ namespace ObdDiagScanWpf
                         attempt = 0;
                         while (true)
                         {
-                            // Reset on each pass, so only the addresses found in this pass are
-                            // compared with agg.
+                            // Reset on each pass, with the list, so only the addresses found in
+                            // this pass are kept and compared with agg.
                             int ecuCount = 0;
+                            Variables_globales.ago.Clear();
                             Variables_globales.ahh.fj(Localizer.ge(617576486));
                             Variables_globales.aip(Localizer.ge(617576486), true);
                             Variables_globales.ahl = 8u;

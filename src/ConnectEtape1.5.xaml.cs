@@ -515,7 +515,7 @@ namespace ObdDiagScanWpf
 			string response_ok = response.Substring(0, 5); // header
 			// Blocks 0, 1 and 2 are checked against ahk[0], ahk[2] and ahk[4]. Only the even
 			// entries of ahk are used here.
-			string Resp_ok = "41 " + Variables_globales.ahk[blockIndex * 2] + " ";
+			string Resp_ok = "41 " + Variables_globales.ahk[blockIndex * 2];
 			if (response_ok != Resp_ok)
 			{
 				Variables_globales.agf = false;
@@ -862,9 +862,9 @@ namespace ObdDiagScanWpf
 						}
 						Variables_globales.aip(temp_data_id, false);
 
-						// The whole 8-digit id must equal agp exactly, unlike ReceiveSecurityKeyA,
-						// which compares only the last two digits.
-						if ((frames[0].hn.ToString("X8")) != Variables_globales.agp)
+						// The whole 3-digit id must equal agp ("7E8") exactly, unlike
+						// ReceiveSecurityKeyA, which compares only the last two digits.
+						if ((frames[0].hn.ToString("X3")) != Variables_globales.agp)
 						{
 							Variables_globales.aip("Connexion Vehicule non OK", false);
 							Variables_globales.agf = false;

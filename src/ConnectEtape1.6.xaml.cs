@@ -40,7 +40,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("Can Direct Connect Status Ok : " + Baudrate.ToString() + Localizer.ge(617568808) + Variables_globales.uint32_ChannelId.ToString(), false);
             }
-            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_DeviceId);
+            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("Read Vbat Error :" + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -149,7 +149,7 @@ namespace ObdDiagScanWpf
             txMsg8101[0].Data[2] = (byte)Variables_globales.Convert_Hexa_Decimal(Localizer.ge(617567952) + Variables_globales.Request.Substring(0, 1));
             txMsg8101[0].Data[3] = (byte)Variables_globales.Convert_Hexa_Decimal(Variables_globales.Request.Substring(1, 2));
             // These payload bytes follow the four ID bytes. DataSize counts both parts: 4 + 2 = 6.
-            string[] HEXA_Msg8101 = { "01", "02" };
+            string[] HEXA_Msg8101 = { "01", "00" };
             txMsg8101[0].DataSize = System.Convert.ToByte(HEXA_Msg8101.Length + 4);
             for (int compteur = 0; compteur < HEXA_Msg8101.Length; compteur++)
             {
@@ -216,7 +216,7 @@ namespace ObdDiagScanWpf
                             string CheckRtnMSG = Variables_globales.Rebuild_Can_Direct_Rsp(rxMsg8101[0], 6);
                             Variables_globales.BULD_TRAME("Rebuied CANDirectMsg :" + CheckRtnMSG, true);
                             StoreKeyBlock(CheckRtnMSG, 0);
-                            if (Variables_globales.ErrorFlagRsp1 == false)
+                            if (Variables_globales.ErrorFlagRsp1 == true)
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 DONE OK", false);
                             else
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 ERROR", false);
@@ -266,7 +266,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("KL 15765 Connect Status Ok : " + Baudrate.ToString() + Localizer.ge(617568808) + Variables_globales.uint32_ChannelId.ToString(), false);
             }
-            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_DeviceId);
+            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("Read Vbat Error :" + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -359,7 +359,7 @@ namespace ObdDiagScanWpf
             txMsg8101[0].Data[1] = 0xda;
             txMsg8101[0].Data[2] = (byte)Variables_globales.Convert_Hexa_Decimal(Variables_globales.Request);
             txMsg8101[0].Data[3] = 0xf1;
-            string[] HEXA_Msg8101 = { "01", "02" };
+            string[] HEXA_Msg8101 = { "01", "00" };
             txMsg8101[0].DataSize = System.Convert.ToByte(HEXA_Msg8101.Length + 4);
             for (int compteur = 0; compteur < HEXA_Msg8101.Length; compteur++)
             {
@@ -414,7 +414,7 @@ namespace ObdDiagScanWpf
                             string CheckRtnMSG = Variables_globales.Rebuild_Can_Direct_Rsp(rxMsg8101[0], 6);
                             Variables_globales.BULD_TRAME("Rebuied CANDirectMsg :" + CheckRtnMSG, false);
                             StoreKeyBlock(CheckRtnMSG, 0);
-                            if (Variables_globales.ErrorFlagRsp1 == false)
+                            if (Variables_globales.ErrorFlagRsp1 == true)
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 DONE OK", false);
                             else
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 ERROR", false);
@@ -450,7 +450,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("J1850VPW  Connect Status Ok : " + Variables_globales.uint32_ChannelId.ToString(), false);
             }
-            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_DeviceId);
+            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("Read Vbat Error :" + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -587,7 +587,7 @@ namespace ObdDiagScanWpf
                             string CheckRtnMSG = Variables_globales.Rebuild_Can_Direct_Rsp(rxMsg8101[0], 4);
                             Variables_globales.BULD_TRAME("Rebuied CANDirectMsg :" + CheckRtnMSG, false);
                             StoreKeyBlock(CheckRtnMSG, 0);
-                            if (Variables_globales.ErrorFlagRsp1 == false)
+                            if (Variables_globales.ErrorFlagRsp1 == true)
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 DONE OK", false);
                             else
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 ERROR", false);
@@ -623,7 +623,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("J1850PWM  Connect Status Ok : " + Variables_globales.uint32_ChannelId.ToString(), false);
             }
-            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_DeviceId);
+            ret = WrapperGodiagJ2534.ClearMessageFilters(Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("Read Vbat Error :" + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -761,7 +761,7 @@ namespace ObdDiagScanWpf
                             string CheckRtnMSG = Variables_globales.Rebuild_Can_Direct_Rsp(rxMsg8101[0], 3);
                             Variables_globales.BULD_TRAME("Rebuied CANDirectMsg :" + CheckRtnMSG, false);
                             StoreKeyBlock(CheckRtnMSG, 0);
-                            if (Variables_globales.ErrorFlagRsp1 == false)
+                            if (Variables_globales.ErrorFlagRsp1 == true)
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 DONE OK", false);
                             else
                                 Variables_globales.BULD_TRAME("PROCESS RSP1 ERROR", false);

@@ -185,7 +185,7 @@ namespace ObdDiagScanWpf
             // envoi trame 
             WrapperGodiagJ2534.PASSTHRU_MSG[] TxMsgs = new WrapperGodiagJ2534.PASSTHRU_MSG[1];
             TxMsgs[0] = new WrapperGodiagJ2534.PASSTHRU_MSG(4128);
-            TxMsgs[0].ProtocolID = 64;
+            TxMsgs[0].ProtocolID = 6;
             TxMsgs[0].TxFlags = 0x140;
             TxMsgs[0].Data[0] = 0x18;
             TxMsgs[0].Data[1] = 0xDB;

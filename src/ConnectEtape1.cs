@@ -9,7 +9,7 @@ namespace ObdDiagScanWpf
     using System.Windows.Media.Animation;
     
     
-    public sealed partial class ConnectEtape1 : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector
+    public sealed partial class ConnectEtape1 : System.Windows.Controls.Page
     {
         
         /// <summary>
@@ -422,6 +422,7 @@ namespace ObdDiagScanWpf
                         // Passes run back to back with no delay.
                         while (true) {
                             ecuReplies = 0;
+                            ObdDiagScanWpf.Variables_globales.EcuIdentifiers.Clear();
                             ObdDiagScanWpf.Variables_globales.Adapter.Send(Localizer.GetString(617576486));
                             ObdDiagScanWpf.Variables_globales.Log(Localizer.GetString(617576486), true);
                             ObdDiagScanWpf.Variables_globales.MessageCount = 8;

@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
+using ProtocolType = ObdDiagScanWpf.Variables_globales.ProtocolType;
+using ConnectionSettings = ObdDiagScanWpf.Variables_globales.ConnectionSettings;
 
 namespace ObdDiagScanWpf
 {
@@ -210,6 +212,9 @@ namespace ObdDiagScanWpf
             }
             else
             {
+                // Each search starts from an empty ECU list; only the units found by this run count.
+                Variables_globales.ago.Clear();
+                Variables_globales.agg = 0;
                 if (Variables_globales.agj)
                 {
                     Variables_globales.aip(Localizer.ge(617575326), false);
@@ -392,11 +397,12 @@ namespace ObdDiagScanWpf
                                         Variables_globales.aip(Localizer.ge(617575466) + Variables_globales.agv, false);
                                         Variables_globales.aip(Localizer.ge(617575326), false);
                                         Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                        // Unlike the other steps, only GODIAG_J2534 gets
-                                        // RunProtocolSequence here. Every other interface,
-                                        // USBCAN_2A and GALRAZO included, goes through
-                                        // RunConnectionSequence.
-                                        if (Variables_globales.ahd != Variables_globales.Interface.GODIAG_J2534)
+                                        // Unlike the other steps, this one has no USBCAN_2A
+                                        // routine: USBCAN_2A goes through
+                                        // RunConnectionSequence with the ELM interfaces.
+                                        if (Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Usb | Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Bluetooth)
+                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                        else if (Variables_globales.ahd != Variables_globales.Interface.GODIAG_J2534)
                                             Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
                                         else
                                             Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
@@ -408,9 +414,6 @@ namespace ObdDiagScanWpf
                                             Variables_globales.aip(Localizer.ge(617575429) + Variables_globales.agv, false);
                                             Variables_globales.aip(Localizer.ge(617575326), false);
                                             Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                            // This step has no GALRAZO_Bluetooth case, so
-                                            // Bluetooth falls to the default and uses
-                                            // RunConnectionSequence instead of ConnectToEcu.
                                             switch (Variables_globales.ahd)
                                             {
                                                 case Variables_globales.Interface.USBCAN_2A:
@@ -420,6 +423,7 @@ namespace ObdDiagScanWpf
                                                     Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
                                                     break;
                                                 case Variables_globales.Interface.GALRAZO_Usb:
+                                                case Variables_globales.Interface.GALRAZO_Bluetooth:
                                                     Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
                                                     break;
                                                 default:
@@ -873,13 +877,11 @@ namespace ObdDiagScanWpf
                 return false;
             }
 
-            // found is set to true on the first pass, so this method returns true whenever
-            // frameCount is above 0, even if agf accepts none of the frames. With 0 frames it has
-            // already returned false above, and the search moves on to the next protocol.
+            // found becomes true only when agf accepts a frame, so frames that none accepts make
+            // this attempt fail and the search moves on to the next protocol.
             var found = false;
             for (var i = 0; i < (long) (ulong) frameCount; i++)
             {
-                found = true;
                 var line = frames[i].hn.ToString(Localizer.ge(617576525));
                 line = line + Localizer.ge(617576884) +
                        frames[i].ht.ToString(Localizer.ge(617576892)) + Localizer.ge(617576875);

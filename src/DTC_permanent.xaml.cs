@@ -133,7 +133,7 @@ namespace ObdDiagScanWpf
                     {
                         // Bit 7 of the value is the lamp and bits 0 to 6 are the count. 0x83 gives
                         // lamp on and 3 codes; 0x05 gives lamp off and 5.
-                        int byte_value = Variables_globales.ConvertHexStringToInt(message.Substring(6, 8));
+                        int byte_value = Variables_globales.ConvertHexStringToInt(message.Substring(6, 2));
                         LampONn_OFF = ((byte_value & 0xF0) >> 7) == 1;
                         nb_DTC = byte_value & 0x7F;
                         return true;
@@ -657,7 +657,7 @@ namespace ObdDiagScanWpf
             // set by VerifMessage.
             do
             {
-                commande = "ATZ\r";
+                commande = "0101\r";
                 try
                 {
                     switch (Variables_globales.InterfaceUtilise)
@@ -935,10 +935,10 @@ namespace ObdDiagScanWpf
             Variables_globales.MySqlCommandRecherche = new SQLiteCommand();
             Variables_globales.MySqlCommandRecherche.CommandText = "SELECT COUNT(*) FROM dtc_demo";
             Variables_globales.MySqlCommandRecherche.Connection = Variables_globales.MySqlConnectionRecherche;
-            // The index is round(count × a value in [0,1)), so it ranges from 0 to count
-            // inclusive: with 10 rows it is 0 to 10. A count above 32767 makes Convert.ToInt16
+            // The index is floor(count × a value in [0,1)) + 1, so it ranges from 1 to count:
+            // with 10 rows it is 1 to 10. A count above 32767 makes Convert.ToInt16
             // throw.
-            int index_demo = Convert.ToInt16(Math.Round(Convert.ToInt32(Variables_globales.MySqlCommandRecherche.ExecuteScalar()) * rnd.NextDouble()));
+            int index_demo = Convert.ToInt16(1 + Math.Floor(Convert.ToInt32(Variables_globales.MySqlCommandRecherche.ExecuteScalar()) * rnd.NextDouble()));
             Variables_globales.MySqlCommandRecherche = new SQLiteCommand();
             Variables_globales.MySqlCommandRecherche.CommandText = "SELECT * FROM dtc_demo WHERE id = '" + index_demo.ToString() + "'";
             Variables_globales.MySqlCommandRecherche.Connection = Variables_globales.MySqlConnectionRecherche;
@@ -955,6 +955,7 @@ namespace ObdDiagScanWpf
             statusImage.Source = Bmp;
             statusLabel.Content = "     Voyant MIL allumé     ";
             mainImage.Source = Bmp;
+            ListeDictionnaireDiag.Add(TrouverEtAfficherLibelle2(sLaunch));
             dtcListBox.Items.Clear();
             dtcListBox.Items.Add(sLaunch);
             dtcListBox.SelectedIndex = 0;
@@ -1016,12 +1017,13 @@ namespace ObdDiagScanWpf
             // The button is enabled only here, so the report item cannot be added before the read
             // completes.
             returnButton.IsEnabled = true;
+            clearButton.IsEnabled = true;
             ListeDictionnaireDiag = new List<DocumentProperties>();
 
             foreach (string DTC in ListeDescriptionDiag)
             {
-                // Invalid-reply entries are not looked up, so they never reach the report table.
-                if ((DTC.Contains("Réponse invalide") == false))
+                // Invalid-reply and no-fault entries are not looked up, so they never reach the report table.
+                if ((DTC.Contains("Réponse invalide") == false) && (DTC.Contains("Pas de défaut") == false))
                 {
                     ListeDictionnaireDiag.Add(TrouverEtAfficherLibelle2(DTC));
                 }
@@ -1096,17 +1098,17 @@ namespace ObdDiagScanWpf
                     JV_error++;
                 }
             }
-            else if (ListeDescriptionDiag.Count == 0)
+            else if (m_IsValid == true)
             {
-                // An empty list comes from a reply made only of 00 00 pairs.
+                // A valid reply without codes: 00 00 pairs only, or a count of 0.
                 Variables_globales.AfficheMsgTrace("\n\r        ⇒ Pas de défaut enregistré dans l'ECU\n\r", false);
                 dtcListBox.Items.Add("\n\r        ⇒ Pas de défaut enregistré dans l'ECU\n\r");
                 AjoutRapport.ListeDesObjets.Add("Pas de défaut enregistré dans l'ECU");
             }
             else
             {
-                // Reached when every entry is an invalid-reply marker, because the filter above
-                // left nothing to look up.
+                // Reached when the 03 reply never parsed, so only the invalid-reply marker is
+                // left.
                 Variables_globales.AfficheMsgTrace("Réponse invalide pour ce calculateur", false);
                 dtcListBox.Items.Add("Réponse invalide pour ce calculateur");
                 AjoutRapport.ListeDesObjets.Add("Réponse invalide");

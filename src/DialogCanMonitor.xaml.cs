@@ -10,6 +10,7 @@ namespace ObdDiagScanWpf
             InitializeComponent();
             titleText.Text = titleStr;
             messageText.Text = checkBoxStr;
+            dontShowAgainCheckBox.IsChecked = isChecked;
         }
         private void OnOkButtonClick(object sender, RoutedEventArgs e)
         {

@@ -1,7 +1,7 @@
 /// <summary>
 /// Holds the title, author, subject, keywords and creator for a generated document.
 /// </summary>
-internal sealed class DocumentProperties
+internal sealed partial class DocumentProperties
 {
 	private string title;
 

@@ -341,6 +341,7 @@ namespace ObdDiagScanWpf
 					Process.Start(startupInfo);
 					// The application closes right after the launch, so only the external tool
 					// holds the adapter.
+					Variables_globales.quit_bus_scan = false;
 					Application.Current.Shutdown();
 
 				}

@@ -294,7 +294,7 @@ namespace ObdDiagScanWpf
 			string model = ((string)(this.ModelList.SelectedItem));
 			// Outside extended mode, picking a model completes the choice, and no engine lookup is
 			// made.
-			if (!this.ExtendedMode)
+			if (!this.ExtendedMode && !string.IsNullOrEmpty(model))
 			{
 				this.ShowSelection();
 				return;
@@ -402,7 +402,7 @@ namespace ObdDiagScanWpf
 				}
 			}
 			this.TrimList.Items.SortDescriptions.Add(new SortDescription(string.Empty, ListSortDirection.Ascending));
-            if (!string.IsNullOrEmpty(Variables_globales.afq.ajd))
+            if (!string.IsNullOrEmpty(Variables_globales.afq.aje))
             {
                 index = this.TrimList.Items.IndexOf(Variables_globales.afq.aje);
                 this.TrimList.SelectedIndex = index;
@@ -416,7 +416,7 @@ namespace ObdDiagScanWpf
 		private void TrimList_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			this.TrimList.ScrollIntoView(this.TrimList.SelectedItem);
-			this.ShowSelection();
+			if (this.TrimList.SelectedItem != null) this.ShowSelection();
 		}
 		
 		/// <summary>
@@ -599,8 +599,7 @@ namespace ObdDiagScanWpf
 		private void ExtendedCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e)
 		{
 			// ExtendedMode is still true while the model is cleared, so ModelList_SelectionChanged
-			// sees an empty model and does nothing. If the flag were cleared first, ShowSelection
-			// would run and enable Continue with no model.
+			// sees an empty model and does nothing.
 			this.ModelList.SelectedIndex = -1;
 			this.StatusLabel.Content = Localizer.ge(617603262);
 			this.ExtendedGroup.Visibility = Visibility.Hidden;

@@ -69,6 +69,7 @@ namespace ObdDiagScanWpf
                 Variables_globales.Ecriture("MSG - Dernier constructeur utilisé : " + Variables_globales.V_Constructeur.Constructeur_name, false);
                 Config_proprietes(Variables_globales.V_Constructeur.Constructeur_name, true);
             }
+            ConstructeurListBox.EndInit();
             Config_proprietes_Required();
         }
 

@@ -87,11 +87,11 @@ namespace ObdDiagScanWpf
 
                         break;
 
-                    // J2534 is stopped, disconnected and stopped again. The completion handler
-                    // later stops, re-initializes and stops it again.
+                    // J2534 is stopped, its channel opened and stopped again. The completion
+                    // handler later stops, disconnects and stops it again.
                     case Variables_globales.Interface.GODIAG_J2534:
                         Variables_globales.stopcomJ2534();
-                        Variables_globales.disconnectJ2534();
+                        Variables_globales.initializeJ2534();
                         Variables_globales.stopcomJ2534();
 
                         break;
@@ -140,7 +140,7 @@ namespace ObdDiagScanWpf
 
             int longueur_pci = 4;
             // 5 + 3 * 4 = 17 is the length of "41 01" followed by four space-separated two-digit
-            // bytes. Shorter replies are rejected before Substring(6, 8) could run past the end.
+            // bytes. Shorter replies are rejected before Substring(6, 2) could run past the end.
             long longueur_mini = 5 + (3 * longueur_pci);
 
             if (reponse.Length < longueur_mini)
@@ -161,7 +161,7 @@ namespace ObdDiagScanWpf
                 return false;
             }
 
-            int donneeA = Variables_globales.Convert_to_int(reponse.Substring(6, 8));
+            int donneeA = Variables_globales.Convert_to_int(reponse.Substring(6, 2));
 
             // Masking with 0xF0 and shifting right by 7 leaves only bit 7, the lamp flag. The low
             // 7 bits give the count, so 0x83 means lamp on with 3 codes.
@@ -327,7 +327,7 @@ namespace ObdDiagScanWpf
 
         /// <summary>
         /// Builds a code from two bytes: the top two bits of the first byte pick the localized
-        /// letter, and the rest is written in lowercase hex without padding.
+        /// letter, and the rest is written as two two-digit hex values: 0x01, 0x33 gives P0133.
         /// </summary>
         private string Formatage(int octet1, int octet2)
         {
@@ -361,8 +361,8 @@ namespace ObdDiagScanWpf
             }
 
             val = octet1 & 0x3F;
-            code += val.ToString("x");
-            code += octet2.ToString("x");
+            code += val.ToString("X2");
+            code += octet2.ToString("X2");
 
             // A code that formats to the "no request" text is replaced by the "no permanent code"
             // text.
@@ -840,7 +840,7 @@ namespace ObdDiagScanWpf
         }
         /// <summary>
         /// Runs on each Checked event only; unchecking does nothing. The value read from the
-        /// "Descr" column is shown as the single list entry.
+        /// "Descr" column is looked up like a read code and shown as the single list entry.
         /// </summary>
         private void ButtonDebugDTC_Clicked(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -852,10 +852,10 @@ namespace ObdDiagScanWpf
             Variables_globales.olecmd.CommandText = "SELECT COUNT (*) FROM" + "[P0600]";
             Variables_globales.olecmd.Connection = Variables_globales.sqliteconnection;
 
-            // The row count times a value in [0, 1) is rounded, so j_rand falls between 0 and the
-            // count inclusive. For example, 200 rows and 0.4 give 80. Counts above 32767 make the
+            // The row count times a value in [0, 1) is rounded down plus 1, so j_rand falls between
+            // 1 and the count. For example, 200 rows and 0.4 give 81. Counts above 32767 make the
             // conversion to Int16 throw.
-            System.Int16 j_rand = System.Convert.ToInt16(System.Math.Round(
+            System.Int16 j_rand = System.Convert.ToInt16(1 + System.Math.Floor(
                 System.Convert.ToInt32(Variables_globales.olecmd.ExecuteScalar()) *
                 gl_random.NextDouble()));
 
@@ -881,6 +881,7 @@ namespace ObdDiagScanWpf
             this.StatusLabel.Content = Localizer.Get_string("value_info_MIL_on");
             this.PrimaryImage.Source = this.gl_bmp_source;
 
+            this.DTC_description_list.Add(this.Get_DTC_Description(this.gl_VIN));
             this.CodeList.Items.Clear();
             this.CodeList.Items.Add(this.gl_VIN);
             this.CodeList.SelectedIndex = 0;
@@ -1166,7 +1167,7 @@ namespace ObdDiagScanWpf
 
                 case Variables_globales.Interface.GODIAG_J2534:
                     Variables_globales.stopcomJ2534();
-                    Variables_globales.initializeJ2534();
+                    Variables_globales.disconnectJ2534();
                     Variables_globales.stopcomJ2534();
 
                     break;
@@ -1183,9 +1184,9 @@ namespace ObdDiagScanWpf
 
             foreach (string item in this.gl_DTC_list)
             {
-                // Entries containing the "no DTC" text are not looked up, so they neither get a
+                // Failed-read and "no permanent code" entries are not looked up, so they neither get a
                 // description nor count toward the report table.
-                if (!item.Contains(Localizer.Get_string("value_info_no_id_DTC")))
+                if (!item.Contains(Localizer.Get_string("value_info_id_not_applicable")) && !item.Contains(Localizer.Get_string("value_info_no_id_perm_dtc")))
                 {
                     this.DTC_description_list.Add(this.Get_DTC_Description(item));
                 }
@@ -1214,8 +1215,8 @@ namespace ObdDiagScanWpf
             int i = 1;
 
             // The three branches are: codes with descriptions go into a report table and the list;
-            // an empty code list means no permanent code; otherwise only placeholder entries
-            // remained, so the read is reported as not tested.
+            // a valid reply without codes means no permanent code; otherwise the read failed, so
+            // it is reported as not tested.
             if (this.DTC_description_list.Count > 0)
             {
                 this.objet_report.ListeDesObjets.Add(Localizer.Get_string("value_word_there_are") +
@@ -1267,7 +1268,7 @@ namespace ObdDiagScanWpf
                     i++;
                 }
             }
-            else if (this.gl_DTC_list.Count == 0)
+            else if (this.gl_valid_reponse_perm)
             {
                 Variables_globales.Ajouter_Texte_message2(Localizer.Get_string("value_info_no_id_perm_dtc"),
                     false);

@@ -86,10 +86,10 @@ namespace ObdDiagScanWpf
                         }
                     case Variables_globales.Interface.GODIAG_J2534:  // lecture des DTC par GODIAG-J2534
                         {
-                            // J2534 is reset, closed and reset again. calcul_RunWorkerCompleted
-                            // reopens it after the read.
+                            // J2534 is reset, opened and reset again. calcul_RunWorkerCompleted
+                            // closes it after the read.
                             Variables_globales.Reset_J2534();
-                            Variables_globales.Close_Device_J2534();
+                            Variables_globales.Open_Device_J2534();
                             Variables_globales.Reset_J2534();
                             break;
                         }
@@ -125,7 +125,7 @@ namespace ObdDiagScanWpf
             if (resultat == string.Empty) { nbr_dtc = 0; MIL_etat_courant = false; return false; }
             int nb_octets = 4;
             // The reply must hold the 5-character header plus 4 bytes of "XX " (5 + 4 * 3 = 17
-            // characters). This also covers Substring(6, 8) below, which needs at least 14.
+            // characters). This also covers Substring(6, 2) below, which needs at least 8.
             int taille_resultatsyntaxique = 5 + nb_octets * 3;
             if (resultat.Length < taille_resultatsyntaxique) { nbr_dtc = 0; MIL_etat_courant = false; return false; }
             string supprblancentete = resultat.Substring(0, 5);
@@ -133,9 +133,9 @@ namespace ObdDiagScanWpf
             {
                 nbr_dtc = 0; MIL_etat_courant = false; return false;
             }
-            // This skips the 5-character header and the separator after it, then parses the next 8
+            // This skips the 5-character header and the separator after it, then parses the next 2
             // characters as one hex value.
-            int test = Variables_globales.HexToInt(resultat.Substring(6, 8));
+            int test = Variables_globales.HexToInt(resultat.Substring(6, 2));
             // Only the low byte of the parsed value matters here. Bit 7 is the lamp flag and bits
             // 0–6 are the count. For example, 0x83 gives (0x83 & 0xF0) >> 7 = 1, so the lamp is
             // on, and 0x83 & 0x7F = 3 codes. The shift can only give 0 or 1, because 0xF0 >> 7 is
@@ -528,6 +528,7 @@ namespace ObdDiagScanWpf
             leftImage.Source = LogoCarok;
             statusLabel.Content = Localizer.GetString(617559652);
             mainImage.Source = LogoCarok;
+            Amelioration_affichage.Add(infos_dtc(dtc_brut));
             codeListBox.Items.Clear();
             codeListBox.Items.Add(dtc_brut);//ajoute 1 element à la listbox
             codeListBox.SelectedIndex = 0;//selectionner le dtc par défaut
@@ -778,8 +779,8 @@ namespace ObdDiagScanWpf
         private void calcul_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Variables_globales.Log(Localizer.GetString(617606107), false); 
-            // This reopens what Page_Loaded closed: it resets the CAN channel, and for J2534 it
-            // reopens the device between two resets. Nothing is restarted here for the default
+            // This closes what Page_Loaded opened: it resets the CAN channel, and for J2534 it
+            // closes the device between two resets. Nothing is restarted here for the default
             // adapter.
             switch (Variables_globales.selected_interface)
             {
@@ -790,7 +791,7 @@ namespace ObdDiagScanWpf
                 case Variables_globales.Interface.GODIAG_J2534:
                     {
                         Variables_globales.Reset_J2534();
-                        Variables_globales.Open_Device_J2534();
+                        Variables_globales.Close_Device_J2534();
                         Variables_globales.Reset_J2534();
                         break; }
             }
@@ -924,6 +925,7 @@ namespace ObdDiagScanWpf
                 case 4:
                     {
                         Variables_globales.Log(Localizer.GetString(617545887), false);
+                        fileUri = new Uri(Localizer.GetString(617555070));
                         LogoCarok = new BitmapImage(fileUri);
                         mainImage.Source = LogoCarok;
                         break;

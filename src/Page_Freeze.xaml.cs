@@ -266,7 +266,7 @@ namespace ObdDiagScanWpf
 
             // Colonne is a field rather than a local variable because Reception_Freeze reads it to
             // select the PID and the byte count.
-            for (Colonne = 0; Colonne < Variables_globales.ListeECU.Length-1; Colonne++)
+            for (Colonne = 0; Colonne < Variables_globales.ListeECU.Length; Colonne++)
             {
                 this.Dispatcher.Invoke(del, new Object[] { statusLabel, false, "Lecture Mode 02: " + Colonne.ToString(), Colonne });
                 string Etat = "[>]0200PD" + Variables_globales.ListeECU[Colonne];
@@ -419,7 +419,7 @@ namespace ObdDiagScanWpf
                 return false;
             }
 
-            string SousCh = Mot.Substring(0, 5);
+            string SousCh = Mot.Substring(0, 6);
             string Ver = Variables_globales.ListeECU[Colonne];
             string Data4 = "4102" + Ver;
 
@@ -457,30 +457,29 @@ namespace ObdDiagScanWpf
                     intData[i] = Variables_globales.ConvHexInt(Mot.Substring((3*i), 2));
             }
            
-            // The operands are int, so every division is done in integer arithmetic before the
-            // result becomes a double. For example, with 0x04 and byte 0x80, 128*100/255 gives 50,
-            // not 50.2.
+            // Every divisor is a double, so the fraction is kept. For example, with 0x04 and byte
+            // 0x80, 128*100/255.0 gives 50.2.
             switch (Variables_globales.ConvHexInt(Variables_globales.ListeECU[Colonne]))
             {
                 case 0x04:
-                    Resultat = intData[0]*100 / 255;
+                    Resultat = intData[0]*100 / 255.0;
                     break;
                 case 0x05:
                     Resultat = intData[0] - 40;
                     break;
                 case 0x06:
                     // Signed percentage centred on 128. Byte 0x00 gives -100, and byte 0xFF gives
-                    // 12700/128 = 99.
-                    Resultat = ((intData[0] - 128) * 100 / 128);
+                    // 12700/128.0 = 99.2.
+                    Resultat = ((intData[0] - 128) * 100 / 128.0);
                     break;
                 case 0x07:
-                    Resultat = ((intData[0] - 128) * 100 / 128);
+                    Resultat = ((intData[0] - 128) * 100 / 128.0);
                     break;
                 case 0x08:
-                    Resultat = ((intData[0] - 128) * 100 / 128);
+                    Resultat = ((intData[0] - 128) * 100 / 128.0);
                     break;
                 case 0x09:
-                    Resultat = ((intData[0] - 128) * 100 / 128);
+                    Resultat = ((intData[0] - 128) * 100 / 128.0);
                     break;
                 case 0x0a:
                     Resultat = intData[0] * 3;
@@ -490,23 +489,23 @@ namespace ObdDiagScanWpf
                     break;
                 case 0x0c:
                     // Two-byte value divided by 4. For example, bytes 1A F8 give 6904/4 = 1726.
-                    Resultat = (intData[0] * 256 + intData[1]) / 4;
+                    Resultat = (intData[0] * 256 + intData[1]) / 4.0;
                     break;
                 case 0x0d:
                     Resultat = intData[0];
                     break;
                 case 0x0e:
-                    // 0x80 / 2 - 64 gives 0. Odd bytes lose their low bit in the division.
-                    Resultat = ((intData[0] / 2) - 64);
+                    // 0x80 / 2 - 64 gives 0, and 0x81 gives 0.5.
+                    Resultat = ((intData[0] / 2.0) - 64);
                     break;
                 case 0x0f:
                     Resultat = (intData[0] - 40);
                     break;
                 case 0x10:
-                    Resultat = (intData[0]*256+intData[1])/100;
+                    Resultat = (intData[0]*256+intData[1])/100.0;
                     break;
                 case 0x11:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x14:
                     // The multiplier is a double, so no truncation happens here. For example, byte
@@ -572,23 +571,22 @@ namespace ObdDiagScanWpf
                     Resultat = (intData[0] * 256 + intData[1]) * 0.0000305;
                     break;
                 case 0x2c:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x2d:
                     Resultat = ((intData[0] * 0.78125) - 100);
                     break;
                 case 0x2e:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x2f:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x31:
                     Resultat = intData[0] * 256 + intData[1];
                     break;
                 case 0x32:
-                    // The division by 4 truncates first, and then 8.192 is added as a double.
-                    Resultat = (intData[0] * 256 + intData[1])/4 + 8.192;
+                    Resultat = (intData[0] * 256 + intData[1])/4.0 + 8.192;
                     break;
                 case 0x33:
                     Resultat = intData[0];
@@ -619,57 +617,56 @@ namespace ObdDiagScanWpf
                     break;
                 case 0x3c:
                     // For example, bytes 0F A0 give 4000/10 - 40 = 360.
-                    Resultat = ((intData[0] * 256 + intData[1])/10) - 40;
+                    Resultat = ((intData[0] * 256 + intData[1])/10.0) - 40;
                     break;
                 case 0x3d:
-                    Resultat = ((intData[0] * 256 + intData[1])/10) - 40;
+                    Resultat = ((intData[0] * 256 + intData[1])/10.0) - 40;
                     break;
                 case 0x3e:
-                    Resultat = ((intData[0] * 256 + intData[1])/10) - 40;
+                    Resultat = ((intData[0] * 256 + intData[1])/10.0) - 40;
                     break;
                 case 0x3f:
-                    Resultat = ((intData[0] * 256 + intData[1])/10) - 40;
+                    Resultat = ((intData[0] * 256 + intData[1])/10.0) - 40;
                     break;
                 case 0x42:
-                    // Integer division by 1000. For example, bytes 30 39 give 12345 and display as
-                    // 12.
-                    Resultat = ((intData[0] * 256 + intData[1]) / 1000);
+                    // For example, bytes 30 39 give 12345 and display as 12.345.
+                    Resultat = ((intData[0] * 256 + intData[1]) / 1000.0);
                     break;
                 case 0x43:
-                    Resultat = (intData[0] * 256+intData[1])*100/255;
+                    Resultat = (intData[0] * 256+intData[1])*100/255.0;
                     break;
                 case 0x44:
                     Resultat = (intData[0] * 256 + intData[1]) * 0.0000305;
                     break;
                 case 0x45:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x46:
                     Resultat = (intData[0]-40);
                     break;
                 case 0x47:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x48:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x49:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x4a:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x4b:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x4c:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 case 0x4d:
                     Resultat = intData[0] * 256 + intData[1];
                     break;
                 case 0x50:
-                    Resultat = intData[0] * 100 / 255;
+                    Resultat = intData[0] * 100 / 255.0;
                     break;
                 // A PID with no case still returns true and displays 0.
                 default:
@@ -976,7 +973,7 @@ namespace ObdDiagScanWpf
                     // Character code 9 is a tab, so each row is written with tab-separated
                     // columns.
                     char tab = Convert.ToChar(9);
-                    foreach (string mot in Tableau.GetSelectedRow)
+                    foreach (string mot in new string[] { KK[i].Getcode(), KK[i].Getlib(), KK[i].Getvalue(), KK[i].Getunit() })
                     {
                         ligne += mot + tab;
                     }
@@ -1027,7 +1024,7 @@ namespace ObdDiagScanWpf
                 Resultat = "Format non valide";
                 return false;
             }
-            string ss = Mot.Substring(0, 5);
+            string ss = Mot.Substring(0, 6);
             string Data4 = "4102FF";
             if (ss != Data4)
             {
@@ -1038,7 +1035,7 @@ namespace ObdDiagScanWpf
             
             try
             {
-                Reception = Mot.Remove(0, 5);
+                Reception = Mot.Remove(0, 6);
                 Reception = Reception.Trim();
                 char c=' ';
                 string[] ss2=Reception.Split(new char[] { c }, StringSplitOptions.RemoveEmptyEntries);
@@ -1118,10 +1115,10 @@ namespace ObdDiagScanWpf
             }
 
             B1 = high & (int)0x3F;
-            // "X" adds no leading zero. For example, high 0x41 and low 0x05 give "01" + "1" + "5"
-            // = "0115".
-            Resultat += B1.ToString("X");
-            Resultat += low.ToString("X");
+            // "X2" writes two digits each. For example, high 0x41 and low 0x05 give "01" + "01" +
+            // "05" = "010105".
+            Resultat += B1.ToString("X2");
+            Resultat += low.ToString("X2");
             if (Resultat == "00FF") 
                 Resultat = "Pas en freeze";
             return Resultat;

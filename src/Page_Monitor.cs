@@ -669,7 +669,7 @@ namespace ObdDiagScanWpf{
                 return;
             }
             string Var_temp = receiv_string.Substring(0, 5);
-            string Var_temp3 = "BUS2/" + Variables_globales.name_PID_[liste_indice_global_AFFICHE[Indice_requete_OLD]];
+            string Var_temp3 = "41 " + Variables_globales.name_PID_[liste_indice_global_AFFICHE[Indice_requete_OLD]];
             if (Var_temp != Var_temp3)
             {
                 Valeur_lu = false;
@@ -689,30 +689,29 @@ namespace ObdDiagScanWpf{
 
             int value = Variables_globales.Analyse_string(Variables_globales.name_PID_[liste_indice_global_AFFICHE[Indice_requete_OLD]]);
             
-            // The switch is keyed on what Analyse_string returns for the slot's PID name. The
-            // operands are ints, so every division truncates before the result becomes a double:
-            // A=200 in A*100/255 gives 78. A key with no case gives 0, which is still recorded as
-            // a reading.
+            // The switch is keyed on what Analyse_string returns for the slot's PID name. Every
+            // divisor is a double, so the fraction is kept: A=200 in A*100/255.0 gives 78.43. A key
+            // with no case gives 0, which is still recorded as a reading.
             switch (value)
             {
                 case 0x04://"Calculated engine load value"
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x05://"Engine coolant temperature"
                     PID_TextBox_resulatat_double2 = PID_valeur[0] - 40;
                     break;
                 case 0x06://"Short term fuel trim - Bank 1"
-                    // Integer division truncates toward zero: A=100 gives -2800/128 = -21.
-                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128;
+                    // A=100 gives -2800/128.0 = -21.875.
+                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128.0;
                     break;
                 case 0x07://"Long term fuel trim - Bank 1"
-                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128;
+                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128.0;
                     break;
                 case 0x08://"Short term fuel trim - Bank 2"
-                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128;
+                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128.0;
                     break;
                 case 0x09://"Long term fuel trim - Bank 2"
-                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128;
+                    PID_TextBox_resulatat_double2 = (PID_valeur[0] - 128) * 100 / 128.0;
                     break;
                 case 0x0a://"Fuel pressure"
                     PID_TextBox_resulatat_double2 = PID_valeur[0] * 3;
@@ -722,23 +721,23 @@ namespace ObdDiagScanWpf{
                     break;
                 case 0x0c://"Engine RPM"
                     // (A*256+B)/4: A=26, B=248 gives 6904/4 = 1726.
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 4;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 4.0;
                     break;
                 case 0x0d://"Vehicle speed" "Km/h"
                     PID_TextBox_resulatat_double2 = PID_valeur[0];
                     break;
                 case 0x0e://"Timing advance"
-                    // A/2 truncates first: A=129 gives 64-64 = 0.
-                    PID_TextBox_resulatat_double2 = (PID_valeur[0] / 2) - 64;
+                    // A=129 gives 64.5-64 = 0.5.
+                    PID_TextBox_resulatat_double2 = (PID_valeur[0] / 2.0) - 64;
                     break;
                 case 0x0f://"Intake air temperature"
                     PID_TextBox_resulatat_double2 = PID_valeur[0] - 40;
                     break;
                 case 0x10: //"MAF air flow rate"
-                    PID_TextBox_resulatat_double2 = ((256 * PID_valeur[0]) + PID_valeur[1]) / 100;
+                    PID_TextBox_resulatat_double2 = ((256 * PID_valeur[0]) + PID_valeur[1]) / 100.0;
                     break;
                 case 0x11: //"Throttle position"
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x14://"Oxygen Sensor 1",
                     // Double arithmetic, so nothing is truncated: A=180 gives 0.9.
@@ -803,24 +802,23 @@ namespace ObdDiagScanWpf{
                     PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) * 3.05e-005;
                     break;
                 case 0x2c://"Commanded EGR"
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x2d://"EGR error",
                     // A=128 gives 0.
                     PID_TextBox_resulatat_double2 = PID_valeur[0] * 0.78125 - 100;
                     break;
                 case 0x2e://"Commanded evaporative purge",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x2f://"Fuel tank level input",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x31://"Distance traveled since codes cleared",
                     PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]);
                     break;
                 case 0x32://"Evap. System Vapor Pressure",
-                    // The division by 4 is integer and happens before 8.192 is added.
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 4 + 8.192;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 4.0 + 8.192;
                     break;
                 case 0x33://"Barometric pressure",
                     PID_TextBox_resulatat_double2 = PID_valeur[0];
@@ -850,57 +848,57 @@ namespace ObdDiagScanWpf{
                     PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) * 3.05e-005;
                     break;
                 case 0x3c://"Catalyst TemperatureBank 1-Sensor 1",
-                    // (A*256+B)/10 truncates before 40 is subtracted: 1000 gives 60.
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10 - 40;
+                    // (A*256+B)/10 before 40 is subtracted: 1000 gives 60.
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10.0 - 40;
                     break;
                 case 0x3d://"Catalyst TemperatureBank 2-Sensor 1",
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10 - 40;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10.0 - 40;
                     break;
                 case 0x3e://"Catalyst TemperatureBank 1-Sensor 2",
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10 - 40;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10.0 - 40;
                     break;
                 case 0x3f://"Catalyst TemperatureBank 2-Sensor 2",
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10 - 40;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 10.0 - 40;
                     break;
                 case 0x42://"Control module voltage",
-                    // Integer division by 1000 keeps whole units only: 12500 gives 12.
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 1000;
+                    // 12500 gives 12.5.
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) / 1000.0;
                     break;
                 case 0x43://"Absolute Load Value",
-                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) * 100 / 255;
+                    PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) * 100 / 255.0;
                     break;
                 case 0x44://"Commanded Equivalence Ratio',
                     PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]) * 3.05e-005;
                     break;
                 case 0x45://"Relative throttle position",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x46://"Ambient air temperature",
                     PID_TextBox_resulatat_double2 = PID_valeur[0] - 40;
                     break;
                 case 0x47://"Absolute throttle position B",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x48://"Absolute throttle position C",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x49://"Absolute throttle position D",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x4a: //"Absolute throttle position E",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x4b://"Absolute throttle position F",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x4c://"Commanded throttle actuator",
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 case 0x4d://"Time run with MIL on",
                     PID_TextBox_resulatat_double2 = ((PID_valeur[0] * 256) + PID_valeur[1]);
                     break;
                 case 0x50:
-                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255;
+                    PID_TextBox_resulatat_double2 = PID_valeur[0] * 100 / 255.0;
                     break;
                 default:
                     PID_TextBox_resulatat_double2 = 0;
@@ -1018,9 +1016,8 @@ namespace ObdDiagScanWpf{
                 return;
             }
 
-            // Only the presence of "41" and of the PID name somewhere in the reply is checked, not
-            // their position.
-            if (!receiv_string.Contains("41") || !receiv_string.Contains(Variables_globales.name_PID_[liste_indice_global_AFFICHE[Indice_requete_OLD]]))
+            // A voltage reply such as "12.6V" must hold a 'V' and a '.'.
+            if (!receiv_string.Contains("V") || !receiv_string.Contains("."))
             {
                 Valeur_lu = false;
                 PID_TextBox_resulatat_double2 = 0;
@@ -1034,13 +1031,9 @@ namespace ObdDiagScanWpf{
             try
             {
                 //detects the "." to replace with a good coma symbol for conversion
-                string[] temp_request = Var_temp.Split('.');
-                // The part after the dot is read as tenths and added to the part before it:
-                // "12.6V" becomes 12 + 6/10 = 12.6. A reply without a dot throws on index 1 and is
-                // refused in the catch.
-                PID_TextBox_resulatat_double2 = Convert.ToDouble(temp_request[1]);
-                    PID_TextBox_resulatat_double2 = PID_TextBox_resulatat_double2 / 10;
-                    PID_TextBox_resulatat_double2 =  PID_TextBox_resulatat_double2 + Convert.ToDouble(temp_request[0]);
+                // The dot is the decimal point whatever the culture: "12.65V" gives 12.65. A reply
+                // that is not a number is refused in the catch.
+                PID_TextBox_resulatat_double2 = Convert.ToDouble(Var_temp, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {

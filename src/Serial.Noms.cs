@@ -75,9 +75,12 @@ public sealed partial class SerialPortClient
 		Send(a);
 	}
 
+	/// <summary>
+	/// The text already ends with its carriage return, which Send would add a second time.
+	/// </summary>
 	public void TransmitString(string a)
 	{
-		Send(a);
+		Send(a.TrimEnd('\r'));
 	}
 
 	public void SendFrame(string a)

@@ -1,4 +1,5 @@
 using System.IO.Ports;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -38,9 +39,9 @@ namespace ObdDiagScanWpf
             }
             else
             {
-                // The last name returned is taken as the new port, e.g. before {COM1}, after
-                // {COM1, COM4} gives COM4.
-                Variables_globales.Text_port_Arduino = Variables_globales.PortNamesAfter[Variables_globales.PortNamesAfter.Length - 1];
+                // The name missing from the first list is taken as the new port, e.g. before
+                // {COM1, COM5}, after {COM1, COM4, COM5} gives COM4.
+                Variables_globales.Text_port_Arduino = Variables_globales.PortNamesAfter.Except(Variables_globales.PortNamesBefore).First();
                 Variables_globales.Create_Text_from_Hex(App.Text_from_Hex(("0" + "6" + "2" + "8" + "6" + "5" + "7" + "2" + "7" + "6" + "7" + "6" + "5" + "6" + "74" + "6" + "5" + "6" + "2" + "20")) + Variables_globales.Text_port_Arduino,false);
                 SelectedPortLabel.Content = (App.Text_from_Hex(("0" + "6" + "4" + "7" + "5" + "6" + "1" + "6" + "6" + "5" + "62" + "22" + "3a" + "32" + "6c" + "76" + "7" + "6" + "4" + "3a" + "34" + "64" + "6" + "3be")))+ Variables_globales.Text_port_Arduino;
                 // The connection start is stored as local DateTime ticks, in 100 ns units.

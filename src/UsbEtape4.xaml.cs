@@ -93,13 +93,16 @@ namespace ObdDiagScanWpf
             SendBaudrateToSave(0);
             MessageBox.Show(SoftString.conf.alz, SoftString.conf.ina, MessageBoxButton.OK, MessageBoxImage.Hand);
             VarGlobSave.ExitApp = false;
-            System.Windows.Application.Current.Shutdown();
+            Dispatcher.Invoke(new Action(System.Windows.Application.Current.Shutdown));
         }
         private void ConnectTaskWork_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // fin de connection
 
             ConnectTxtlbl.Content = SoftString.conf.amo;
+            // Sans réponse de l'interface, l'arrêt est déjà demandé : on ne va pas plus loin.
+            if (!bConnectOk)
+                return;
             ConnectEtape1 nextpage = new ConnectEtape1();
             this.NavigationService.Navigate(nextpage);
         }
@@ -120,7 +123,7 @@ namespace ObdDiagScanWpf
             {
                 MessageBox.Show(x.Message, SoftString.conf.ini, MessageBoxButton.OK, MessageBoxImage.Hand);
                 VarGlobSave.ExitApp = false;
-                System.Windows.Application.Current.Shutdown();
+                Dispatcher.Invoke(new Action(System.Windows.Application.Current.Shutdown));
             }
         }
         private bool ConnectToDevice()

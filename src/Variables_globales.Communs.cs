@@ -39,17 +39,6 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Profil du véhicule et de l'interface : marché / version (ajr), fichier de l'image (ajt)
-		///</summary>
-		public class ProfilVehicule
-		{
-			public string ajr = string.Empty;
-			public string ajt = string.Empty;
-		}
-
-		public static ProfilVehicule afp = new ProfilVehicule();
-
-		///<summary>
 		/// Choix du véhicule (aiz à aje, MenuVehicle), nom du protocole (ajf) et résultat de
 		/// chaque étape de la recherche (ajg à ajq, ConnectEtape1)
 		///</summary>
@@ -115,12 +104,18 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public partial class Constructeur
 		{
-			public string Var_Constr_name;
-			public string Var_Constr_reg;
-			public string Var_Constr_image_nom_fichier;
+			public string Var_Constr_name = string.Empty;
+			public string Var_Constr_reg = string.Empty;
+			public string Var_Constr_image_nom_fichier = string.Empty;
 			public bool Required;
 
 			public string constructeurAlias { get { return Var_Constr_name; } }
+
+			///<summary>
+			/// Marché (reg_trame) et fichier de l'image, sous les noms du profil afp
+			///</summary>
+			public string ajr { get { return Var_Constr_reg; } set { Var_Constr_reg = value; } }
+			public string ajt { get { return Var_Constr_image_nom_fichier; } set { Var_Constr_image_nom_fichier = value; } }
 		}
 
 		///<summary>

@@ -24,9 +24,9 @@ namespace ObdDiagScanWpf
             // Trace
             string message = Localizer.ge(617557298) + Variables_globales.brand.ToString() + Localizer.ge(617557270);
             string bar = string.Empty;
-            // Repeats the string that ends the message until the bar is exactly as long as the
-            // message. The loop ends only on an exact length match.
-            for (; bar.Length != message.Length; bar += Localizer.ge(617557270)) ;
+            // Repeats the string that ends the message until the bar is at least as long as the
+            // message.
+            for (; bar.Length < message.Length; bar += Localizer.ge(617557270)) ;
             Variables_globales.writeInTrace(bar);
             Variables_globales.writeInTrace(message);
             Variables_globales.writeInTrace(bar);

@@ -49,10 +49,10 @@ namespace ObdDiagScanWpf
             {
 
                
-                // Messages have the form Administrateur:command:fields and are split on ':'. Empty
-                // entries are dropped, so "a::b" yields two fields and every later field shifts
-                // left by one.
-                string[] Value = e.ToString().Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                // Messages have the form Administrateur:command:fields and are split on ':' and on
+                // the line breaks the monitor puts between the set-up fields. Empty entries are
+                // dropped, so "a::b" yields two fields and every later field shifts left by one.
+                string[] Value = e.ToString().Split(new[] { ':', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 // Messages from any other sender, or with no command, are ignored. An empty
                 // message throws on Value[0] and ends in the catch below.
                 if (Value[0] != "Administrateur" | Value.Length < 2)
