@@ -425,7 +425,7 @@ namespace ObdDiagScanWpf
 		{
 			if (ahd == Interface.GODIAG_J2534)
 			{
-				WrapperGodiagJ2534.Disconnect(ulChannelID);
+				J2534_FermerCanal();
 			}
 		}
 

@@ -174,11 +174,20 @@ namespace ObdDiagScanWpf
 		private static bool J2534_Id29Bits { get { return agk == 7 || agk == 9; } }
 
 		///<summary>
+		/// Canal des pages de diagnostic ouvert (celui de la recherche est fermé à sa fin)
+		///</summary>
+		private static bool canalJ2534Ouvert;
+
+		///<summary>
 		/// Ouvre un canal CAN sur l'appareil ulDeviceId, au débit et au format du protocole détecté
 		/// (8 et 9 : 250 kbit/s, sinon 500), avec un filtre qui ne laisse passer que les réponses OBD
 		///</summary>
 		public static void J2534_OuvrirCanal()
 		{
+			if (canalJ2534Ouvert)
+			{
+				return;
+			}
 			bool id29 = J2534_Id29Bits;
 			uint debit = (agk == 8 || agk == 9) ? 250000u : 500000u;
 			uint ret = WrapperGodiagJ2534.ConnectChannel(ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, id29 ? (uint)PassthroughTxMsgFlags.CAN_29BIT_ID : 0u, debit, out ulChannelID);
@@ -187,6 +196,7 @@ namespace ObdDiagScanWpf
 				aip("J2534 : ouverture du canal impossible : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
 				return;
 			}
+			canalJ2534Ouvert = true;
 			// 7E8 à 7EF en 11 bits, 18DAF1xx en 29 bits
 			WrapperGodiagJ2534.PASSTHRU_MSG masque = J2534_Trame(id29 ? 0xFFFFFF00u : 0xFFFFFFF8u, new byte[0], id29);
 			WrapperGodiagJ2534.PASSTHRU_MSG motif = J2534_Trame(id29 ? 0x18DAF100u : 0x7E8u, new byte[0], id29);
@@ -202,6 +212,7 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void J2534_FermerCanal()
 		{
+			canalJ2534Ouvert = false;
 			WrapperGodiagJ2534.ClearMessageFilters(ulChannelID);
 			uint ret = WrapperGodiagJ2534.Disconnect(ulChannelID);
 			if (ret != (uint)WrapperGodiagJ2534.ErrorCode.STATUS_NOERROR)

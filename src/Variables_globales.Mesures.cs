@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using ObdDiagScanWpf.diagport.cmglob;
+using System.Linq;
 
 namespace ObdDiagScanWpf
 {
@@ -201,13 +201,12 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Prépare le canal J2534 ouvert à la connexion : vide ses tampons d'émission et de réception
+		/// Ouvre le canal J2534 des pages de mesure (s'il ne l'est pas déjà) et vide ses tampons
 		///</summary>
 		public static void OBD_initj2534()
 		{
-			uint retour = WrapperGodiagJ2534.ClearTxBuffer(ulChannelID);
-			aip("J2534 ClearTxBuffer : " + ((WrapperGodiagJ2534.ErrorCode)retour).ToString(), false);
-			clear_buffer_api();
+			J2534_OuvrirCanal();
+			J2534_ViderTampons();
 		}
 
 		public static void Open_device_godiag_api()
@@ -235,71 +234,17 @@ namespace ObdDiagScanWpf
 			uint retour = WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, 0);
 			aip("J2534 messages en attente : " + nombre.ToString() + " (" + ((WrapperGodiagJ2534.ErrorCode)retour).ToString() + ")", true);
 			for (uint i = 0; i < nombre; i++)
-				aip("J2534 message : " + TexteMessageJ2534(messages[i], 0), true);
+				aip("J2534 message : " + J2534_Texte(messages[i].Data.Take((int)messages[i].DataSize)), true);
 		}
 
 		///<summary>
 		/// Envoie au calculateur par le canal J2534 une requête OBD écrite en hexadécimal ("010C",
-		/// "01 0C"), avec l'en-tête du protocole détecté (agk), et la note au journal ; un texte qui
-		/// n'est pas de l'hexadécimal est noté au journal et non envoyé
+		/// "01 0C") et la note au journal
 		///</summary>
 		public static void OBD_sendj2534_msg_and_print(string requete)
 		{
-			string hexa = requete.Replace(" ", string.Empty).Replace("\r", string.Empty);
-			byte[] octets = new byte[hexa.Length / 2];
-			try
-			{
-				if (hexa.Length == 0 || hexa.Length % 2 == 1)
-					throw new FormatException();
-				for (int i = 0; i < octets.Length; i++)
-					octets[i] = (byte)aip(hexa.Substring(2 * i, 2));
-			}
-			catch (FormatException)
-			{
-				aip("J2534 requête non envoyée (pas en hexadécimal) : " + requete, true);
-				return;
-			}
-
-			WrapperGodiagJ2534.PASSTHRU_MSG message = new WrapperGodiagJ2534.PASSTHRU_MSG(4128);
-			byte[] entete;
-			switch (agk)
-			{
-				case 1: // SAE J1850 PWM
-					message.ProtocolID = (uint)WrapperGodiagJ2534.ProtocolID.J1850PWM;
-					entete = new byte[] { 0x61, 0x6A, 0xF1 };
-					break;
-				case 2: // SAE J1850 VPW
-					message.ProtocolID = (uint)WrapperGodiagJ2534.ProtocolID.J1850VPW;
-					entete = new byte[] { 0x68, 0x6A, 0xF1 };
-					break;
-				case 3: // ISO 9141-2
-					message.ProtocolID = (uint)WrapperGodiagJ2534.ProtocolID.ISO9141;
-					entete = new byte[] { 0x68, 0x6A, 0xF1 };
-					break;
-				case 4:
-				case 5: // ISO 14230-4 : octet de format avec la longueur, cible 33, testeur F1
-					message.ProtocolID = (uint)WrapperGodiagJ2534.ProtocolID.ISO14230;
-					entete = new byte[] { (byte)(0xC0 | octets.Length), 0x33, 0xF1 };
-					break;
-				case 7:
-				case 9: // ISO 15765-4 en 29 bits : requête fonctionnelle 18DB33F1
-					message.ProtocolID = ProtocoleISO15765;
-					message.TxFlags = (uint)PassthroughTxMsgFlags.CAN_29BIT_ID | RemplissageISO15765;
-					entete = new byte[] { 0x18, 0xDB, 0x33, 0xF1 };
-					break;
-				default: // ISO 15765-4 en 11 bits : requête fonctionnelle 7DF
-					message.ProtocolID = ProtocoleISO15765;
-					message.TxFlags = RemplissageISO15765;
-					entete = new byte[] { 0x00, 0x00, 0x07, 0xDF };
-					break;
-			}
-			Array.Copy(entete, message.Data, entete.Length);
-			Array.Copy(octets, 0, message.Data, entete.Length, octets.Length);
-			message.DataSize = (uint)(entete.Length + octets.Length);
-
-			uint nombre = 1;
-			uint retour = WrapperGodiagJ2534.WriteMessages(ulChannelID, new WrapperGodiagJ2534.PASSTHRU_MSG[] { message }, ref nombre, 500);
-			aip("J2534 envoi " + requete + " : " + ((WrapperGodiagJ2534.ErrorCode)retour).ToString(), true);
+			J2534_EnvoyerRequete(requete);
+			aip("J2534 envoi " + requete, true);
 		}
 
 		public static void send_request_api(string requete)
@@ -308,54 +253,19 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Attend la réponse du calculateur sur le canal J2534 (au plus TimeOut ms) et la rend en
-		/// texte sans en-tête, "41 0C 1A F8", avec son temps d'attente en ms ; l'écho de l'envoi et
-		/// les annonces de début de message sont passés ; texte vide si rien n'arrive
+		/// Attend la réponse du calculateur sur le canal J2534 et la rend en texte sans en-tête,
+		/// "41 0C 1A F8" ; texte vide si rien n'arrive
 		///</summary>
 		public static TimedLine communicate_precommand_api()
 		{
-			long debut = DateTime.Now.Ticks;
-			uint ecoule;
-			do
-			{
-				WrapperGodiagJ2534.PASSTHRU_MSG[] messages;
-				uint nombre = 1;
-				uint retour = WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, TimeOut);
-				ecoule = (uint)((DateTime.Now.Ticks - debut) / 10000);
-				if (retour == 0 && nombre > 0
-					&& (messages[0].RxStatus & (uint)(RxStatusFlags.TX_INDICATION | RxStatusFlags.START_OF_MESSAGE)) == 0)
-				{
-					int longueurEntete = messages[0].ProtocolID == ProtocoleISO15765 ? 4 : 3;
-					string texte = TexteMessageJ2534(messages[0], longueurEntete);
-					aip("J2534 réponse : " + texte, true);
-					return new TimedLine(texte, ecoule);
-				}
-			}
-			while (ecoule < TimeOut);
-			aip("J2534 réponse : aucune", true);
-			return new TimedLine(string.Empty, ecoule);
+			TimedLine reponse = J2534_LireReponse();
+			aip("J2534 réponse : " + reponse.Text, true);
+			return reponse;
 		}
 
 		public static ResponseLine OBD_receivej2534_msg_and_print()
 		{
 			return communicate_precommand_api();
-		}
-
-		///<summary>
-		/// Identifiant J2534 du protocole ISO 15765 et option de remplissage des trames à 8 octets
-		///</summary>
-		private const uint ProtocoleISO15765 = 6;
-		private const uint RemplissageISO15765 = 0x40;
-
-		///<summary>
-		/// Octets d'un message J2534 à partir de debut, en hexadécimal séparés par des espaces
-		///</summary>
-		private static string TexteMessageJ2534(WrapperGodiagJ2534.PASSTHRU_MSG message, int debut)
-		{
-			string texte = string.Empty;
-			for (int i = debut; i < message.DataSize; i++)
-				texte += message.Data[i].ToString("X2") + " ";
-			return texte.Trim();
 		}
 	}
 }
