@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data.SQLite;
 
 namespace ObdDiagScanWpf
@@ -48,6 +50,26 @@ namespace ObdDiagScanWpf
 		}
 
 		public static ChoixVehicule afq = new ChoixVehicule();
+
+		///<summary>
+		/// Requête OBD écrite en hexadécimal ("01 0C", "03\r") mise en trame unique ISO 15765 de 8
+		/// octets, longueur en tête ; null pour un texte qui n'en est pas une
+		///</summary>
+		public static byte[] TrameUniqueISO15765(string requete)
+		{
+			string hexa = (requete ?? string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
+			if (hexa.Length == 0 || hexa.Length % 2 != 0 || hexa.Length > 14 || !hexa.All(Uri.IsHexDigit))
+			{
+				return null;
+			}
+			byte[] donnees = new byte[8];
+			donnees[0] = (byte)(hexa.Length / 2);
+			for (int i = 0; i < donnees[0]; i++)
+			{
+				donnees[i + 1] = Convert.ToByte(hexa.Substring(2 * i, 2), 16);
+			}
+			return donnees;
+		}
 
 		///<summary>
 		/// Port série et vitesse de l'interface

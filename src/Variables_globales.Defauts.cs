@@ -236,17 +236,11 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void J2534_EnvoyerRequete(string requete)
 		{
-			string hexa = (requete ?? string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
-			if (hexa.Length == 0 || hexa.Length % 2 != 0 || hexa.Length > 14 || !hexa.All(Uri.IsHexDigit))
+			byte[] donnees = TrameUniqueISO15765(requete);
+			if (donnees == null)
 			{
 				aip("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + requete, false);
 				return;
-			}
-			byte[] donnees = new byte[8];
-			donnees[0] = (byte)(hexa.Length / 2);
-			for (int i = 0; i < donnees[0]; i++)
-			{
-				donnees[i + 1] = Convert.ToByte(hexa.Substring(2 * i, 2), 16);
 			}
 			// Une réponse restée en attente ne doit pas passer pour celle de cette requête
 			WrapperGodiagJ2534.ClearRxBuffer(ulChannelID);
