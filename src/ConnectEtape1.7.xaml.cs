@@ -347,7 +347,7 @@ namespace ObdDiagScanWpf
                             // probe with false.
                             for (int i = 0; i < 6; i++)
                             {
-                                str3 = str3 + (p_rx[0].Data[i + 1].ToString("X")) + " ";
+                                str3 = str3 + (p_rx[0].Data[i + 1].ToString("X2")) + " ";
                             }
                             str3 = str3.TrimEnd();
                             Variables_globales.ajouter_texte_infos_clipboard("P Host ECU Id_trame    = " + str3, false);

@@ -506,11 +506,10 @@ namespace ObdDiagScanWpf
             Variables_globales.command = new SQLiteCommand();
             Variables_globales.command.CommandText = Localizer.GetString(617559802);
             Variables_globales.command.Connection = Variables_globales.Maconnection;
-            // n = round(count × NextDouble()), which falls in 0..count. For example, with count
-            // 1000 and a draw of 0.4567, 456.7 rounds to 457. Math.Round rounds halves to even, so
-            // 2.5 gives 2. Convert.ToInt16 throws OverflowException once the product exceeds
-            // 32767.
-            int n = System.Convert.ToInt16(Math.Round(System.Convert.ToInt32(Variables_globales.command.ExecuteScalar()) * aleat.NextDouble()));
+            // n = 1 + floor(count × NextDouble()), which falls in 1..count. For example, with count
+            // 1000 and a draw of 0.4567, 456.7 gives 457. Convert.ToInt16 throws OverflowException
+            // once the product exceeds 32767.
+            int n = System.Convert.ToInt16(1 + Math.Floor(System.Convert.ToInt32(Variables_globales.command.ExecuteScalar()) * aleat.NextDouble()));
             Variables_globales.command = new SQLiteCommand();
             Variables_globales.command.CommandText = Localizer.GetString(617559774) + n.ToString() + Localizer.GetString(617558649);
             Variables_globales.command.Connection = Variables_globales.Maconnection;

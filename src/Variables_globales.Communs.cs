@@ -112,9 +112,9 @@ namespace ObdDiagScanWpf
 		public static uint ulFilterId;
 
 		///<summary>
-		/// Rapport de diagnostic
+		/// Rapport de diagnostic, créé par TakeVehicleImage au premier affichage du menu principal
 		///</summary>
-		public static RapportDiagnostic Rapport = new RapportDiagnostic { ListeReportItem = new List<ReportItem>() };
+		public static RapportDiagnostic Rapport;
 
 		///<summary>
 		/// Connexion à la base SQLite ObdDiagScan.DataBase
@@ -147,8 +147,9 @@ namespace ObdDiagScanWpf
 		public static List<Constructeur> listeDesConstructeurs { get { return List_Constr; } }
 
 		///<summary>
-		/// Constructeur choisi (Dialog_Choix_Constructeur), lu par les pages des défauts
+		/// Constructeur du véhicule (Constructeur_Soft_configuration), choisi sur la page d'accueil
+		/// ou dans Dialog_Choix_Constructeur, lu par les pages des défauts
 		///</summary>
-		public static Constructeur constructeur = new Constructeur();
+		public static Constructeur constructeur { get { return Constructeur_Soft_configuration; } set { Constructeur_Soft_configuration = value; } }
 	}
 }

@@ -58,7 +58,7 @@ namespace ObdDiagScanWpf
 		public static RapportDiagnostic le_rapport { get { return Rapport; } }
 
 		///<summary>
-		/// Constructeur choisi dans Dialog_Choix_Constructeur (constructeur)
+		/// Constructeur du véhicule (constructeur)
 		///</summary>
 		public static Constructeur Property_DTC { get { return constructeur; } }
 		public static Constructeur selected_manufacturer { get { return constructeur; } }

@@ -77,14 +77,14 @@ namespace ObdDiagScanWpf
 		public static SQLiteDataReader Sql_Data_Reader;
 
 		///<summary>
-		/// Constructeur choisi sur la page d'accueil ; MenuVehicle et ConnectEtape1 le lisent comme
-		/// profil afp (marché, image)
+		/// Constructeur choisi sur la page d'accueil ou dans Dialog_Choix_Constructeur ; MenuVehicle et
+		/// ConnectEtape1 le lisent comme profil afp (marché, image)
 		///</summary>
 		public static Constructeur Constructeur_Soft_configuration = new Constructeur();
 		public static Constructeur afp { get { return Constructeur_Soft_configuration; } }
 
 		///<summary>
-		/// Nom du constructeur choisi dans Dialog_Choix_Constructeur
+		/// Nom du constructeur du véhicule
 		///</summary>
 		public static string brand { get { return constructeur.Var_Constr_name; } }
 
