@@ -168,14 +168,6 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Ferme le boîtier
-		///</summary>
-		public static void Fermer()
-		{
-			VCI_CloseDevice(typePeripherique, indexPeripherique);
-		}
-
-		///<summary>
 		/// Réinitialise et redémarre le canal au débit donné avec le filtre d'acceptation (code, masque)
 		///</summary>
 		public static void Configurer(int kbps, uint code, uint masque)

@@ -11,8 +11,6 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public delegate void SetOtherHandler(object sender, LogEventArgs e);
 
-		private readonly string nom;
-
 		private SetOtherHandler autresFenetres;
 
 		///<summary>
@@ -20,7 +18,6 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public ReportChannel(string nom)
 		{
-			this.nom = nom;
 		}
 
 		///<summary>
@@ -39,11 +36,6 @@ namespace ObdDiagScanWpf
 			SetOtherHandler recepteurs = autresFenetres;
 			if (recepteurs != null)
 				recepteurs(this, message);
-		}
-
-		public override string ToString()
-		{
-			return nom;
 		}
 	}
 }

@@ -148,7 +148,7 @@ namespace ObdDiagScanWpf
 
 		///<summary>
 		/// Protocoles 6 et 8 sur l'interface série : en-têtes CAN de la lecture des défauts
-		/// (rétablis après la lecture par ATPBA1F111F1811) ; la réponse est lue et ignorée
+		/// (DTC_permanent les rétablit après sa propre lecture) ; la réponse est lue et ignorée
 		///</summary>
 		public static void ConfigurerHeaderZENTEVEL()
 		{

@@ -143,20 +143,9 @@ namespace WindowsFormsAquaGauge
 			PointF centre = new PointF(ClientSize.Width / 2f, ClientSize.Height / 2f);
 			RectangleF cadran = new RectangleF(centre.X - rayon, centre.Y - rayon, cote, cote);
 
-			// Fond : anneau sombre puis disque dégradé
-			using (LinearGradientBrush anneau = new LinearGradientBrush(cadran, Color.Gainsboro, Color.DimGray, 45f))
-				g.FillEllipse(anneau, cadran);
-			RectangleF fond = Cercle(centre, rayon * 0.92f);
-			using (GraphicsPath chemin = new GraphicsPath())
-			{
-				chemin.AddEllipse(fond);
-				using (PathGradientBrush degrade = new PathGradientBrush(chemin))
-				{
-					degrade.CenterColor = Color.FromArgb(40, 110, 160);
-					degrade.SurroundColors = new Color[] { Color.FromArgb(10, 30, 60) };
-					g.FillEllipse(degrade, fond);
-				}
-			}
+			// Fond : anneau gris puis disque bleu sombre
+			g.FillEllipse(Brushes.DimGray, cadran);
+			g.FillEllipse(Brushes.MidnightBlue, Cercle(centre, rayon * 0.92f));
 
 			// Zones colorées
 			float rayonZone = rayon * 0.78f;
@@ -216,9 +205,7 @@ namespace WindowsFormsAquaGauge
 				aiguille.EndCap = LineCap.Triangle;
 				g.DrawLine(aiguille, queue, pointe);
 			}
-			RectangleF axe = Cercle(centre, rayon * 0.07f);
-			using (LinearGradientBrush moyeu = new LinearGradientBrush(axe, Color.LightGray, Color.Black, 45f))
-				g.FillEllipse(moyeu, axe);
+			g.FillEllipse(Brushes.LightGray, Cercle(centre, rayon * 0.07f));
 		}
 
 		///<summary>

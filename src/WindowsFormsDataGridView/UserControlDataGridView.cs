@@ -19,7 +19,7 @@ namespace WindowsFormsDataGridView
 		///</summary>
 		public UserControlDataGridView(string[] entetes, int[] largeurs)
 		{
-			this.largeurs = largeurs ?? new int[0];
+			this.largeurs = largeurs;
 
 			grille = new DataGridView();
 			grille.Dock = DockStyle.Fill;
@@ -33,19 +33,12 @@ namespace WindowsFormsDataGridView
 			grille.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
 			grille.BackgroundColor = System.Drawing.SystemColors.Window;
 
-			foreach (string entete in entetes ?? new string[0])
+			foreach (string entete in entetes)
 			{
 				DataGridViewTextBoxColumn colonne = new DataGridViewTextBoxColumn();
 				colonne.HeaderText = entete;
 				colonne.SortMode = DataGridViewColumnSortMode.NotSortable;
 				grille.Columns.Add(colonne);
-			}
-
-			// L'apparition de la barre de défilement verticale réduit la place des colonnes.
-			foreach (Control barre in grille.Controls)
-			{
-				if (barre is VScrollBar)
-					barre.VisibleChanged += (s, e) => ResizeColum();
 			}
 
 			Controls.Add(grille);

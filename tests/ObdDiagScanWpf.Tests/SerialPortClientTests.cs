@@ -151,16 +151,18 @@ public class SerialPortClientTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData("", Variables_globales.Interface.GALRAZO_Usb, 9u)]
-	[InlineData("", Variables_globales.Interface.ELM_Usb_8bits, 7u)]
-	[InlineData("\n014\r0: 49 02 01 31 44 34\r", Variables_globales.Interface.ELM_Usb_8bits, 7u)]
-	public void Reply_cut_short_by_the_timeout(string sent, Variables_globales.Interface interfaceType, uint expected)
+	[InlineData("", Variables_globales.Interface.GALRAZO_Usb, 9u, "")]
+	[InlineData("", Variables_globales.Interface.ELM_Usb_8bits, 7u, "")]
+	// The count line (0x14 = 20 bytes, so 3 frames), then only the first frame: the text read so far.
+	[InlineData("\n014\r0: 49 02 01 31 44 34\r", Variables_globales.Interface.ELM_Usb_8bits, 7u, "0140: 49 02 01 31 44 34")]
+	public void Reply_cut_short_by_the_timeout(string sent, Variables_globales.Interface interfaceType, uint expected, string expectedText)
 	{
 		adapter.Write(sent);
 
 		uint status = client.ReadResponse(out TimedLine reply, 400u, interfaceType);
 
 		Assert.Equal(expected, status);
+		Assert.Equal(expectedText, reply.Text);
 	}
 
 	private void WaitForBytes()
