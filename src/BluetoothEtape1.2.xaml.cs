@@ -425,7 +425,7 @@ namespace ObdDiagScanWpf
                 }
 
                 //// on renomme le port obtenu
-                GlobalNotebook.COMPortOBD = sortieCOM;
+                GlobalNotebook.COMPortOBD = portCOM;
 
                 // attente
                 int nombre = 0;
@@ -438,7 +438,7 @@ namespace ObdDiagScanWpf
                     // handler runs on the UI thread, so the window waits during the pauses.
                     try
                     {
-                        GlobalNotebook.mySerialPort.Open(sortieCOM, 9600);
+                        GlobalNotebook.mySerialPort.Open(portCOM, 9600);
                         
                         GlobalNotebook.WriteToLog("mySerialPort.Open OK ");
 
