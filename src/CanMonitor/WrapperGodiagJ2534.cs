@@ -121,9 +121,6 @@ namespace CanMonitor
         private static extern UInt32 PassThruStopMsgFilter(UInt32 ChannelID, UInt32 MsgID);
 
         [DllImport(DllPath)]
-        private static extern UInt32 PassThruStartMsgFilter(UInt32 ChannelID, UInt32 Type, UInt32 pMaskMsg);
-
-        [DllImport(DllPath)]
         private static extern UInt32 PassThruReadVersion(UInt32 DeviceID, UInt32 pFirmwareVersion, UInt32 pDLLVersion, UInt32 pApiVersion);
 
         [DllImport(DllPath)]
@@ -304,7 +301,7 @@ namespace CanMonitor
         /// </summary>
         public static UInt32 StartMessageFilter(UInt32 ChannelID, UInt32 Type, UInt32 MaskMsg)
         {
-            return PassThruStartMsgFilter(ChannelID, Type, MaskMsg);
+            return PassThruStartMsgFilter(ChannelID, Type, MaskMsg, 0, 0, 0);
         }
 
         /// <summary>
