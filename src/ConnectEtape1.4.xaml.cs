@@ -460,6 +460,7 @@ namespace ObdDiagScanWpf
                     {
                         break; //on sort
                     }
+                    Variables_globales.ELMchip.Reset();
                 }
 
                 i = 0;
@@ -483,6 +484,7 @@ namespace ObdDiagScanWpf
                     {
                         break; //on sort
                     }
+                    Variables_globales.ELMchip.Reset();
                 }
 
                 i = 0;
