@@ -548,6 +548,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("Send (7DF8101)", false);
             }
+            Variables_globales.ErrorFlagRsp1 = false;
             bool RspOK = false;
             int RCV_Cpt = 0;
 
@@ -723,6 +724,7 @@ namespace ObdDiagScanWpf
             {
                 Variables_globales.BULD_TRAME("Send (7DF8101)", false);
             }
+            Variables_globales.ErrorFlagRsp1 = false;
             bool RspOK = false;
             int RCV_Cpt = 0;
             do
