@@ -510,14 +510,19 @@ namespace ObdDiagScanWpf
 
                         // collect the ECU addresses
                         i = 0;
+                        int ecuBase = ConnectData.Ecu.Count;
                         // i is reused as the address-attempt counter. Each attempt sends the probe
                         // again, and every way out of this loop ends in a return, so the outer
                         // count is never needed again.
                         while (true)
                         {
-                            // outDataOk counts only the addresses found in this attempt. This
-                            // method only appends to Ecu and nothing here clears it, so addresses
-                            // from earlier attempts stay in the list.
+                            // outDataOk counts only the addresses found in this attempt. Entries
+                            // added by earlier attempts of this loop are removed first, so only
+                            // this attempt's addresses follow what Ecu held before.
+                            while (ConnectData.Ecu.Count > ecuBase)
+                            {
+                                ConnectData.Ecu.RemoveAt(ConnectData.Ecu.Count - 1);
+                            }
                             int outDataOk = 0;
                             ConnectData.vci.sendCommand(StringTable.Get(-1450245348));
                             ConnectData.wLog(StringTable.Get(-1450245348), true);
