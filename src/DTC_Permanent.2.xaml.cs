@@ -126,7 +126,7 @@ namespace ObdDiagScanWpf
             }
 
             // Example: status 0x83 gives bit 7 = 1, so the MIL is on, and 0x83 & 0x7F = 3 codes.
-            int a_dtc_status = HS_OBD.ConvertHexByteStringToInt(stringResult.Substring(6, 8));
+            int a_dtc_status = HS_OBD.ConvertHexByteStringToInt(stringResult.Substring(6, 2));
 
             // is_dtc = MIL = 0 ou 1
             isDTC = (((a_dtc_status & 0xF0) >> 7) == 1);
@@ -298,7 +298,7 @@ namespace ObdDiagScanWpf
 
         /// <summary>
         /// Builds a code from two bytes. Bits 7-6 of encode1 select the letter, and the low 6 bits
-        /// plus encode2 follow in hex without zero-padding. Example: 0x12, 0x34 gives "P" + "12" +
+        /// plus encode2 follow in hex, each zero-padded to two digits. Example: 0x12, 0x34 gives "P" + "12" +
         /// "34" = "P1234".
         /// </summary>
         string method_resultat_decomposition_name_error(int encode1, int encode2)
@@ -336,8 +336,8 @@ namespace ObdDiagScanWpf
             // recupère les 6 prochains bits 
             int_Remaining_Byte1 = encode1 & 0x3F;
 
-            str_Return_DTC += int_Remaining_Byte1.ToString(@"X");
-            str_Return_DTC += encode2.ToString(@"X");
+            str_Return_DTC += int_Remaining_Byte1.ToString(@"X2");
+            str_Return_DTC += encode2.ToString(@"X2");
             if (str_Return_DTC == ("0000")) { str_Return_DTC = "No err"; }
             return str_Return_DTC;
         }
