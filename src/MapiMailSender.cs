@@ -65,12 +65,12 @@ internal sealed partial class MapiMailSender
 
 	public bool AddCc(string recipient)
 	{
-		return this.AddRecipient(recipient, MapiMailSender.RecipientType.To);
+		return this.AddRecipient(recipient, MapiMailSender.RecipientType.Cc);
 	}
 
 	public bool AddBcc(string recipient)
 	{
-		return this.AddRecipient(recipient, MapiMailSender.RecipientType.To);
+		return this.AddRecipient(recipient, MapiMailSender.RecipientType.Bcc);
 	}
 
 	public void AddAttachment(string strAttachmentFileName)
@@ -106,7 +106,9 @@ internal sealed partial class MapiMailSender
 		}
 		// Runs after every send, including failed ones, so each message starts with empty
 		// recipient and attachment lists.
+		int error = this.m_error;
 		this.CleanupRecipientsAttachments(ref mapiMessage);
+		this.m_error = error;
 		return this.m_error;
 	}
 

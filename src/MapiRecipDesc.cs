@@ -42,10 +42,12 @@ public sealed class MapiFileDesc
 internal sealed partial class MapiMailSender
 {
 	/// <summary>
-	/// Recipient class of Simple MAPI (MAPI_TO is 1).
+	/// Recipient class of Simple MAPI (MAPI_TO, MAPI_CC, MAPI_BCC).
 	/// </summary>
 	private enum RecipientType
 	{
-		To = 1
+		To = 1,
+		Cc = 2,
+		Bcc = 3
 	}
 }
