@@ -242,7 +242,7 @@ namespace ObdDiagScanWpf
           ProcessStartInfo procCan = new ProcessStartInfo();
           procCan.FileName = @"ObdCanMonitor.exe";
           procCan.WorkingDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-          procCan.Arguments = common.comPort + " -speed " + common.comSpeed.ToString() + " -speed " + common.protocolNumber.ToString();
+          procCan.Arguments = common.comPort + " -speed " + common.comSpeed.ToString() + " -protocol " + common.protocolNumber.ToString();
           if (common.connectionMethod == "Bt")
           {
             procCan.Arguments = procCan.Arguments + " -bt";
