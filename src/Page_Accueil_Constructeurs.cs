@@ -300,6 +300,20 @@ namespace ObdDiagScanWpf
         // fin thread
         void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                try
+                {
+                    System.IO.File.Delete(Path.GetTempPath() + "obddiagscanupdate.msi");
+                }
+                catch
+                {
+
+                }
+
+                MessageBox.Show(Langue.getLanguageString((int)Langue.index.DOWNLOAD_ERREUR), Langue.getLanguageString((int)Langue.index.WHOOPS), MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             SetControlPropertyThreadSafeDelegateLabel ptrSetControlPropertyThreadSafeDelegateLabel = new SetControlPropertyThreadSafeDelegateLabel(AfficherValeurLabel);
 
