@@ -365,6 +365,19 @@ namespace ObdDiagScanWpf
         private void Completed_Handler(object sender, AsyncCompletedEventArgs e)
         {
             LabelUpdater d_ld_MAJ = new LabelUpdater(Affiche_en_fonction_label);
+            if (e.Cancelled || e.Error != null)
+            {
+                Dispatcher.Invoke(d_ld_MAJ, StatusLabel, "Echec mise a jour");
+                try
+                {
+                    File.Delete(Path.GetTempPath() + @"ObdDiagScanPc.msi");
+                }
+                catch
+                {
+                    ;
+                }
+                return;
+            }
             Variables_globales.Ecriture("Download finished!", false);
             Dispatcher.Invoke(d_ld_MAJ, StatusLabel, "Téléchargement mis a jour");
             string _destinasource_ = Path.GetTempPath() + @"ObdDiagScanPc.msi";
