@@ -124,7 +124,7 @@ namespace ObdDiagScanWpf
             }
 
             //Nombre de défauts (bit 0 à 6 du premier octet)
-            int ObdData = Functions.HexToInt(chaine.Substring(6, 8));
+            int ObdData = Functions.HexToInt(chaine.Substring(6, 2));
             // Bit 7 of ObdData sets the lamp flag and bits 0 to 6 give the count. For example,
             // 0x83 gives (0x80 >> 7) == 1, so the lamp is on, and 0x83 & 0x7F = 3 codes. With the
             // 0xF0 mask, only bits 4 to 7 reach the shift, and the result is 0 or 1.
