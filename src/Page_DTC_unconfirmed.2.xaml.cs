@@ -78,7 +78,7 @@ namespace ObdDiagScanWpf
             }
 
             // 5 + 3*4 = 17 characters is the shortest reply accepted, which also keeps
-            // Substring(6, 8) below in range.
+            // Substring(6, 2) below in range.
             var num = 4;
             var num2 = 5 + (3 * num);
             if (Data.Length < num2)
@@ -97,7 +97,7 @@ namespace ObdDiagScanWpf
                 return false;
             }
 
-            var num3 = h.en(Data.Substring(6, 8));
+            var num3 = h.en(Data.Substring(6, 2));
             // Bit 7 of the parsed value is the lamp flag and the low 7 bits are the count. 0x83
             // (131) gives Mil true and DTCcount 3; 0x05 gives false and 5.
             Mil = ((num3 & 240) >> 7) == 1;
@@ -556,9 +556,9 @@ namespace ObdDiagScanWpf
 
             h.ck = new SQLiteCommand(i.ey(-1450234018));
             h.ck.Connection = h.cj;
-            // NextDouble is below 1.0, so rounding gives an index from 0 to the row count
-            // inclusive. 100 rows give 0 to 100.
-            int num = Convert.ToInt16(Math.Round(Convert.ToInt32(h.ck.ExecuteScalar()) * random.NextDouble()));
+            // NextDouble is below 1.0, so 1 + floor gives an index from 1 to the row count.
+            // 100 rows give 1 to 100.
+            int num = Convert.ToInt16(1 + Math.Floor(Convert.ToInt32(h.ck.ExecuteScalar()) * random.NextDouble()));
 
             h.ck = new SQLiteCommand(i.ey(-1450233990) + num.ToString() + i.ey(-1450235327));
             h.ck.Connection = h.cj;
