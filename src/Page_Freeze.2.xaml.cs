@@ -158,7 +158,7 @@ namespace ObdDiagScanWpf {
       _iCurrentSample = 0;
 
       // Request Data
-      while (_iCurrentSample < g._PIDStrings.Length - 1) {
+      while (_iCurrentSample < g._PIDStrings.Length) {
         this.Dispatcher.Invoke(pCallDataGridUpdateRow
                       , new object[] {Label_Comment, false, "Query T# " + _iCurrentSample, _iCurrentSample});
         // The request is "03" followed by the PID string of the current row.
@@ -888,7 +888,7 @@ namespace ObdDiagScanWpf {
 
       xFirstDigit = iv_nByte0 & 0x3F;
       xDtC += xFirstDigit.ToString("X");
-      xDtC += iv_nByte1.ToString("X");
+      xDtC += iv_nByte1.ToString("X2");
 
       if (xDtC == "P0000") {
         xDtC = Messages.VALUE_NO_DTC_STORED;
