@@ -579,7 +579,7 @@ namespace ObdDiagScanWpf
 				case 0x3D: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
 				case 0x3E: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
 				case 0x3F: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
-				case 0x42: valeur = (octets[0] * 256 + octets[1]) / 1000; break;
+				case 0x42: valeur = (octets[0] * 256 + octets[1]) / 1000.0; break;
 				case 0x43: valeur = (octets[0] * 256 + octets[1]) * 100 / 255; break;
 				case 0x44: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x45: valeur = octets[0] * 100 / 255; break;
@@ -903,6 +903,10 @@ namespace ObdDiagScanWpf
 		//Retour au menu principal
 		private void Quitter_Moniteur(object sender, RoutedEventArgs e)
 		{
+			acquisitionEnCours = false;
+			JaugeActive = false;
+			jauge.Close();
+
 			MenuPrincipal Menu = new MenuPrincipal();
 
 			this.NavigationService.Navigate(Menu);
