@@ -479,9 +479,9 @@ public sealed partial class SerialPortClient
 			frame = frame.Replace('\r', ' ');
 			frame = frame.Trim();
 			string prefix = frame.Substring(0, 2);
-			// Each frame must start with its index and the separator text. A missing or
-			// out-of-order frame fails the whole reply with 7.
-			string expected = index.ToString() + StringTable.ge(617571137);
+			// Each frame must start with its index as one hex digit, wrapping after F, and the
+			// separator text. A missing or out-of-order frame fails the whole reply with 7.
+			string expected = (index % 16).ToString("X") + StringTable.ge(617571137);
 			if (prefix != expected)
 			{
 				Console.WriteLine(StringTable.ge(617609699));
