@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.IO.Ports;
+using System.Linq;
 
 namespace ObdDiagScanWpf
 {
@@ -26,9 +27,8 @@ namespace ObdDiagScanWpf
                 this.NavigationService.GoBack();
                 return;
             }
-            // Takes the last name in the new list as the adapter's port, without comparing names
-            // against the snapshot.
-            VarGlobSave.PortNameSave = VarGlobSave.SaveportsAfter[VarGlobSave.SaveportsAfter.Length - 1];
+            // Takes the first name in the new list that is absent from the snapshot as the adapter's port.
+            VarGlobSave.PortNameSave = VarGlobSave.SaveportsAfter.Except(VarGlobSave.SaveportsBefor).First();
             VarGlobSave.SendMessageDebug(SoftString.conf.afn + VarGlobSave.PortNameSave);
             PortSelectLbl.Content = SoftString.conf.afn + VarGlobSave.PortNameSave; ;
             UsbEtape2 nextpage = new UsbEtape2();
