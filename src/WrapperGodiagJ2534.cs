@@ -177,12 +177,6 @@ namespace ObdDiagScanWpf
         static extern UInt32 PassThruStartMsgFilter(UInt32 channelID, UInt32 filterType, UInt32 pMskMsg, UInt32 pPatternMsg, UInt32 pFlowControlMsg, UInt32 pMsgID);
         [DllImport(@"C:\Program Files (x86)\GODIAG\GODIAG J2534 Driver\GODIAG_PT32.dll")]
         static extern UInt32 PassThruStopMsgFilter(UInt32 channelID, UInt32 filterID);
-        /// <summary>
-        /// This is a second declaration of the same export with three arguments; only
-        /// StartFilterByIds uses it.
-        /// </summary>
-        [DllImport(@"C:\Program Files (x86)\GODIAG\GODIAG J2534 Driver\GODIAG_PT32.dll")]
-        static extern UInt32 PassThruStartMsgFilter(UInt32 channelID, UInt32 filterType, UInt32 pMskMsg);
         [DllImport(@"C:\Program Files (x86)\GODIAG\GODIAG J2534 Driver\GODIAG_PT32.dll")]
         static extern UInt32 PassThruReadVersion(UInt32 deviceID, UInt32 pFirmwareVersion, UInt32 pDllVersion, UInt32 pApiVersion);
         [DllImport(@"C:\Program Files (x86)\GODIAG\GODIAG J2534 Driver\GODIAG_PT32.dll")]
@@ -565,7 +559,7 @@ namespace ObdDiagScanWpf
         }
 
         /// <summary>
-        /// Calls the driver's filter start entry point with three values only.
+        /// Calls the driver's filter start entry point with the mask only; the other pointers are null.
         /// </summary>
         /// <param name="channelID">Channel ID</param>
         /// <param name="filterType">filter type</param>
@@ -573,7 +567,7 @@ namespace ObdDiagScanWpf
         /// <returns>status</returns>
         public static UInt32 StartFilterByIds(UInt32 channelID, UInt32 filterType, UInt32 maskMsg)
         {
-            return PassThruStartMsgFilter(channelID, filterType, maskMsg);
+            return PassThruStartMsgFilter(channelID, filterType, maskMsg, 0, 0, 0);
         }
 
 
