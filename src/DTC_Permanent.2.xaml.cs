@@ -614,7 +614,7 @@ namespace ObdDiagScanWpf
             HS_OBD.cmd_SQLiteCommand = new SQLiteCommand();
             HS_OBD.cmd_SQLiteCommand.CommandText = "SELECT COUNT( Code ) FROM dtc";
             HS_OBD.cmd_SQLiteCommand.Connection = HS_OBD.conn;
-            int num_taleatoir = Convert.ToInt16(Math.Round(Convert.ToInt32(HS_OBD.cmd_SQLiteCommand.ExecuteScalar()) * rnd.NextDouble()));
+            int num_taleatoir = Convert.ToInt16(Math.Floor(Convert.ToInt32(HS_OBD.cmd_SQLiteCommand.ExecuteScalar()) * rnd.NextDouble()));
 
             HS_OBD.cmd_SQLiteCommand = new SQLiteCommand();
             HS_OBD.cmd_SQLiteCommand.CommandText = "SELECT * FROM dtc LIMIT " + num_taleatoir.ToString() + ",1";

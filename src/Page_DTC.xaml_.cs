@@ -591,9 +591,9 @@ namespace ObdDiagScanWpf
 
             // On compte le nbr d'items
             Functions.myCom = new SQLiteCommand {CommandText = "SELECT count(NUM) from Codes_E", Connection = Functions.MyCon};
-            // Math.Round of count × [0, 1) yields 0 to count inclusive. For example, a count of
-            // 100 gives values from 0 to 100.
-            int nbrItems = Convert.ToInt16(Math.Round(Convert.ToInt32(Functions.myCom.ExecuteScalar()) * myRandom.NextDouble()));
+            // 1 + Math.Floor of count × [0, 1) yields 1 to count. For example, a count of
+            // 100 gives values from 1 to 100.
+            int nbrItems = Convert.ToInt16(1 + Math.Floor(Convert.ToInt32(Functions.myCom.ExecuteScalar()) * myRandom.NextDouble()));
 
             // On en prend un au hasard
             Functions.myCom = new SQLiteCommand {CommandText = "Select * from Codes_E where NUM='" + nbrItems.ToString() + "'", Connection = Functions.MyCon};
