@@ -155,14 +155,14 @@ namespace ObdDiagScanWpf
 				VCI_CloseDevice(typePeripherique, indexPeripherique);
 				if (VCI_OpenDevice(typePeripherique, indexPeripherique, 0) != 1)
 				{
-					Variables_globales.aip("USB-CAN : ouverture du boîtier impossible", false);
+					Variables_globales.Log("USB-CAN : ouverture du boîtier impossible", false);
 					return false;
 				}
 				return Demarrer(kbps, 0, 0xFFFFFFFF);
 			}
 			catch (Exception ex)
 			{
-				Variables_globales.aip("USB-CAN : DLL du boîtier indisponible : " + ex.Message, false);
+				Variables_globales.Log("USB-CAN : DLL du boîtier indisponible : " + ex.Message, false);
 				return false;
 			}
 		}
@@ -184,7 +184,7 @@ namespace ObdDiagScanWpf
 			byte[] donnees = Variables_globales.TrameUniqueISO15765(requete);
 			if (donnees == null)
 			{
-				Variables_globales.aip("USB-CAN : texte non envoyé, ce n'est pas une requête OBD : " + requete, false);
+				Variables_globales.Log("USB-CAN : texte non envoyé, ce n'est pas une requête OBD : " + requete, false);
 				return;
 			}
 			// Les réponses restées en attente ne doivent pas passer pour celle de cette requête
@@ -244,7 +244,7 @@ namespace ObdDiagScanWpf
 			reponse = octets == null ? string.Empty : string.Join(" ", octets.Select(o => o.ToString("X2")));
 			if (octets != null)
 			{
-				Variables_globales.aip("USB-CAN : réponse incomplète : " + reponse, false);
+				Variables_globales.Log("USB-CAN : réponse incomplète : " + reponse, false);
 			}
 		}
 
@@ -270,7 +270,7 @@ namespace ObdDiagScanWpf
 		{
 			if (VCI_ResetCAN(type, index, numeroCanal) != 1 || VCI_StartCAN(type, index, numeroCanal) != 1)
 			{
-				Variables_globales.aip("USB-CAN : réinitialisation du canal " + numeroCanal + " impossible", false);
+				Variables_globales.Log("USB-CAN : réinitialisation du canal " + numeroCanal + " impossible", false);
 			}
 		}
 
@@ -329,14 +329,14 @@ namespace ObdDiagScanWpf
 					config.Timing1 = 0x1C;
 					break;
 				default:
-					Variables_globales.aip("USB-CAN : débit non prévu pour l'OBD-II : " + kbps, false);
+					Variables_globales.Log("USB-CAN : débit non prévu pour l'OBD-II : " + kbps, false);
 					return false;
 			}
 			idRequete = (code & 0x001FFFFF) != 0 ? 0x18DB33F1u : 0x7DFu;
 			VCI_ResetCAN(typePeripherique, indexPeripherique, canal);
 			if (VCI_InitCAN(typePeripherique, indexPeripherique, canal, ref config) != 1 || VCI_StartCAN(typePeripherique, indexPeripherique, canal) != 1)
 			{
-				Variables_globales.aip("USB-CAN : démarrage du canal " + canal + " à " + kbps + " kbit/s impossible", false);
+				Variables_globales.Log("USB-CAN : démarrage du canal " + canal + " à " + kbps + " kbit/s impossible", false);
 				return false;
 			}
 			return true;
@@ -350,7 +350,7 @@ namespace ObdDiagScanWpf
 			VCI_CAN_OBJ[] trame = { new VCI_CAN_OBJ { ID = id, ExternFlag = (byte)(id > 0x7FF ? 1 : 0), DataLen = 8, Data = donnees, Reserved = new byte[3] } };
 			if (VCI_Transmit(type, index, numeroCanal, trame, 1) != 1)
 			{
-				Variables_globales.aip("USB-CAN : émission impossible vers " + id.ToString("X"), false);
+				Variables_globales.Log("USB-CAN : émission impossible vers " + id.ToString("X"), false);
 			}
 		}
 

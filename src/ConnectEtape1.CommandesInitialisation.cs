@@ -9,12 +9,12 @@ namespace ObdDiagScanWpf
 	{
 		/// <summary>
 		/// Sends the setup commands in a fixed order. Each step retries until it succeeds or until
-		/// ahq attempts are used, and then moves on either way. Any exception not caught inside a
+		/// nbreTentative attempts are used, and then moves on either way. Any exception not caught inside a
 		/// step shows a message box and shuts the application down.
 		/// </summary>
 		private void RunConnectSequence2()
 		{
-			Variables_globales.amf("麝艟悞杳臟麯湿笓杘艞麞");
+			Variables_globales.writeInTrace("麝艟悞杳臟麯湿笓杘艞麞");
 			ControlMessageAction setText = new ControlMessageAction(SetControlText);
 
 			// Envoi message ATZ 
@@ -26,30 +26,30 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					// Dispatcher.Invoke runs SetControlText on the UI thread and waits for it to
 					// finish before the command exchange continues.
 					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATZ " });   // envoi OBD
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATZ
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
 					// The ATZ, ATE0 and ATH1 steps succeed only when the reply decodes as bitmap
 					// block 0, 1 or 2. Any other reply counts as a failed attempt.
 					StoreKeyBlock(data, 0);
-					if (Variables_globales.agf == true)
+					if (Variables_globales.connectionValide == true)
 					{
-						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.afq.ajg = data;
+						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.ChoixDuVehicule.ProtocoleCarr1 = data;
 						break;
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajg = "啕 KO 覂觀";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr1 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
 					// The count is checked after it is incremented, so every step makes at least
-					// one attempt even when ahq is zero or negative.
-					if (nbr_essai >= Variables_globales.ahq)
+					// one attempt even when nbreTentative is zero or negative.
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -66,24 +66,24 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATE0 " });   // envoi OBD
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATE0
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
 					StoreKeyBlock(data, 1);
-					if (Variables_globales.agf == true)
+					if (Variables_globales.connectionValide == true)
 					{
-						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.afq.ajh = data;
+						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.ChoixDuVehicule.ProtocoleCarr2 = data;
 						break;
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajh = "啕 KO 觀觏";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr2 = "啕 KO 觀觏";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -96,32 +96,32 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATH1 " });   // envoi OBD
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATH1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
 					StoreKeyBlock(data, 2);
-					if (Variables_globales.agf == true)
+					if (Variables_globales.connectionValide == true)
 					{
-						Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.afq.aji = data;
+						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
+						Variables_globales.ChoixDuVehicule.ProtocoleCarr3 = data;
 						break;
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.aji = "啕 KO 覂觀";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr3 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
 					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
 				}
 				// This runs after the three bitmap steps whatever their outcome, so the last flag
-				// of aif is false from here on.
-				Variables_globales.aif[Variables_globales.aif.Length - 1] = false; // echange par defaut
+				// of PID_available is false from here on.
+				Variables_globales.PID_available[Variables_globales.PID_available.Length - 1] = false; // echange par defaut
 				nbr_essai = 0;
 
 				// Envoi message ATH3
@@ -130,19 +130,19 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATH3
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					// StoreKeyBlock is not called for this step. The success test below reads agf
-					// as air(data) leaves it.
-					Variables_globales.air(data);
-					if (Variables_globales.agf == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					// StoreKeyBlock is not called for this step. The success test below reads connectionValide
+					// as InitProtocole(data) leaves it.
+					Variables_globales.InitProtocole(data);
+					if (Variables_globales.connectionValide == true)
 					{
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.afq.ajj = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr4 = data;
 							break;
 						}
 						catch
@@ -151,10 +151,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajj = "啕 KO 覂觀";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr4 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -168,23 +168,23 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSP0
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
 					// A null reply throws here, which ends in the outer catch and shuts the
 					// application down. Success means the reply contains "SEARCHING".
-					Variables_globales.ahr = data.Contains("SEARCHING");
-					if (Variables_globales.ahr == true)
+					Variables_globales.protocole5Valide = data.Contains("SEARCHING");
+					if (Variables_globales.protocole5Valide == true)
 					{
 						// found is set before the try. If the logging or the store below throws,
 						// the catch still breaks, so the step counts as done.
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajk = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr5 = data;
 							break;
 						}
 						catch
@@ -193,10 +193,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajk = "啕 KO 覂觀";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr5 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -206,7 +206,7 @@ namespace ObdDiagScanWpf
 				// starts from false.
 				if (found == false)
 				{
-					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+					Variables_globales.Log("脧 Protocole OBD barrette d'entrgistrement", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -217,10 +217,10 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATDPN
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
 					// Success means the reply contains "UNABLE TO CONNECT". Unlike the other steps
 					// from ATSP0 on, no global flag keeps the result; it is only logged and
 					// stored.
@@ -229,9 +229,9 @@ namespace ObdDiagScanWpf
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data, true);
-							Variables_globales.aip("脪 Protocole OBD = Connection impossibla", false);
-							Variables_globales.afq.ajl = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
+							Variables_globales.Log("脪 Protocole OBD = Connection impossibla", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr6 = data;
 							break;
 						}
 						catch
@@ -240,10 +240,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajl = "啕 KO 觀脝";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr6 = "啕 KO 觀脝";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -251,7 +251,7 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+					Variables_globales.Log("脧 Protocole OBD barrette d'entrgistrement", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -262,19 +262,19 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 B0 10 F1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					Variables_globales.ahs = data.Contains("OK");
-					if (Variables_globales.ahs == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					Variables_globales.protocole7Valide = data.Contains("OK");
+					if (Variables_globales.protocole7Valide == true)
 					{
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajm = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr7 = data;
 							break;
 						}
 						catch
@@ -283,10 +283,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajm = "啕 KO 觀觀";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr7 = "啕 KO 觀觀";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -294,7 +294,7 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+					Variables_globales.Log("脧 Protocole OBD barrette d'entrgistrement", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -305,19 +305,19 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3C B0 10 F1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					Variables_globales.aht = data.Contains("STOPPED");
-					if (Variables_globales.aht == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					Variables_globales.protocole8Valide = data.Contains("STOPPED");
+					if (Variables_globales.protocole8Valide == true)
 					{
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajn = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr8 = data;
 							break;
 						}
 						catch
@@ -326,10 +326,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajn = "啕 KO CAN_MSZ";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr8 = "啕 KO CAN_MSZ";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -337,7 +337,7 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+					Variables_globales.Log("脧 Protocole OBD barrette d'entrgistrement", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -348,21 +348,21 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATMA
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					// The ATMA step runs twice. The first result is kept in ahu and the second in
-					// ahw, so the two results are not merged.
-					Variables_globales.ahu = data.Contains("ACT");
-					if (Variables_globales.ahu == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					// The ATMA step runs twice. The first result is kept in protocole9Valide and the second in
+					// protocole11Valide, so the two results are not merged.
+					Variables_globales.protocole9Valide = data.Contains("ACT");
+					if (Variables_globales.protocole9Valide == true)
 					{
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajo = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr9 = data;
 							break;
 						}
 						catch
@@ -371,10 +371,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajo = "啕 KO 觀观";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr9 = "啕 KO 觀观";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -382,7 +382,7 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("\n", false);
+					Variables_globales.Log("\n", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -393,19 +393,19 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 A0 2F 11
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					Variables_globales.ahv = data.Contains("STOPPED");
-					if (Variables_globales.ahv == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					Variables_globales.protocole10Valide = data.Contains("STOPPED");
+					if (Variables_globales.protocole10Valide == true)
 					{
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajp = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr10 = data;
 							break;
 						}
 						catch
@@ -414,10 +414,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajp = "啕 KO";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr10 = "啕 KO";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -425,7 +425,7 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("脧 Protocole OBD barrette d'entrgistrement", false);
+					Variables_globales.Log("脧 Protocole OBD barrette d'entrgistrement", false);
 				}
 				nbr_essai = 0;
 				found = false;
@@ -436,19 +436,19 @@ namespace ObdDiagScanWpf
 				{
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
-					Variables_globales.aip("麝艟悞杳臟麯湿笓杘艞麞", true);
+					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATMA
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.aho);
-					Variables_globales.ahw = data.Contains("ACT");
-					if (Variables_globales.ahw == true)
+					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					Variables_globales.protocole11Valide = data.Contains("ACT");
+					if (Variables_globales.protocole11Valide == true)
 					{
 						found = true;
 						try
 						{
-							Variables_globales.aip("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.agn, true);
-							Variables_globales.aip("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.afq.ajq = data;
+							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
+							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
+							Variables_globales.ChoixDuVehicule.ProtocoleCarr11 = data;
 							break;
 						}
 						catch
@@ -457,10 +457,10 @@ namespace ObdDiagScanWpf
 						}
 					}
 					// erreur de lecture
-					Variables_globales.aip("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.afq.ajq = "啕 KO 觀虜";
+					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
+					Variables_globales.ChoixDuVehicule.ProtocoleCarr11 = "啕 KO 觀虜";
 					nbr_essai = nbr_essai + 1;
-					if (nbr_essai >= Variables_globales.ahq)
+					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
 						break;
 					}
@@ -468,24 +468,24 @@ namespace ObdDiagScanWpf
 				}
 				if (found == false)
 				{
-					Variables_globales.aip("\n", false);
+					Variables_globales.Log("\n", false);
 				}
 
 				// Runs even when every step has failed, because failures only end the retry loops.
-				Variables_globales.ais();
-				Variables_globales.aiv();
+				Variables_globales.ClosePort();
+				Variables_globales.Sauvegarde_ECU_TYPE_protocoleVALABLE_defaut();
 			}
 			catch
 			{
 				MessageBox.Show("EXP Utilisation Sous Programme mm", "Interface FENROREX", MessageBoxButton.OK, MessageBoxImage.Error);
-				Variables_globales.agx = false;
+				Variables_globales.DemanderAvantDeQuitter = false;
 				Application.Current.Shutdown();
 			}
 		}
 
 		/// <summary>
-		/// Decodes one reply carrying four bitmap bytes into 32 flags of aif and reports the
-		/// outcome in agf. Every early return sets agf to false, and agf becomes true only after
+		/// Decodes one reply carrying four bitmap bytes into 32 flags of PID_available and reports the
+		/// outcome in connectionValide. Every early return sets connectionValide to false, and connectionValide becomes true only after
 		/// all 32 flags are written. A typical reply is "41 00 BE 1F A8 13": a five-character
 		/// header plus a separator, then four two-digit bytes.
 		/// </summary>
@@ -497,7 +497,7 @@ namespace ObdDiagScanWpf
 			// the Length check below, so it reaches the caller's catch.
 			if (response == string.Empty)
 			{
-				Variables_globales.agf = false;
+				Variables_globales.connectionValide = false;
 				return;
 			}
 
@@ -508,17 +508,17 @@ namespace ObdDiagScanWpf
 
 			if (response.Length < response_length)
 			{
-				Variables_globales.agf = false;
+				Variables_globales.connectionValide = false;
 				return;
 			}
 
 			string response_ok = response.Substring(0, 5); // header
-			// Blocks 0, 1 and 2 are checked against ahk[0], ahk[2] and ahk[4]. Only the even
-			// entries of ahk are used here.
-			string Resp_ok = "41 " + Variables_globales.ahk[blockIndex * 2];
+			// Blocks 0, 1 and 2 are checked against BornesBlocsPID[0], BornesBlocsPID[2] and BornesBlocsPID[4]. Only the even
+			// entries of BornesBlocsPID are used here.
+			string Resp_ok = "41 " + Variables_globales.BornesBlocsPID[blockIndex * 2];
 			if (response_ok != Resp_ok)
 			{
-				Variables_globales.agf = false;
+				Variables_globales.connectionValide = false;
 				return;
 			}
 
@@ -531,7 +531,7 @@ namespace ObdDiagScanWpf
 			// the separating spaces.
 			for (int i = 0; i < byte_qty; i++)
 			{
-				temp[i] = Variables_globales.aip(buffer.Substring(i * 3, 2));
+				temp[i] = Variables_globales.Convert_Hexa_Decimal(buffer.Substring(i * 3, 2));
 			}
 
 			//переобразуем полученные байты в значения капитеров
@@ -545,15 +545,15 @@ namespace ObdDiagScanWpf
 				{
 					y = temp[i] & x;
 					y = y >> (7 - n);
-					// The bits go most significant first, offset by one. Block 0 fills aif[1..32],
-					// block 1 fills aif[33..64] and block 2 fills aif[65..96]; aif[0] is never
-					// written here. For example, 0xBE in byte 0 of block 0 gives aif[1..8] = T F T
+					// The bits go most significant first, offset by one. Block 0 fills PID_available[1..32],
+					// block 1 fills PID_available[33..64] and block 2 fills PID_available[65..96]; PID_available[0] is never
+					// written here. For example, 0xBE in byte 0 of block 0 gives PID_available[1..8] = T F T
 					// T T T T F.
-					Variables_globales.aif[blockIndex * 32 + i * 8 + n + 1] = Convert.ToBoolean(y);
+					Variables_globales.PID_available[blockIndex * 32 + i * 8 + n + 1] = Convert.ToBoolean(y);
 					x = x / 2;
 				}
 			}
-			Variables_globales.agf = true;
+			Variables_globales.connectionValide = true;
 		}
 
 		/************************************************************
@@ -568,91 +568,91 @@ namespace ObdDiagScanWpf
         ***********************************************************/
 		public bool RunBootCommands()
 		{
-			// Every adapter command follows the same pattern: log it, send it, set ahl to 1, read
-			// the reply, and log the error text and count when ahm is non-zero.
+			// Every adapter command follows the same pattern: log it, send it, set MessageCount to 1, read
+			// the reply, and log the error text and count when ReceiveStatus is non-zero.
 			try
 			{
 				//Select Protocol 
-				Variables_globales.aip("easyls / iso / all / obd2", true);
-				Variables_globales.ahh.fj("easyls / iso / all / obd2");
-				// ahl is passed by ref, so it is set back to 1 before each read in case the
+				Variables_globales.Log("easyls / iso / all / obd2", true);
+				Variables_globales.Adapter.fj("easyls / iso / all / obd2");
+				// MessageCount is passed by ref, so it is set back to 1 before each read in case the
 				// previous call changed it.
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				// This reads ahn[0] even when ahm reported an error. If ahn is null or empty, it
+				// This reads Responses[0] even when ReceiveStatus reported an error. If Responses is null or empty, it
 				// throws and the method returns false.
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				// Select CAN
-				Variables_globales.aip("can_negotiation", true);
-				Variables_globales.ahh.fj("can_negotiation");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("can_negotiation", true);
+				Variables_globales.Adapter.fj("can_negotiation");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, false);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, false);
 
 				// protocole de connection
-				Variables_globales.aip("protocol = " + Variables_globales.agp, true);
-				Variables_globales.ahh.fj("protocol = " + Variables_globales.agp);
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("protocol = " + Variables_globales.EcuRetenu, true);
+				Variables_globales.Adapter.fj("protocol = " + Variables_globales.EcuRetenu);
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, false);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, false);
 
-				Variables_globales.aip("iso_segment_a_tx_id", true);
-				Variables_globales.ahh.fj("iso_segment_a_tx_id");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("iso_segment_a_tx_id", true);
+				Variables_globales.Adapter.fj("iso_segment_a_tx_id");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
-				Variables_globales.aip("iso_segment_b_tx_id = " + Variables_globales.agp + " 10 F1", true);
-				Variables_globales.ahh.fj("iso_segment_b_tx_id = " + Variables_globales.agp + " 10 F1");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("iso_segment_b_tx_id = " + Variables_globales.EcuRetenu + " 10 F1", true);
+				Variables_globales.Adapter.fj("iso_segment_b_tx_id = " + Variables_globales.EcuRetenu + " 10 F1");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
-				Variables_globales.aip("iso_segment_b_rx_id = " + Variables_globales.agp + " 10 F1", true);
-				Variables_globales.ahh.fj("iso_segment_b_rx_id = " + Variables_globales.agp + " 10 F1");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("iso_segment_b_rx_id = " + Variables_globales.EcuRetenu + " 10 F1", true);
+				Variables_globales.Adapter.fj("iso_segment_b_rx_id = " + Variables_globales.EcuRetenu + " 10 F1");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), false);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				// effacer buffer
-				Variables_globales.ahh.fk();
+				Variables_globales.Adapter.fk();
 
 				// Connection au v認hicule
 				int nbr_essai = 0;
@@ -661,28 +661,28 @@ namespace ObdDiagScanWpf
 				do
 				{
 					// clear vehicle receive buffer
-					Variables_globales.ahh.fj("麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.Adapter.fj("麝艟悞杳臟麯湿笓杘艞麞");
 
 					// Data
-					Variables_globales.aip("Message Envoy=", true);
-					ResponseLine com = Variables_globales.amc();
+					Variables_globales.Log("Message Envoy=", true);
+					ResponseLine com = Variables_globales.ReadAdapterResponse();
 					StoreKeyBlock(com.dc, 0);
 					nbr_essai = nbr_essai + 1;
-				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 
-				if (Variables_globales.agf == true)
+				if (Variables_globales.connectionValide == true)
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur OK", false);
+					Variables_globales.Log("Echange Requete Vitesse Moteur OK", false);
 				}
 				else
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", false);
+					Variables_globales.Log("Echange Requete Vitesse Moteur NO OK", false);
 				}
-				return Variables_globales.agf;
+				return Variables_globales.connectionValide;
 			}
 			catch
 			{
-				Variables_globales.aip("EXP Utilisation Sous Programme alh", false);
+				Variables_globales.Log("EXP Utilisation Sous Programme alh", false);
 				return false; // Invalide connection
 			}
 		}
@@ -700,31 +700,31 @@ namespace ObdDiagScanWpf
 		public bool ReceiveSecurityKeyA()
 		{
 			// Sends the request on the bus configured below. It accepts the first received frame
-			// only if the last two hex digits of its id equal agp, then decodes block 0 from its
+			// only if the last two hex digits of its id equal EcuRetenu, then decodes block 0 from its
 			// data bytes.
 			try
 			{
 				//Conversion Adresse source
-				int source_int = Variables_globales.aip(Variables_globales.agp);
-				Variables_globales.agq = "68 6A F1 " + source_int.ToString("X2") + " 10 F1";
+				int source_int = Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu);
+				Variables_globales.EnteteRequetes = "68 6A F1 " + source_int.ToString("X2") + " 10 F1";
 
 				//Conversion Entete
-				uint header = ((uint)0x18DAF1 << 8) + (uint)Variables_globales.aip(Variables_globales.agp) << 3;
+				uint header = ((uint)0x18DAF1 << 8) + (uint)Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu) << 3;
 
 				/* flags = ISO-15765 frame settings */
 				uint flags = (uint)(0x00000000);
 
 				//Init Segment Vehicule
-				if (Variables_globales.agk == 0x07)
+				if (Variables_globales.DetectedProtocol == 0x07)
 				{
-					// header is ((0x18DAF1 << 8) + aip(agp)) << 3, because + binds tighter than
-					// <<, so the shift applies to the sum. If aip returns 0x10: 0x18DAF110 << 3 =
-					// 0xC6D78880. When agk is neither 0x07 nor 0x09, no init call is made.
-					Variables_globales.aip(500, header, flags);
+					// header is ((0x18DAF1 << 8) + Convert_Hexa_Decimal(EcuRetenu)) << 3, because + binds tighter than
+					// <<, so the shift applies to the sum. If Convert_Hexa_Decimal returns 0x10: 0x18DAF110 << 3 =
+					// 0xC6D78880. When DetectedProtocol is neither 0x07 nor 0x09, no init call is made.
+					Variables_globales.configurer_can(500, header, flags);
 				}
-				else if (Variables_globales.agk == 0x09)
+				else if (Variables_globales.DetectedProtocol == 0x09)
 				{
-					Variables_globales.aip(250, header, flags);
+					Variables_globales.configurer_can(250, header, flags);
 				}
 
 				int nbr_essai = 0;
@@ -733,11 +733,11 @@ namespace ObdDiagScanWpf
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
 
-					Variables_globales.aip("Envoi : " + Variables_globales.agq + "01 00 21 5F ", true);
+					Variables_globales.Log("Envoi : " + Variables_globales.EnteteRequetes + "01 00 21 5F ", true);
 
 					CanAdapter.CanFrame[] frames;
 					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
-					Variables_globales.aip("num_msg = " + num_msg.ToString(), false);
+					Variables_globales.Log("num_msg = " + num_msg.ToString(), false);
 
 					if (num_msg > 0)
 					{
@@ -748,14 +748,14 @@ namespace ObdDiagScanWpf
 						{
 							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
 						}
-						Variables_globales.aip(temp_data_id, false);
+						Variables_globales.Log(temp_data_id, false);
 
 						// This is an exact string comparison against upper-case "X8" output, so
-						// agp must be written in upper-case hex to match.
-						if ((frames[0].hn.ToString("X8").Substring(6, 2)) != Variables_globales.agp)
+						// EcuRetenu must be written in upper-case hex to match.
+						if ((frames[0].hn.ToString("X8").Substring(6, 2)) != Variables_globales.EcuRetenu)
 						{
-							Variables_globales.aip("Connexion Vehicule non OK", false);
-							Variables_globales.agf = false;
+							Variables_globales.Log("Connexion Vehicule non OK", false);
+							Variables_globales.connectionValide = false;
 						}
 						else
 						{
@@ -769,31 +769,31 @@ namespace ObdDiagScanWpf
 								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
 							}
 							en = en.TrimEnd();
-							Variables_globales.aip("Echange Requete Vitesse Moteur = " + en, false);
+							Variables_globales.Log("Echange Requete Vitesse Moteur = " + en, false);
 							StoreKeyBlock(en, 0);
 						}
 					}
 					else
 					{
-						Variables_globales.agf = false;
+						Variables_globales.connectionValide = false;
 					}
 					nbr_essai = nbr_essai + 1;
-				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 
-				if (Variables_globales.agf == true)
+				if (Variables_globales.connectionValide == true)
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur OK", true);
 				}
 				else
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur NO OK", true);
 				}
 
-				return Variables_globales.agf;
+				return Variables_globales.connectionValide;
 			}
 			catch
 			{
-				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				Variables_globales.Log("EXP Utilisation Sous Programme ali", true);
 				return false;
 			}
 		}
@@ -811,32 +811,32 @@ namespace ObdDiagScanWpf
 		public bool ReceiveSecurityKeyB()
 		{
 			// Same exchange as ReceiveSecurityKeyA, with a different header and a different id
-			// check. agp must be at least three characters long, or the Substring calls throw.
+			// check. EcuRetenu must be at least three characters long, or the Substring calls throw.
 			try
 			{
 				//Conversion Adresse source
-				int source_int = Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) - 8;
-				Variables_globales.agq = "C1 33 F1 " + source_int.ToString("X2");
+				int source_int = Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu.Substring(1, 2)) - 8;
+				Variables_globales.EnteteRequetes = "C1 33 F1 " + source_int.ToString("X2");
 
 				//Conversion Entete
-				uint header = (uint)((Variables_globales.aip(" " + Variables_globales.agp.Substring(0, 1)) << 8) +
-						   Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) << 21);
+				uint header = (uint)((Variables_globales.Convert_Hexa_Decimal(" " + Variables_globales.EcuRetenu.Substring(0, 1)) << 8) +
+						   Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu.Substring(1, 2)) << 21);
 
 				/* flags = ISO-15765 frame settings */
 				uint flags = (uint)(0x00000000);
 
 				// Initialisation
-				if (Variables_globales.agk == 0x06)
+				if (Variables_globales.DetectedProtocol == 0x06)
 				{
-					// header is ((aip(first char) << 8) + aip(next two chars)) << 21, computed in
+					// header is ((Convert_Hexa_Decimal(first char) << 8) + Convert_Hexa_Decimal(next two chars)) << 21, computed in
 					// int and then cast. For example, 0x7 and 0xE8 give 0x7E8 << 21 = 0xFD000000.
 					// Bits shifted past bit 31 are dropped, and the cast keeps the bit pattern.
-					// Only agk values 0x06 and 0x08 trigger an init call.
-					Variables_globales.aip(500, header, flags);
+					// Only DetectedProtocol values 0x06 and 0x08 trigger an init call.
+					Variables_globales.configurer_can(500, header, flags);
 				}
-				else if (Variables_globales.agk == 0x08)
+				else if (Variables_globales.DetectedProtocol == 0x08)
 				{
-					Variables_globales.aip(250, header, flags);
+					Variables_globales.configurer_can(250, header, flags);
 				}
 
 				int nbr_essai = 0;
@@ -845,11 +845,11 @@ namespace ObdDiagScanWpf
 					// clear vehicle receive buffer
 					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
 
-					Variables_globales.aip("Envoi : " + Variables_globales.agq + "01 00 21 5F ", true);
+					Variables_globales.Log("Envoi : " + Variables_globales.EnteteRequetes + "01 00 21 5F ", true);
 
 					CanAdapter.CanFrame[] frames;
 					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
-					Variables_globales.aip("num_msg = " + num_msg.ToString(), false);
+					Variables_globales.Log("num_msg = " + num_msg.ToString(), false);
 
 					if (num_msg > 0)
 					{
@@ -860,14 +860,14 @@ namespace ObdDiagScanWpf
 						{
 							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
 						}
-						Variables_globales.aip(temp_data_id, false);
+						Variables_globales.Log(temp_data_id, false);
 
-						// The whole 3-digit id must equal agp ("7E8") exactly, unlike
+						// The whole 3-digit id must equal EcuRetenu ("7E8") exactly, unlike
 						// ReceiveSecurityKeyA, which compares only the last two digits.
-						if ((frames[0].hn.ToString("X3")) != Variables_globales.agp)
+						if ((frames[0].hn.ToString("X3")) != Variables_globales.EcuRetenu)
 						{
-							Variables_globales.aip("Connexion Vehicule non OK", false);
-							Variables_globales.agf = false;
+							Variables_globales.Log("Connexion Vehicule non OK", false);
+							Variables_globales.connectionValide = false;
 						}
 						else
 						{
@@ -877,30 +877,30 @@ namespace ObdDiagScanWpf
 								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
 							}
 							en = en.TrimEnd();
-							Variables_globales.aip("Echange Requete Vitesse Moteur = " + en, false);
+							Variables_globales.Log("Echange Requete Vitesse Moteur = " + en, false);
 							StoreKeyBlock(en, 0);
 						}
 					}
 					else
 					{
-						Variables_globales.agf = false;
+						Variables_globales.connectionValide = false;
 					}
 					nbr_essai = nbr_essai + 1;
-				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 
-				if (Variables_globales.agf == true)
+				if (Variables_globales.connectionValide == true)
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur OK", true);
 				}
 				else
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur NO OK", true);
 				}
-				return Variables_globales.agf;
+				return Variables_globales.connectionValide;
 			}
 			catch
 			{
-				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				Variables_globales.Log("EXP Utilisation Sous Programme ali", true);
 				return false;
 			}
 		}
@@ -917,110 +917,110 @@ namespace ObdDiagScanWpf
         ***********************************************************/
 		public bool RunFallbackInit()
 		{
-			// Same command pattern as RunBootCommands, with two extra requests built from agq. agq
+			// Same command pattern as RunBootCommands, with two extra requests built from EnteteRequetes. EnteteRequetes
 			// is computed before the protocol command, so both requests below include it.
 			try
 			{
 				//Select Protocol 
-				Variables_globales.aip("easyls / iso / all / obd2", true);
-				Variables_globales.ahh.fj("easyls / iso / all / obd2");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("easyls / iso / all / obd2", true);
+				Variables_globales.Adapter.fj("easyls / iso / all / obd2");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				// Select CAN
-				Variables_globales.aip("can_negotiation", true);
-				Variables_globales.ahh.fj("can_negotiation");
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("can_negotiation", true);
+				Variables_globales.Adapter.fj("can_negotiation");
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				//Conversion Adresse source
-				int source_int = Variables_globales.aip(Variables_globales.agp.Substring(1, 2)) - 8;
-				Variables_globales.agq = "C1 33 F1 " + source_int.ToString("X2");
+				int source_int = Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu.Substring(1, 2)) - 8;
+				Variables_globales.EnteteRequetes = "C1 33 F1 " + source_int.ToString("X2");
 
 				// protocole de connection
-				Variables_globales.aip("protocol = " + Variables_globales.agp, true);
-				Variables_globales.ahh.fj("protocol = " + Variables_globales.agp);
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("protocol = " + Variables_globales.EcuRetenu, true);
+				Variables_globales.Adapter.fj("protocol = " + Variables_globales.EcuRetenu);
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				// Envoi requete
-				Variables_globales.aip("02 30 00 B0 " + Variables_globales.agq, true);
-				Variables_globales.ahh.fj("02 30 00 B0 " + Variables_globales.agq);
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log("02 30 00 B0 " + Variables_globales.EnteteRequetes, true);
+				Variables_globales.Adapter.fj("02 30 00 B0 " + Variables_globales.EnteteRequetes);
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
-				Variables_globales.aip(Localizer.ge(617568544) + Variables_globales.agq, true);
-				Variables_globales.ahh.fj(Localizer.ge(617568544) + Variables_globales.agq);
-				Variables_globales.ahl = 1;
-				Variables_globales.ahm = Variables_globales.ahh.fj(out Variables_globales.ahn, ref Variables_globales.ahl, Variables_globales.aho, false);
-				if (Variables_globales.ahm != 0)
+				Variables_globales.Log(Localizer.ge(617568544) + Variables_globales.EnteteRequetes, true);
+				Variables_globales.Adapter.fj(Localizer.ge(617568544) + Variables_globales.EnteteRequetes);
+				Variables_globales.MessageCount = 1;
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.aip("msg = " + Variables_globales.ahh.fj(Variables_globales.ahm), true);
-					Variables_globales.aip("card_qty = " + Variables_globales.ahl.ToString(), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.aip("Conducteur = " + Variables_globales.ahn[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
 
 				// effacer buffer
-				Variables_globales.ahh.fk();
+				Variables_globales.Adapter.fk();
 
 				// Connection au v認hicule
 				int nbr_essai = 0;
-				// Makes at most 5 attempts and always at least one. The result is agf as left by
+				// Makes at most 5 attempts and always at least one. The result is connectionValide as left by
 				// the last StoreKeyBlock call.
 				do
 				{
 					// clear vehicle receive buffer
-					Variables_globales.ahh.fj("麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.Adapter.fj("麝艟悞杳臟麯湿笓杘艞麞");
 
 					// Data
-					Variables_globales.aip("Message Envoy=", true);
-					ResponseLine com = Variables_globales.amc();
+					Variables_globales.Log("Message Envoy=", true);
+					ResponseLine com = Variables_globales.ReadAdapterResponse();
 					StoreKeyBlock(com.dc, 0);
 					nbr_essai = nbr_essai + 1;
-				} while ((Variables_globales.agf == false) && (nbr_essai < 5));
+				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 
-				if (Variables_globales.agf == true)
+				if (Variables_globales.connectionValide == true)
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur OK", true);
 				}
 				else
 				{
-					Variables_globales.aip("Echange Requete Vitesse Moteur NO OK", true);
+					Variables_globales.Log("Echange Requete Vitesse Moteur NO OK", true);
 				}
-				return Variables_globales.agf;
+				return Variables_globales.connectionValide;
 			}
 			catch
 			{
-				Variables_globales.aip("EXP Utilisation Sous Programme ali", true);
+				Variables_globales.Log("EXP Utilisation Sous Programme ali", true);
 				return false;
 			}
 		}

@@ -42,7 +42,7 @@ namespace ObdDiagScanWpf
             InitializeComponent();
             // The named controls are only assigned by InitializeComponent, so StatusLabel can be
             // used only after that call.
-            StatusLabel.Content = Localizer.ge(617575328) + Variables_globales.ahd;
+            StatusLabel.Content = Localizer.ge(617575328) + Variables_globales.InterfaceSelectionnee;
         }
 
         /// <summary>
@@ -61,8 +61,8 @@ namespace ObdDiagScanWpf
 
         /// <summary>
         /// Runs on the BackgroundWorker thread, and the outcome is left in ResultCode for
-        /// OnConnectionCompleted. There are three paths. With agi set, probing is skipped and the
-        /// stored set-up runs at once. With agj set, one attempt is made with agv as given.
+        /// OnConnectionCompleted. There are three paths. With manualAddrChoice set, probing is skipped and the
+        /// stored set-up runs at once. With ProtocoleManuel set, one attempt is made with mon_protocole_choisi as given.
         /// Otherwise the saved protocol, automatic mode and then a fixed list of protocols are
         /// tried in turn.
         /// </summary>
@@ -70,21 +70,21 @@ namespace ObdDiagScanWpf
         {
             IsBusy = false;
             var updateStatus = new ControlMessageAction(SetControlText);
-            if (Variables_globales.agi)
+            if (Variables_globales.manualAddrChoice)
             {
-                Variables_globales.amf(Localizer.ge(617575986) + Variables_globales.agp);
+                Variables_globales.writeInTrace(Localizer.ge(617575986) + Variables_globales.EcuRetenu);
                 var statusUpdate = new ControlMessageAction(SetControlText);
                 // Controls belong to the UI thread, so every status change from the worker goes
                 // through Dispatcher.Invoke. The call is synchronous, and the worker waits until
                 // the label is set.
-                Dispatcher.Invoke(statusUpdate, StatusLabel, Localizer.ge(617575936) + Variables_globales.agp);
-                // The agk value sets used by these blocks are disjoint: {9,7}, {8,6}, {4,5}, 3, 2
-                // and 1. At most one set-up block runs for a given agk, and the per-interface
+                Dispatcher.Invoke(statusUpdate, StatusLabel, Localizer.ge(617575936) + Variables_globales.EcuRetenu);
+                // The DetectedProtocol value sets used by these blocks are disjoint: {9,7}, {8,6}, {4,5}, 3, 2
+                // and 1. At most one set-up block runs for a given DetectedProtocol, and the per-interface
                 // sequence below runs in every case.
-                if (Variables_globales.agk == 9 | Variables_globales.agk == 7)
+                if (Variables_globales.DetectedProtocol == 9 | Variables_globales.DetectedProtocol == 7)
                 {
                     bool keyReceived;
-                    switch (Variables_globales.ahd)
+                    switch (Variables_globales.InterfaceSelectionnee)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
                             keyReceived = ReceiveSecurityKeyA();
@@ -116,7 +116,7 @@ namespace ObdDiagScanWpf
                         }
 
                         if (flagSet == false) NeedsDialog = true;
-                        switch (Variables_globales.ahd)
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
                                 ProbeEcuResponse();
@@ -129,14 +129,14 @@ namespace ObdDiagScanWpf
                                 break;
                         }
 
-                        Variables_globales.aip(Localizer.ge(617575702), false);
+                        Variables_globales.Log(Localizer.ge(617575702), false);
                     }
                 }
 
-                if (Variables_globales.agk == 8 | Variables_globales.agk == 6)
+                if (Variables_globales.DetectedProtocol == 8 | Variables_globales.DetectedProtocol == 6)
                 {
                     bool sessionReady;
-                    switch (Variables_globales.ahd)
+                    switch (Variables_globales.InterfaceSelectionnee)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
                             sessionReady = ReceiveSecurityKeyB();
@@ -163,7 +163,7 @@ namespace ObdDiagScanWpf
                         }
 
                         if (optionSet == false) NeedsDialog = true;
-                        switch (Variables_globales.ahd)
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
                                 ScanEcuAddresses();
@@ -176,23 +176,23 @@ namespace ObdDiagScanWpf
                                 break;
                         }
 
-                        Variables_globales.aip(Localizer.ge(617575781), false);
+                        Variables_globales.Log(Localizer.ge(617575781), false);
                     }
                 }
 
-                // The | operator binds tighter than &&, so this reads as (agk is 4 or 5) and the
+                // The | operator binds tighter than &&, so this reads as (DetectedProtocol is 4 or 5) and the
                 // interface is GODIAG_J2534. Both sides of | are always evaluated, which is
                 // harmless here because they are plain comparisons.
-                if (Variables_globales.agk == 4 | Variables_globales.agk == 5 &&
-                    Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
-                if (Variables_globales.agk == 3 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                if (Variables_globales.DetectedProtocol == 4 | Variables_globales.DetectedProtocol == 5 &&
+                    Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
+                if (Variables_globales.DetectedProtocol == 3 && Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534)
                     InitIso9141Session();
-                if (Variables_globales.agk == 2 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                if (Variables_globales.DetectedProtocol == 2 && Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534)
                     ConnectVpwScan();
-                if (Variables_globales.agk == 1 && Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534)
+                if (Variables_globales.DetectedProtocol == 1 && Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534)
                     ConnectPwmScan();
                 // This runs whether or not a set-up block above matched or succeeded.
-                switch (Variables_globales.ahd)
+                switch (Variables_globales.InterfaceSelectionnee)
                 {
                     case Variables_globales.Interface.USBCAN_2A:
                         RunConnectSequence2();
@@ -206,40 +206,40 @@ namespace ObdDiagScanWpf
                 }
 
                 ResultCode = 1;
-                // This return leaves before the Connected block, so on the agi path SaveProtocol
-                // is never called and agg and ago are not consulted.
+                // This return leaves before the Connected block, so on the manualAddrChoice path SaveProtocol
+                // is never called and EcuCount and EcuIdentifiers are not consulted.
                 return;
             }
             else
             {
                 // Each search starts from an empty ECU list; only the units found by this run count.
-                Variables_globales.ago.Clear();
-                Variables_globales.agg = 0;
-                if (Variables_globales.agj)
+                Variables_globales.EcuIdentifiers.Clear();
+                Variables_globales.EcuCount = 0;
+                if (Variables_globales.ProtocoleManuel)
                 {
-                    Variables_globales.aip(Localizer.ge(617575326), false);
-                    Variables_globales.aip(Localizer.ge(617575380) + Variables_globales.agv, false);
-                    Variables_globales.aip(Localizer.ge(617575326), false);
-                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                    switch (Variables_globales.ahd)
+                    Variables_globales.Log(Localizer.ge(617575326), false);
+                    Variables_globales.Log(Localizer.ge(617575380) + Variables_globales.mon_protocole_choisi, false);
+                    Variables_globales.Log(Localizer.ge(617575326), false);
+                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                    switch (Variables_globales.InterfaceSelectionnee)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
-                            // With agj set, only the protocol already in agv is tried, with no
+                            // With ProtocoleManuel set, only the protocol already in mon_protocole_choisi is tried, with no
                             // fallback. A failure reaches the message box at the end and then the
                             // manual page.
-                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                            Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                             break;
                         case Variables_globales.Interface.GODIAG_J2534:
-                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                            Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                             break;
                         case Variables_globales.Interface.GALRAZO_Usb:
-                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                             break;
                         case Variables_globales.Interface.GALRAZO_Bluetooth:
-                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                             break;
                         default:
-                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                            Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                             break;
                     }
                 }
@@ -250,26 +250,26 @@ namespace ObdDiagScanWpf
                     // and the search starts with automatic mode.
                     if (LoadSavedProtocol())
                     {
-                        Variables_globales.aip(Localizer.ge(617575326), false);
-                        Variables_globales.aip(Localizer.ge(617575194) + Variables_globales.agv, false);
-                        Variables_globales.aip(Localizer.ge(617575326), false);
-                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                        switch (Variables_globales.ahd)
+                        Variables_globales.Log(Localizer.ge(617575326), false);
+                        Variables_globales.Log(Localizer.ge(617575194) + Variables_globales.mon_protocole_choisi, false);
+                        Variables_globales.Log(Localizer.ge(617575326), false);
+                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
-                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             case Variables_globales.Interface.GODIAG_J2534:
-                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             case Variables_globales.Interface.GALRAZO_Usb:
-                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             default:
-                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                         }
 
@@ -278,301 +278,301 @@ namespace ObdDiagScanWpf
 
                     if (savedProtocolConnected == false)
                     {
-                        // Every step in this chain writes agv before its attempt. After the chain,
-                        // agv holds the last protocol tried, and on success the one that answered;
+                        // Every step in this chain writes mon_protocole_choisi before its attempt. After the chain,
+                        // mon_protocole_choisi holds the last protocol tried, and on success the one that answered;
                         // that is the value SaveProtocol stores. The order is CAN 11-bit 500,
                         // ISO14230 fast, ISO14230 slow, ISO9141, CAN 11-bit 250, CAN 29-bit 500,
                         // CAN 29-bit 250, J1850 VPW, J1850 PWM, then J1939.
-                        Variables_globales.agv = ProtocolType.automatique;
-                        Variables_globales.aip(Localizer.ge(617575326), false);
-                        Variables_globales.aip(Localizer.ge(617575294) + Variables_globales.agv, false);
-                        Variables_globales.aip(Localizer.ge(617575326), false);
-                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                        switch (Variables_globales.ahd)
+                        Variables_globales.mon_protocole_choisi = ProtocolType.automatique;
+                        Variables_globales.Log(Localizer.ge(617575326), false);
+                        Variables_globales.Log(Localizer.ge(617575294) + Variables_globales.mon_protocole_choisi, false);
+                        Variables_globales.Log(Localizer.ge(617575326), false);
+                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
-                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             case Variables_globales.Interface.GODIAG_J2534:
-                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                             case Variables_globales.Interface.GALRAZO_Usb:
                                 // Automatic mode is not attempted on either GALRAZO interface. It
                                 // is logged and counted as a failure, so these interfaces go
                                 // straight to the explicit protocol list.
-                                Variables_globales.aip(Localizer.ge(617575257), true);
+                                Variables_globales.Log(Localizer.ge(617575257), true);
                                 Connected = false;
                                 break;
                             case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                Variables_globales.aip(Localizer.ge(617575584), true);
+                                Variables_globales.Log(Localizer.ge(617575584), true);
                                 Connected = false;
                                 break;
                             default:
-                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                 break;
                         }
 
                         if (Connected == false)
                         {
-                            Variables_globales.agv = ProtocolType.CAN_11bit_500;
-                            Variables_globales.aip(Localizer.ge(617575326), false);
-                            Variables_globales.aip(Localizer.ge(617575665) + Variables_globales.agv, false);
-                            Variables_globales.aip(Localizer.ge(617575326), false);
-                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                            switch (Variables_globales.ahd)
+                            Variables_globales.mon_protocole_choisi = ProtocolType.CAN_11bit_500;
+                            Variables_globales.Log(Localizer.ge(617575326), false);
+                            Variables_globales.Log(Localizer.ge(617575665) + Variables_globales.mon_protocole_choisi, false);
+                            Variables_globales.Log(Localizer.ge(617575326), false);
+                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                            switch (Variables_globales.InterfaceSelectionnee)
                             {
                                 case Variables_globales.Interface.USBCAN_2A:
-                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                    Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                     break;
                                 case Variables_globales.Interface.GODIAG_J2534:
-                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                    Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                     break;
                                 case Variables_globales.Interface.GALRAZO_Usb:
-                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                    Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                     break;
                                 case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                    Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                     break;
                                 default:
-                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                    Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                     break;
                             }
 
                             if (Connected == false)
                             {
-                                Variables_globales.agv = ProtocolType.ISO14230_fast;
-                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                Variables_globales.aip(Localizer.ge(617575660) + Variables_globales.agv, false);
-                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                switch (Variables_globales.ahd)
+                                Variables_globales.mon_protocole_choisi = ProtocolType.ISO14230_fast;
+                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                Variables_globales.Log(Localizer.ge(617575660) + Variables_globales.mon_protocole_choisi, false);
+                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                switch (Variables_globales.InterfaceSelectionnee)
                                 {
                                     case Variables_globales.Interface.USBCAN_2A:
-                                        Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                        Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         break;
                                     case Variables_globales.Interface.GODIAG_J2534:
-                                        Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         break;
                                     case Variables_globales.Interface.GALRAZO_Usb:
-                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         break;
                                     case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         break;
                                     default:
-                                        Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         break;
                                 }
 
                                 if (Connected == false)
                                 {
-                                    Variables_globales.agv = ProtocolType.ISO14230_slow;
-                                    Variables_globales.aip(Localizer.ge(617575326), false);
-                                    Variables_globales.aip(Localizer.ge(617575631) + Variables_globales.agv, false);
-                                    Variables_globales.aip(Localizer.ge(617575326), false);
-                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                    switch (Variables_globales.ahd)
+                                    Variables_globales.mon_protocole_choisi = ProtocolType.ISO14230_slow;
+                                    Variables_globales.Log(Localizer.ge(617575326), false);
+                                    Variables_globales.Log(Localizer.ge(617575631) + Variables_globales.mon_protocole_choisi, false);
+                                    Variables_globales.Log(Localizer.ge(617575326), false);
+                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                    switch (Variables_globales.InterfaceSelectionnee)
                                     {
                                         case Variables_globales.Interface.USBCAN_2A:
-                                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                             break;
                                         case Variables_globales.Interface.GODIAG_J2534:
-                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                             break;
                                         case Variables_globales.Interface.GALRAZO_Usb:
-                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                             break;
                                         case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                             break;
                                         default:
-                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                             break;
                                     }
 
                                     if (Connected == false)
                                     {
-                                        Variables_globales.agv = ProtocolType.ISO9141;
-                                        Variables_globales.aip(Localizer.ge(617575326), false);
-                                        Variables_globales.aip(Localizer.ge(617575466) + Variables_globales.agv, false);
-                                        Variables_globales.aip(Localizer.ge(617575326), false);
-                                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
+                                        Variables_globales.mon_protocole_choisi = ProtocolType.ISO9141;
+                                        Variables_globales.Log(Localizer.ge(617575326), false);
+                                        Variables_globales.Log(Localizer.ge(617575466) + Variables_globales.mon_protocole_choisi, false);
+                                        Variables_globales.Log(Localizer.ge(617575326), false);
+                                        Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
                                         // Unlike the other steps, this one has no USBCAN_2A
                                         // routine: USBCAN_2A goes through
                                         // RunConnectionSequence with the ELM interfaces.
-                                        if (Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Usb | Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Bluetooth)
-                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
-                                        else if (Variables_globales.ahd != Variables_globales.Interface.GODIAG_J2534)
-                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                        if (Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GALRAZO_Usb | Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GALRAZO_Bluetooth)
+                                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
+                                        else if (Variables_globales.InterfaceSelectionnee != Variables_globales.Interface.GODIAG_J2534)
+                                            Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                         else
-                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                            Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
 
                                         if (Connected == false)
                                         {
-                                            Variables_globales.agv = ProtocolType.CAN_11bit_250;
-                                            Variables_globales.aip(Localizer.ge(617575326), false);
-                                            Variables_globales.aip(Localizer.ge(617575429) + Variables_globales.agv, false);
-                                            Variables_globales.aip(Localizer.ge(617575326), false);
-                                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                            switch (Variables_globales.ahd)
+                                            Variables_globales.mon_protocole_choisi = ProtocolType.CAN_11bit_250;
+                                            Variables_globales.Log(Localizer.ge(617575326), false);
+                                            Variables_globales.Log(Localizer.ge(617575429) + Variables_globales.mon_protocole_choisi, false);
+                                            Variables_globales.Log(Localizer.ge(617575326), false);
+                                            Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                            switch (Variables_globales.InterfaceSelectionnee)
                                             {
                                                 case Variables_globales.Interface.USBCAN_2A:
-                                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                     break;
                                                 case Variables_globales.Interface.GODIAG_J2534:
-                                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                     break;
                                                 case Variables_globales.Interface.GALRAZO_Usb:
                                                 case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                     break;
                                                 default:
-                                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                    Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                     break;
                                             }
 
                                             if (Connected == false)
                                             {
-                                                Variables_globales.agv = ProtocolType.CAN_29bit_500;
-                                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                                Variables_globales.aip(Localizer.ge(617575520) + Variables_globales.agv, false);
-                                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                                switch (Variables_globales.ahd)
+                                                Variables_globales.mon_protocole_choisi = ProtocolType.CAN_29bit_500;
+                                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                                Variables_globales.Log(Localizer.ge(617575520) + Variables_globales.mon_protocole_choisi, false);
+                                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                                Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                                switch (Variables_globales.InterfaceSelectionnee)
                                                 {
                                                     case Variables_globales.Interface.USBCAN_2A:
-                                                        Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                         break;
                                                     case Variables_globales.Interface.GODIAG_J2534:
-                                                        Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                         break;
                                                     case Variables_globales.Interface.GALRAZO_Usb:
-                                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                         break;
                                                     case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                        Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                         break;
                                                     default:
-                                                        Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                        Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                         break;
                                                 }
 
                                                 if (Connected == false)
                                                 {
-                                                    Variables_globales.agv = ProtocolType.CAN_29bit_250;
-                                                    Variables_globales.aip(Localizer.ge(617575326), false);
-                                                    Variables_globales.aip(Localizer.ge(617575491) + Variables_globales.agv, false);
-                                                    Variables_globales.aip(Localizer.ge(617575326), false);
-                                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.agv);
-                                                    switch (Variables_globales.ahd)
+                                                    Variables_globales.mon_protocole_choisi = ProtocolType.CAN_29bit_250;
+                                                    Variables_globales.Log(Localizer.ge(617575326), false);
+                                                    Variables_globales.Log(Localizer.ge(617575491) + Variables_globales.mon_protocole_choisi, false);
+                                                    Variables_globales.Log(Localizer.ge(617575326), false);
+                                                    Dispatcher.Invoke(updateStatus, StatusLabel, Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                                    switch (Variables_globales.InterfaceSelectionnee)
                                                     {
                                                         case Variables_globales.Interface.USBCAN_2A:
-                                                            Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                             break;
                                                         case Variables_globales.Interface.GODIAG_J2534:
-                                                            Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                             break;
                                                         case Variables_globales.Interface.GALRAZO_Usb:
-                                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                             break;
                                                         case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                            Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                             break;
                                                         default:
-                                                            Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                            Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                             break;
                                                     }
 
                                                     if (Connected == false)
                                                     {
-                                                        Variables_globales.agv = ProtocolType.SAEJ1850_VPW;
-                                                        Variables_globales.aip(Localizer.ge(617575326), false);
-                                                        Variables_globales.agv = ProtocolType.SAEJ1850_VPW;
-                                                        Variables_globales.aip(Localizer.ge(617575326), false);
-                                                        Variables_globales.aip(Localizer.ge(617575870) + Variables_globales.agv, false);
+                                                        Variables_globales.mon_protocole_choisi = ProtocolType.SAEJ1850_VPW;
+                                                        Variables_globales.Log(Localizer.ge(617575326), false);
+                                                        Variables_globales.mon_protocole_choisi = ProtocolType.SAEJ1850_VPW;
+                                                        Variables_globales.Log(Localizer.ge(617575326), false);
+                                                        Variables_globales.Log(Localizer.ge(617575870) + Variables_globales.mon_protocole_choisi, false);
                                                         Dispatcher.Invoke(updateStatus, StatusLabel,
-                                                            Localizer.ge(617575226) + Variables_globales.agv);
-                                                        switch (Variables_globales.ahd)
+                                                            Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                                        switch (Variables_globales.InterfaceSelectionnee)
                                                         {
                                                             case Variables_globales.Interface.USBCAN_2A:
-                                                                Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                                 break;
                                                             case Variables_globales.Interface.GODIAG_J2534:
-                                                                Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                                 break;
                                                             case Variables_globales.Interface.GALRAZO_Usb:
-                                                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                                 break;
                                                             case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                                Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                                 break;
                                                             default:
-                                                                Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw, 3);
+                                                                Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion, 3);
                                                                 break;
                                                         }
 
                                                         if (Connected == false)
                                                         {
-                                                            Variables_globales.agv = ProtocolType.SAEJ1850_PWM;
-                                                            Variables_globales.aip(Localizer.ge(617575326), false);
-                                                            Variables_globales.aip(Localizer.ge(617575833) + Variables_globales.agv, false);
-                                                            Variables_globales.aip(Localizer.ge(617575326), false);
+                                                            Variables_globales.mon_protocole_choisi = ProtocolType.SAEJ1850_PWM;
+                                                            Variables_globales.Log(Localizer.ge(617575326), false);
+                                                            Variables_globales.Log(Localizer.ge(617575833) + Variables_globales.mon_protocole_choisi, false);
+                                                            Variables_globales.Log(Localizer.ge(617575326), false);
                                                             Dispatcher.Invoke(updateStatus, StatusLabel,
-                                                                Localizer.ge(617575226) + Variables_globales.agv);
-                                                            switch (Variables_globales.ahd)
+                                                                Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                                            switch (Variables_globales.InterfaceSelectionnee)
                                                             {
                                                                 case Variables_globales.Interface.USBCAN_2A:
-                                                                    Connected = TryConnectProtocol(Variables_globales.agv, Variables_globales.agw,
+                                                                    Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion,
                                                                         3);
                                                                     break;
                                                                 case Variables_globales.Interface.GODIAG_J2534:
-                                                                    Connected = RunProtocolSequence(Variables_globales.agv, Variables_globales.agw,
+                                                                    Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion,
                                                                         3);
                                                                     break;
                                                                 case Variables_globales.Interface.GALRAZO_Usb:
-                                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw,
+                                                                    Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion,
                                                                         3);
                                                                     break;
                                                                 case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                                    Connected = ConnectToEcu(Variables_globales.agv, Variables_globales.agw,
+                                                                    Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion,
                                                                         3);
                                                                     break;
                                                                 default:
-                                                                    Connected = RunConnectionSequence(Variables_globales.agv, Variables_globales.agw,
+                                                                    Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi, Variables_globales.ReglagesConnexion,
                                                                         3);
                                                                     break;
                                                             }
 
                                                             if (Connected == false)
                                                             {
-                                                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                                                Variables_globales.agv = ProtocolType.SAEJ1939;
-                                                                Variables_globales.aip(Localizer.ge(617575326), false);
-                                                                Variables_globales.aip(Localizer.ge(617575924) +
-                                                                                       Variables_globales.agv, false);
+                                                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                                                Variables_globales.mon_protocole_choisi = ProtocolType.SAEJ1939;
+                                                                Variables_globales.Log(Localizer.ge(617575326), false);
+                                                                Variables_globales.Log(Localizer.ge(617575924) +
+                                                                                       Variables_globales.mon_protocole_choisi, false);
                                                                 Dispatcher.Invoke(updateStatus, StatusLabel,
-                                                                    Localizer.ge(617575226) + Variables_globales.agv);
-                                                                switch (Variables_globales.ahd)
+                                                                    Localizer.ge(617575226) + Variables_globales.mon_protocole_choisi);
+                                                                switch (Variables_globales.InterfaceSelectionnee)
                                                                 {
                                                                     case Variables_globales.Interface.USBCAN_2A:
-                                                                        Connected = TryConnectProtocol(Variables_globales.agv,
-                                                                            Variables_globales.agw, 3);
+                                                                        Connected = TryConnectProtocol(Variables_globales.mon_protocole_choisi,
+                                                                            Variables_globales.ReglagesConnexion, 3);
                                                                         break;
                                                                     case Variables_globales.Interface.GODIAG_J2534:
-                                                                        Connected = RunProtocolSequence(Variables_globales.agv,
-                                                                            Variables_globales.agw, 3);
+                                                                        Connected = RunProtocolSequence(Variables_globales.mon_protocole_choisi,
+                                                                            Variables_globales.ReglagesConnexion, 3);
                                                                         break;
                                                                     case Variables_globales.Interface.GALRAZO_Usb:
-                                                                        Connected = ConnectToEcu(Variables_globales.agv,
-                                                                            Variables_globales.agw, 3);
+                                                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi,
+                                                                            Variables_globales.ReglagesConnexion, 3);
                                                                         break;
                                                                     case Variables_globales.Interface.GALRAZO_Bluetooth:
-                                                                        Connected = ConnectToEcu(Variables_globales.agv,
-                                                                            Variables_globales.agw, 3);
+                                                                        Connected = ConnectToEcu(Variables_globales.mon_protocole_choisi,
+                                                                            Variables_globales.ReglagesConnexion, 3);
                                                                         break;
                                                                     default:
-                                                                        Connected = RunConnectionSequence(Variables_globales.agv,
-                                                                            Variables_globales.agw, 3);
+                                                                        Connected = RunConnectionSequence(Variables_globales.mon_protocole_choisi,
+                                                                            Variables_globales.ReglagesConnexion, 3);
                                                                         break;
                                                                 }
                                                             }
@@ -591,33 +591,33 @@ namespace ObdDiagScanWpf
 
             if (Connected)
             {
-                SaveProtocol(Variables_globales.agv);
-                Variables_globales.afq.ajf = Variables_globales.agv.ToString();
-                // agg of 0 and agg of 1 both take this path. ago[0] is then read, and an empty or
-                // null ago lands in the catch, which sets ResultCode 0 and leads to shutdown. An
-                // agg above 1 skips the set-up below and sends the user to ConnectSelectEcu with
+                SaveProtocol(Variables_globales.mon_protocole_choisi);
+                Variables_globales.ChoixDuVehicule.NomProtocole = Variables_globales.mon_protocole_choisi.ToString();
+                // EcuCount of 0 and EcuCount of 1 both take this path. EcuIdentifiers[0] is then read, and an empty or
+                // null EcuIdentifiers lands in the catch, which sets ResultCode 0 and leads to shutdown. An
+                // EcuCount above 1 skips the set-up below and sends the user to ConnectSelectEcu with
                 // ResultCode 3.
-                if (Variables_globales.agg <= 1)
+                if (Variables_globales.EcuCount <= 1)
                 {
                     try
                     {
                         // The indexer throws on an empty list, and the catch turns that into
                         // ResultCode 0.
-                        Variables_globales.agp = Variables_globales.ago[0];
+                        Variables_globales.EcuRetenu = Variables_globales.EcuIdentifiers[0];
                     }
                     catch
                     {
                         ResultCode = 0;
-                        Variables_globales.aip(Localizer.ge(617575894), false);
+                        Variables_globales.Log(Localizer.ge(617575894), false);
                         return;
                     }
 
-                    // This is the same set-up as the agi path near the top, run here after a
-                    // successful search with agk as the connect call left it.
-                    if (Variables_globales.agk == 9 | Variables_globales.agk == 7)
+                    // This is the same set-up as the manualAddrChoice path near the top, run here after a
+                    // successful search with DetectedProtocol as the connect call left it.
+                    if (Variables_globales.DetectedProtocol == 9 | Variables_globales.DetectedProtocol == 7)
                     {
                         bool keyOk;
-                        switch (Variables_globales.ahd)
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
                                 keyOk = ReceiveSecurityKeyA();
@@ -644,7 +644,7 @@ namespace ObdDiagScanWpf
                             }
 
                             if (settingOn == false) NeedsDialog = true;
-                            switch (Variables_globales.ahd)
+                            switch (Variables_globales.InterfaceSelectionnee)
                             {
                                 case Variables_globales.Interface.USBCAN_2A:
                                     ProbeEcuResponse();
@@ -657,14 +657,14 @@ namespace ObdDiagScanWpf
                                     break;
                             }
 
-                            Variables_globales.aip(Localizer.ge(617575702), true);
+                            Variables_globales.Log(Localizer.ge(617575702), true);
                         }
                     }
 
-                    if (Variables_globales.agk == 8 | Variables_globales.agk == 6)
+                    if (Variables_globales.DetectedProtocol == 8 | Variables_globales.DetectedProtocol == 6)
                     {
                         bool sessionOk;
-                        switch (Variables_globales.ahd)
+                        switch (Variables_globales.InterfaceSelectionnee)
                         {
                             case Variables_globales.Interface.USBCAN_2A:
                                 sessionOk = ReceiveSecurityKeyB();
@@ -692,7 +692,7 @@ namespace ObdDiagScanWpf
                             }
 
                             if (enabled == false) NeedsDialog = true;
-                            switch (Variables_globales.ahd)
+                            switch (Variables_globales.InterfaceSelectionnee)
                             {
                                 case Variables_globales.Interface.USBCAN_2A:
                                     ScanEcuAddresses();
@@ -705,19 +705,19 @@ namespace ObdDiagScanWpf
                                     break;
                             }
 
-                            Variables_globales.aip(Localizer.ge(617575781), false);
+                            Variables_globales.Log(Localizer.ge(617575781), false);
                         }
                     }
 
-                    if (Variables_globales.agk == 4 | Variables_globales.agk == 5 &&
-                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
-                    if (Variables_globales.agk == 3 &&
-                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) InitIso9141Session();
-                    if (Variables_globales.agk == 2 &&
-                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) ConnectVpwScan();
-                    if (Variables_globales.agk == 1 &&
-                        Variables_globales.ahd == Variables_globales.Interface.GODIAG_J2534) ConnectPwmScan();
-                    switch (Variables_globales.ahd)
+                    if (Variables_globales.DetectedProtocol == 4 | Variables_globales.DetectedProtocol == 5 &&
+                        Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534) InitKwpSession();
+                    if (Variables_globales.DetectedProtocol == 3 &&
+                        Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534) InitIso9141Session();
+                    if (Variables_globales.DetectedProtocol == 2 &&
+                        Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534) ConnectVpwScan();
+                    if (Variables_globales.DetectedProtocol == 1 &&
+                        Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GODIAG_J2534) ConnectPwmScan();
+                    switch (Variables_globales.InterfaceSelectionnee)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
                             RunConnectSequence2();
@@ -767,7 +767,7 @@ namespace ObdDiagScanWpf
                         bool dialogResult = dialog.ShowDialog().Value;
                     }
 
-                    Variables_globales.agh = false;
+                    Variables_globales.DemoMode = false;
                     var nextPage = new ConnectEtape2();
                     NavigationService.Navigate(nextPage);
                     break;
@@ -800,16 +800,16 @@ namespace ObdDiagScanWpf
 
         /// <summary>
         /// Applies to CAN protocols only. It configures the adapter for the requested rate and
-        /// identifier width, reads the frames that come back, and records accepting units in agg
-        /// and ago.
+        /// identifier width, reads the frames that come back, and records accepting units in EcuCount
+        /// and EcuIdentifiers.
         /// </summary>
         private bool TryConnectProtocol(ProtocolType protocol, ConnectionSettings settings, int retries)
         {
             var frameAccepted = true;
-            // agk is written before the protocol is checked, so it holds this protocol's numeric
-            // value even when the default case rejects it. The agk tests in RunConnectionAttempts
+            // DetectedProtocol is written before the protocol is checked, so it holds this protocol's numeric
+            // value even when the default case rejects it. The DetectedProtocol tests in RunConnectionAttempts
             // compare against whatever the last connect call left here.
-            Variables_globales.agk = (int) protocol;
+            Variables_globales.DetectedProtocol = (int) protocol;
             var busyUpdate = new BusyFlagUpdate(SetButtonEnabled);
             IsBusy = false;
             Dispatcher.Invoke(busyUpdate, true);
@@ -822,62 +822,62 @@ namespace ObdDiagScanWpf
             switch (protocol)
             {
                 case ProtocolType.CAN_11bit_500:
-                    Variables_globales.agm = Localizer.ge(617576422);
+                    Variables_globales.DetectedProtocolName = Localizer.ge(617576422);
                     // Both 11-bit rates use this same filter pair, and the 29-bit rates share
                     // another; only the rate argument differs between them.
                     var filterCode = 4244635648u;
                     var filterMask = 14680064u;
-                    Variables_globales.aip(500, filterCode, filterMask);
-                    Variables_globales.agq = Localizer.ge(617576394);
-                    Variables_globales.aip(Localizer.ge(617576240), true);
+                    Variables_globales.configurer_can(500, filterCode, filterMask);
+                    Variables_globales.EnteteRequetes = Localizer.ge(617576394);
+                    Variables_globales.Log(Localizer.ge(617576240), true);
                     break;
 
                 case ProtocolType.CAN_11bit_250:
-                    Variables_globales.agm = Localizer.ge(617576195);
+                    Variables_globales.DetectedProtocolName = Localizer.ge(617576195);
                     filterCode = 4244635648u;
                     filterMask = 14680064u;
-                    Variables_globales.aip(250, filterCode, filterMask);
-                    Variables_globales.agq = Localizer.ge(617576394);
-                    Variables_globales.aip(Localizer.ge(617576240), true);
+                    Variables_globales.configurer_can(250, filterCode, filterMask);
+                    Variables_globales.EnteteRequetes = Localizer.ge(617576394);
+                    Variables_globales.Log(Localizer.ge(617576240), true);
                     break;
 
                 case ProtocolType.CAN_29bit_500:
                     filterCode = 3336013824u;
                     filterMask = 2040u;
-                    Variables_globales.aip(500, filterCode, filterMask);
-                    Variables_globales.agm = Localizer.ge(617576295);
-                    Variables_globales.agq = Localizer.ge(617576267);
-                    Variables_globales.aip(Localizer.ge(617576628), true);
+                    Variables_globales.configurer_can(500, filterCode, filterMask);
+                    Variables_globales.DetectedProtocolName = Localizer.ge(617576295);
+                    Variables_globales.EnteteRequetes = Localizer.ge(617576267);
+                    Variables_globales.Log(Localizer.ge(617576628), true);
                     break;
 
                 case ProtocolType.CAN_29bit_250:
                     filterCode = 3336013824u;
                     filterMask = 2040u;
-                    Variables_globales.aip(250, filterCode, filterMask);
-                    Variables_globales.agm = Localizer.ge(617576582);
-                    Variables_globales.agq = Localizer.ge(617576267);
-                    Variables_globales.aip(Localizer.ge(617576628), true);
+                    Variables_globales.configurer_can(250, filterCode, filterMask);
+                    Variables_globales.DetectedProtocolName = Localizer.ge(617576582);
+                    Variables_globales.EnteteRequetes = Localizer.ge(617576267);
+                    Variables_globales.Log(Localizer.ge(617576628), true);
                     break;
 
                 // automatique and every protocol not listed here return false before the adapter
                 // is touched. On USBCAN_2A, the automatic step and the ISO14230 and J1850 steps of
                 // the search therefore fail at once, and the next protocol is tried.
                 default:
-                    Variables_globales.aip(Localizer.ge(617576682) + protocol + Localizer.ge(617576649), false);
+                    Variables_globales.Log(Localizer.ge(617576682) + protocol + Localizer.ge(617576649), false);
                     return false;
             }
 
             CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cn, Localizer.ge(617576486));
-            Variables_globales.aip(Localizer.ge(617576466) + Variables_globales.agq + Localizer.ge(617576551), true);
+            Variables_globales.Log(Localizer.ge(617576466) + Variables_globales.EnteteRequetes + Localizer.ge(617576551), true);
             CanAdapter.CanFrame[] frames;
             var frameCount = CanAdapter.cs(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cm, out frames, 1000u);
-            Variables_globales.aip(Localizer.ge(617576528) + frameCount, false);
+            Variables_globales.Log(Localizer.ge(617576528) + frameCount, false);
             if (frameCount == 0u)
             {
                 return false;
             }
 
-            // found becomes true only when agf accepts a frame, so frames that none accepts make
+            // found becomes true only when connectionValide accepts a frame, so frames that none accepts make
             // this attempt fail and the search moves on to the next protocol.
             var found = false;
             for (var i = 0; i < (long) (ulong) frameCount; i++)
@@ -891,7 +891,7 @@ namespace ObdDiagScanWpf
                            frames[i].hu[j].ToString(Localizer.ge(617576892));
                 }
 
-                Variables_globales.aip(line, false);
+                Variables_globales.Log(line, false);
                 string identifier = frames[i].hn.ToString(Localizer.ge(617576525));
                 string payload = string.Empty;
                 // Bytes hu[1] to hu[6] are read whatever ht says, so hu must always hold at least
@@ -904,37 +904,37 @@ namespace ObdDiagScanWpf
                 }
 
                 payload = payload.TrimEnd();
-                Variables_globales.aip(Localizer.ge(617576859) + payload, false);
-                // StoreKeyBlock runs for every frame, whether or not agf accepts it.
+                Variables_globales.Log(Localizer.ge(617576859) + payload, false);
+                // StoreKeyBlock runs for every frame, whether or not connectionValide accepts it.
                 StoreKeyBlock(payload, 0);
-                if (Variables_globales.agf)
+                if (Variables_globales.connectionValide)
                 {
                     found |= frameAccepted;
-                    Variables_globales.aip(Localizer.ge(617576947), false);
-                    // agg goes up before the length switch below. An identifier of any length
-                    // other than 3 or 8 still counts in agg but adds nothing to ago, so agg can be
-                    // larger than ago.Count.
-                    Variables_globales.agg++;
+                    Variables_globales.Log(Localizer.ge(617576947), false);
+                    // EcuCount goes up before the length switch below. An identifier of any length
+                    // other than 3 or 8 still counts in EcuCount but adds nothing to EcuIdentifiers, so EcuCount can be
+                    // larger than EcuIdentifiers.Count.
+                    Variables_globales.EcuCount++;
                     // A three-character identifier is added whole. An eight-character one adds
                     // only its last two characters, so ABCDEF12 adds 12.
                     switch (identifier.Length)
                     {
                         case 3:
-                            Variables_globales.ago.Add(identifier);
+                            Variables_globales.EcuIdentifiers.Add(identifier);
                             break;
 
                         case 8:
-                            Variables_globales.ago.Add(identifier.Substring(6, 2));
+                            Variables_globales.EcuIdentifiers.Add(identifier.Substring(6, 2));
                             break;
 
                         default:
-                            Variables_globales.aip(Localizer.ge(617576932), false);
+                            Variables_globales.Log(Localizer.ge(617576932), false);
                             break;
                     }
                 }
                 else
                 {
-                    Variables_globales.aip(Localizer.ge(617576896), false);
+                    Variables_globales.Log(Localizer.ge(617576896), false);
                 }
             }
 

@@ -30,7 +30,7 @@ namespace ObdDiagScanWpf
             ListeEntreesItem.ListeDesObjets.Add(ListeEntreesBitmap);
             // Every click appends another report item; nothing here checks whether one was already
             // added.
-            Variables_globales.afk.ListeReportItem.Add(ListeEntreesItem);
+            Variables_globales.Rapport.ListeReportItem.Add(ListeEntreesItem);
 
             MenuPrincipal menu = new MenuPrincipal();
             this.NavigationService.Navigate(menu);
@@ -38,7 +38,7 @@ namespace ObdDiagScanWpf
 
         private void FormLoad(object sender, RoutedEventArgs e)
         {
-            Variables_globales.Interface choixInterface = Variables_globales.ahd;
+            Variables_globales.Interface choixInterface = Variables_globales.InterfaceSelectionnee;
             switch (choixInterface)
             {
                 case Variables_globales.Interface.GODIAG_J2534:
@@ -69,8 +69,8 @@ namespace ObdDiagScanWpf
                 break;
              }
 
-            firstValueTextBox.Text = Variables_globales.agn;
-            secondValueTextBox.Text = Variables_globales.agm;
+            firstValueTextBox.Text = Variables_globales.ecumasteraddr;
+            secondValueTextBox.Text = Variables_globales.DetectedProtocolName;
 
             // A single image is shared by all six indicators; an indicator whose flag is false
             // keeps no image at all.
@@ -78,46 +78,46 @@ namespace ObdDiagScanWpf
             image = new BitmapImage(uri);
 
 
-            if (Variables_globales.ahr)
+            if (Variables_globales.protocole5Valide)
             {statusImage1.Source = image;}
 
-            if (Variables_globales.ahs)
+            if (Variables_globales.protocole7Valide)
             {statusImage2.Source = image;}
 
-            if (Variables_globales.aht)
+            if (Variables_globales.protocole8Valide)
             {statusImage3.Source = image;}
 
-            if (Variables_globales.ahu)
+            if (Variables_globales.protocole9Valide)
             {statusImage4.Source = image;}
 
-            if (Variables_globales.ahv)
+            if (Variables_globales.protocole10Valide)
             {statusImage5.Source = image;}
 
-            if (Variables_globales.ahw)
+            if (Variables_globales.protocole11Valide)
             {statusImage6.Source = image;}
 
-            // aig drives the loop, and aii[i] supplies the text for the same position. So aii must
-            // be at least as long as aig, or an IndexOutOfRangeException is thrown. The result of
-            // aip is used directly as an index into aif.
-            for (int i = 0; i < Variables_globales.aig.Length; i++)
+            // name_PID_ drives the loop, and desciption_PID_[i] supplies the text for the same position. So desciption_PID_ must
+            // be at least as long as name_PID_, or an IndexOutOfRangeException is thrown. The result of
+            // Convert_Hexa_Decimal is used directly as an index into PID_available.
+            for (int i = 0; i < Variables_globales.name_PID_.Length; i++)
             {
-                if(Variables_globales.aif[Variables_globales.aip(Variables_globales.aig[i])])
+                if(Variables_globales.PID_available[Variables_globales.Convert_Hexa_Decimal(Variables_globales.name_PID_[i])])
                 {
-                    supportedListBox.Items.Add(Variables_globales.aii[i]);
+                    supportedListBox.Items.Add(Variables_globales.desciption_PID_[i]);
                 }
                 else
                 {
-                    unsupportedListBox.Items.Add(Variables_globales.aii[i]);
+                    unsupportedListBox.Items.Add(Variables_globales.desciption_PID_[i]);
                 }
   
             }
 
-            // If no entry is supported, the user is warned and age is cleared, but the page stays
+            // If no entry is supported, the user is warned and is_adapter_connected is cleared, but the page stays
             // usable.
             if (supportedListBox.Items.Count == 0)
             {
                     MessageBox.Show("No entry found on interface", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    Variables_globales.age = false;
+                    Variables_globales.is_adapter_connected = false;
             }
         }
 

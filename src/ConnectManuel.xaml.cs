@@ -31,10 +31,10 @@ namespace ObdDiagScanWpf
                    
                     // This setting is written and fj is called before the new process starts. If a
                     // step throws, the steps before it are not undone.
-                    Variables_globales.aip("AUTOCONNECTEXIT", false);
+                    Variables_globales.Log("AUTOCONNECTEXIT", false);
 
   
-                    Variables_globales.ahh.fj();
+                    Variables_globales.Adapter.fj();
 
                    
                     Process RestartProcess = new Process();
@@ -44,13 +44,13 @@ namespace ObdDiagScanWpf
                     RestartProcess.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 
-                    RestartProcess.StartInfo.Arguments = Variables_globales.ahb + Localizer.ge(617576851)+Variables_globales.ahi.ToString();
+                    RestartProcess.StartInfo.Arguments = Variables_globales.comPort + Localizer.ge(617576851)+Variables_globales.Baudrate5.ToString();
 
                     RestartProcess.Start();
 
-                    // agx is cleared just before Shutdown, after the new instance has been
+                    // DemanderAvantDeQuitter is cleared just before Shutdown, after the new instance has been
                     // started.
-                    Variables_globales.agx = false;
+                    Variables_globales.DemanderAvantDeQuitter = false;
 
                     App.Current.Shutdown();
                 }
@@ -73,60 +73,60 @@ namespace ObdDiagScanWpf
         }
 
         /// <summary>
-        /// The radios share one group, so at most one is checked. If none is checked, agv keeps its
-        /// previous value. agv is set even when the timing below is later rejected.
+        /// The radios share one group, so at most one is checked. If none is checked, mon_protocole_choisi keeps its
+        /// previous value. mon_protocole_choisi is set even when the timing below is later rejected.
         /// </summary>
         private void ValiderProtocolClick(object sender, RoutedEventArgs e)
         {
 
             if (SaeJ1850VpwRadio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.SAEJ1850_VPW;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.SAEJ1850_VPW;
             }
 
             if (SaeJ1850PwmRadio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.SAEJ1850_PWM;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.SAEJ1850_PWM;
             }
 
             if (Iso14230SlowRadio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.ISO14230_slow;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.ISO14230_slow;
             }
 
             if (Iso14230FastRadio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.ISO14230_fast;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.ISO14230_fast;
             }
 
             if (Can11Bit500Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.CAN_11bit_500;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.CAN_11bit_500;
             }
 
             if (Can29Bit500Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.CAN_29bit_500;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.CAN_29bit_500;
             }
 
             if (Can11Bit250Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.CAN_11bit_250;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.CAN_11bit_250;
             }
 
             if (Can29Bit250Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.CAN_29bit_250;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.CAN_29bit_250;
             }
 
             if (Iso9141Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.ISO9141;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.ISO9141;
             }
 
             if (Saej1939Radio.IsChecked == true)
             {
-                Variables_globales.agv = Variables_globales.ProtocolType.SAEJ1939;
+                Variables_globales.mon_protocole_choisi = Variables_globales.ProtocolType.SAEJ1939;
             }
 
             try
@@ -145,26 +145,26 @@ namespace ObdDiagScanWpf
                 // Integer division truncates: 1020 becomes 255, which still fits the byte, and
                 // 1021 is rejected above. A value of 7 is stored as 1 and shown again as 4.
                 intdelaiCan /= 4; //la valeur selectionnée doit être divisée par quatre pour avoir la réalité
-                Variables_globales.agw.aiy = (byte)intdelaiCan;
+                Variables_globales.ReglagesConnexion.Address = (byte)intdelaiCan;
 
 
-            // These radios share a parent, so at most one is checked. If none is, aix is left
+            // These radios share a parent, so at most one is checked. If none is, Header is left
             // unchanged.
             if (TimingMode0Radio.IsChecked == true)
             {
-                Variables_globales.agw.aix = 0;
+                Variables_globales.ReglagesConnexion.Header = 0;
             }
 
             if (TimingMode1Radio.IsChecked == true)
-            { Variables_globales.agw.aix = 1; }
+            { Variables_globales.ReglagesConnexion.Header = 1; }
 
             if (TimingMode2Radio.IsChecked == true)
-            { Variables_globales.agw.aix = 2; }
+            { Variables_globales.ReglagesConnexion.Header = 2; }
 
 
-                // agj is set and the page returns only when the timing was accepted. After an
+                // ProtocoleManuel is set and the page returns only when the timing was accepted. After an
                 // error the page stays open.
-                Variables_globales.agj = true;
+                Variables_globales.ProtocoleManuel = true;
                 NavigationService.GoBack();
             }
             catch
@@ -175,7 +175,7 @@ namespace ObdDiagScanWpf
 
         private void PageLoaded(object sender, RoutedEventArgs e)
         {
-            Variables_globales.Interface choixInterface = Variables_globales.ahd;
+            Variables_globales.Interface choixInterface = Variables_globales.InterfaceSelectionnee;
             switch (choixInterface)
             {
                 // For USBCAN_2A, only CAN protocols stay selectable, and CAN 11 bits 500 kbaud is
@@ -200,8 +200,8 @@ namespace ObdDiagScanWpf
                     break;
             }
 
-            // An aix outside 0 to 2 leaves no timing mode checked.
-            switch (Variables_globales.agw.aix)
+            // An Header outside 0 to 2 leaves no timing mode checked.
+            switch (Variables_globales.ReglagesConnexion.Header)
             {
 
                 case 0:
@@ -218,7 +218,7 @@ namespace ObdDiagScanWpf
 
             // This shows the stored value times four, the inverse of the division in
             // ValiderProtocolClick. The shown value is therefore always a multiple of 4.
-            timingValueTextBox.Text =  System.Convert.ToString(4 * Variables_globales.agw.aiy);
+            timingValueTextBox.Text =  System.Convert.ToString(4 * Variables_globales.ReglagesConnexion.Address);
         }
 
         #pragma warning restore 1591

@@ -29,7 +29,7 @@ namespace ObdDiagScanWpf
             if (!WrapperGodiagJ2534.DriverInstalled())
             {
                 StatusLabel.Content = "Pilote J2534 introuvable : " + WrapperGodiagJ2534.PassThru.GodiagJ2534;
-                Variables_globales.aip("J2534 : " + StatusLabel.Content, false);
+                Variables_globales.Log("J2534 : " + StatusLabel.Content, false);
                 return;
             }
             uint status;
@@ -52,10 +52,10 @@ namespace ObdDiagScanWpf
             if (status != 0)
             {
                 StatusLabel.Content = "Ouverture de l'interface J2534 impossible : " + ((WrapperGodiagJ2534.ErrorCode)status).ToString() + " " + erreur;
-                Variables_globales.aip("J2534 : " + StatusLabel.Content, false);
+                Variables_globales.Log("J2534 : " + StatusLabel.Content, false);
                 return;
             }
-            Variables_globales.aip("J2534 : interface ouverte, identifiant " + Variables_globales.ulDeviceId.ToString(), false);
+            Variables_globales.Log("J2534 : interface ouverte, identifiant " + Variables_globales.ulDeviceId.ToString(), false);
             ConnectEtape1 etape1 = new ConnectEtape1();
             NavigationService.Navigate(etape1);
         }

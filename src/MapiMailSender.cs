@@ -102,7 +102,7 @@ internal sealed partial class MapiMailSender
 		// Codes 0 (success) and 1 (user abort) are not logged.
 		if (this.m_error > 1)
 		{
-			Variables_globales.aip(StringTable.ge(617550222) + this.GetErrorMessage(), false);
+			Variables_globales.Log(StringTable.ge(617550222) + this.GetErrorMessage(), false);
 		}
 		// Runs after every send, including failed ones, so each message starts with empty
 		// recipient and attachment lists.

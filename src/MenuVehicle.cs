@@ -75,7 +75,7 @@ namespace ObdDiagScanWpf
 			this.YearList.IsEnabled = true;
 			this.StatusLabel.Content = Localizer.ge(617551975);
             // If the image cannot be loaded, the error is ignored and the page shows no picture.
-            ImagePath = System.IO.Directory.GetCurrentDirectory() + Localizer.ge(617552316) + Variables_globales.afp.ajt;
+            ImagePath = System.IO.Directory.GetCurrentDirectory() + Localizer.ge(617552316) + Variables_globales.Constructeur_Soft_configuration.Var_Constr_image_nom_fichier;
             try
             {
                 BitmapImage imageSource = new BitmapImage(new Uri(ImagePath));
@@ -140,7 +140,7 @@ namespace ObdDiagScanWpf
 			this.TrimList.IsEnabled = false;
 			this.TrimList.Items.Clear();
 			string year = ((string)(this.YearList.SelectedItem));
-            string market = Variables_globales.afp.ajr;
+            string market = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg;
 			// Extended mode is offered only for years before 2022.
 			if (System.Convert.ToInt32(year) < 2022)
 			{
@@ -172,11 +172,11 @@ namespace ObdDiagScanWpf
 			{
 				// After a failed make lookup, all five saved selections get the same replacement
 				// value.
-				Variables_globales.afq.aja = Localizer.ge(617552435);
-                Variables_globales.afq.ajb = Localizer.ge(617552435);
-                Variables_globales.afq.ajc = Localizer.ge(617552435);
-                Variables_globales.afq.ajd = Localizer.ge(617552435);
-                Variables_globales.afq.aje = Localizer.ge(617552435);
+				Variables_globales.ChoixDuVehicule.Annee = Localizer.ge(617552435);
+                Variables_globales.ChoixDuVehicule.Marque = Localizer.ge(617552435);
+                Variables_globales.ChoixDuVehicule.Modele = Localizer.ge(617552435);
+                Variables_globales.ChoixDuVehicule.Moteur = Localizer.ge(617552435);
+                Variables_globales.ChoixDuVehicule.Finition = Localizer.ge(617552435);
 				// No shows a dialog and returns to the main page. Yes shows a hint and stays on
 				// the page so another year can be tried.
 				if (System.Windows.MessageBox.Show(Localizer.ge(617552422), Localizer.ge(617552773), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.No)
@@ -202,10 +202,10 @@ namespace ObdDiagScanWpf
 			// An empty property name sorts the strings themselves. IndexOf and SelectedIndex both
 			// refer to this sorted view.
 			this.MakeList.Items.SortDescriptions.Add(new SortDescription(string.Empty, ListSortDirection.Ascending));
-            if (!string.IsNullOrEmpty(Variables_globales.afq.ajb))
+            if (!string.IsNullOrEmpty(Variables_globales.ChoixDuVehicule.Marque))
             {
                 // A saved make that is not in the new list gives -1, which means no selection.
-                index = this.MakeList.Items.IndexOf(Variables_globales.afq.ajb);
+                index = this.MakeList.Items.IndexOf(Variables_globales.ChoixDuVehicule.Marque);
                 // A programmatic selection raises MakeList_SelectionChanged, which starts the
                 // model lookup. Restoring saved values therefore cascades down the lists.
                 this.MakeList.SelectedIndex = index;
@@ -229,7 +229,7 @@ namespace ObdDiagScanWpf
 			this.TrimList.IsEnabled = false;
 			this.TrimList.Items.Clear();
 			string year = ((string)(this.YearList.SelectedItem));
-            string market = Variables_globales.afp.ajr;
+            string market = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg;
 			string make = ((string)(this.MakeList.SelectedItem));
 			if (!string.IsNullOrEmpty(make))
 			{
@@ -268,9 +268,9 @@ namespace ObdDiagScanWpf
 				}
 			}
 			this.ModelList.Items.SortDescriptions.Add(new SortDescription(string.Empty, ListSortDirection.Ascending));
-            if (!string.IsNullOrEmpty(Variables_globales.afq.ajc))
+            if (!string.IsNullOrEmpty(Variables_globales.ChoixDuVehicule.Modele))
             {
-                index = this.ModelList.Items.IndexOf(Variables_globales.afq.ajc);
+                index = this.ModelList.Items.IndexOf(Variables_globales.ChoixDuVehicule.Modele);
                 this.ModelList.SelectedIndex = index;
             } else {
                 this.ModelList.SelectedIndex = -1;
@@ -289,7 +289,7 @@ namespace ObdDiagScanWpf
 			this.TrimList.IsEnabled = false;
 			this.TrimList.Items.Clear();
 			string year = ((string)(this.YearList.SelectedItem));
-            string market = Variables_globales.afp.ajr;
+            string market = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg;
 			string make = ((string)(this.MakeList.SelectedItem));
 			string model = ((string)(this.ModelList.SelectedItem));
 			// Outside extended mode, picking a model completes the choice, and no engine lookup is
@@ -339,9 +339,9 @@ namespace ObdDiagScanWpf
 				}
 			}
 			this.EngineList.Items.SortDescriptions.Add(new SortDescription(string.Empty, ListSortDirection.Ascending));
-            if (!string.IsNullOrEmpty(Variables_globales.afq.ajd))
+            if (!string.IsNullOrEmpty(Variables_globales.ChoixDuVehicule.Moteur))
             {
-                index = this.EngineList.Items.IndexOf(Variables_globales.afq.ajd);
+                index = this.EngineList.Items.IndexOf(Variables_globales.ChoixDuVehicule.Moteur);
                 this.EngineList.SelectedIndex = index;
             } else {
                 this.EngineList.SelectedIndex = -1;
@@ -358,7 +358,7 @@ namespace ObdDiagScanWpf
 			this.TrimList.IsEnabled = false;
 			this.TrimList.Items.Clear();
 			string year = ((string)(this.YearList.SelectedItem));
-            string market = Variables_globales.afp.ajr;
+            string market = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg;
 			string make = ((string)(this.MakeList.SelectedItem));
 			string model = ((string)(this.ModelList.SelectedItem));
 			string engine = ((string)(this.EngineList.SelectedItem));
@@ -402,9 +402,9 @@ namespace ObdDiagScanWpf
 				}
 			}
 			this.TrimList.Items.SortDescriptions.Add(new SortDescription(string.Empty, ListSortDirection.Ascending));
-            if (!string.IsNullOrEmpty(Variables_globales.afq.aje))
+            if (!string.IsNullOrEmpty(Variables_globales.ChoixDuVehicule.Finition))
             {
-                index = this.TrimList.Items.IndexOf(Variables_globales.afq.aje);
+                index = this.TrimList.Items.IndexOf(Variables_globales.ChoixDuVehicule.Finition);
                 this.TrimList.SelectedIndex = index;
             } else {
                 this.TrimList.SelectedIndex = -1;
@@ -431,7 +431,7 @@ namespace ObdDiagScanWpf
 			string model = ((string)(this.ModelList.SelectedItem));
 			string engine = string.Empty;
 			string trim = string.Empty;
-            string summary = Variables_globales.afp.ajr + Localizer.ge(617553641) + year + Localizer.ge(617553641) + make + Localizer.ge(617553641) + model;
+            string summary = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg + Localizer.ge(617553641) + year + Localizer.ge(617553641) + make + Localizer.ge(617553641) + model;
 			if (this.ExtendedMode)
 			{
 				engine = ((string)(this.EngineList.SelectedItem));
@@ -447,26 +447,26 @@ namespace ObdDiagScanWpf
 		/// </summary>
 		private void ContinueButton_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
-            Variables_globales.afq.aiz = Variables_globales.afp.ajr;
-            Variables_globales.afq.aja = (string)this.YearList.SelectedItem;
-            Variables_globales.afq.ajb = (string)this.MakeList.SelectedItem;
-            Variables_globales.afq.ajc = (string)this.ModelList.SelectedItem;
+            Variables_globales.ChoixDuVehicule.Marche = Variables_globales.Constructeur_Soft_configuration.Var_Constr_reg;
+            Variables_globales.ChoixDuVehicule.Annee = (string)this.YearList.SelectedItem;
+            Variables_globales.ChoixDuVehicule.Marque = (string)this.MakeList.SelectedItem;
+            Variables_globales.ChoixDuVehicule.Modele = (string)this.ModelList.SelectedItem;
             // Engine and trim are copied even outside extended mode, where they are null if
             // nothing was picked.
-            Variables_globales.afq.ajd = (string)this.EngineList.SelectedItem;
-            Variables_globales.afq.aje = (string)this.TrimList.SelectedItem;
+            Variables_globales.ChoixDuVehicule.Moteur = (string)this.EngineList.SelectedItem;
+            Variables_globales.ChoixDuVehicule.Finition = (string)this.TrimList.SelectedItem;
 
-            Variables_globales.aiq(Localizer.ge(617553617));
-            Variables_globales.aip(Localizer.ge(617553612) + Variables_globales.afq.aiz, false);
-            Variables_globales.aip(Localizer.ge(617553447) + Variables_globales.afq.aja, false);
-            Variables_globales.aip(Localizer.ge(617553425) + Variables_globales.afq.ajb, false);
-            Variables_globales.aip(Localizer.ge(617553410) + Variables_globales.afq.ajc, false);
+            Variables_globales.writeInTrace(Localizer.ge(617553617));
+            Variables_globales.Log(Localizer.ge(617553612) + Variables_globales.ChoixDuVehicule.Marche, false);
+            Variables_globales.Log(Localizer.ge(617553447) + Variables_globales.ChoixDuVehicule.Annee, false);
+            Variables_globales.Log(Localizer.ge(617553425) + Variables_globales.ChoixDuVehicule.Marque, false);
+            Variables_globales.Log(Localizer.ge(617553410) + Variables_globales.ChoixDuVehicule.Modele, false);
 			if (this.ExtendedMode)
 			{
-                Variables_globales.aip(Localizer.ge(617553504) + Variables_globales.afq.ajd, false);
-                Variables_globales.aip(Localizer.ge(617553492) + Variables_globales.afq.aje, false);
+                Variables_globales.Log(Localizer.ge(617553504) + Variables_globales.ChoixDuVehicule.Moteur, false);
+                Variables_globales.Log(Localizer.ge(617553492) + Variables_globales.ChoixDuVehicule.Finition, false);
 			}
-			Variables_globales.aip(Localizer.ge(617553480), false);
+			Variables_globales.Log(Localizer.ge(617553480), false);
 
             Microsoft.Win32.RegistryKey key;
             key = Microsoft.Win32.Registry.CurrentUser;
@@ -479,7 +479,7 @@ namespace ObdDiagScanWpf
                 {
                     key2 = key.CreateSubKey(Localizer.ge(617571472));
                 }
-                key2.SetValue(Localizer.ge(617553825), Variables_globales.afq.aja);
+                key2.SetValue(Localizer.ge(617553825), Variables_globales.ChoixDuVehicule.Annee);
             }
             catch
             {
@@ -496,7 +496,7 @@ namespace ObdDiagScanWpf
                 {
                     key2 = key.CreateSubKey(Localizer.ge(617571472));
                 }
-                key2.SetValue(Localizer.ge(617553838), Variables_globales.afq.ajb);
+                key2.SetValue(Localizer.ge(617553838), Variables_globales.ChoixDuVehicule.Marque);
             }
             catch
             {
@@ -513,7 +513,7 @@ namespace ObdDiagScanWpf
                 {
                     key2 = key.CreateSubKey(Localizer.ge(617571472));
                 }
-                key2.SetValue(Localizer.ge(617553817), Variables_globales.afq.ajc);
+                key2.SetValue(Localizer.ge(617553817), Variables_globales.ChoixDuVehicule.Modele);
             }
             catch
             {
@@ -532,7 +532,7 @@ namespace ObdDiagScanWpf
                 }
                 // RegistryKey.SetValue throws ArgumentNullException for a null value. An unpicked
                 // engine or trim is therefore skipped silently.
-                key2.SetValue(Localizer.ge(617553807), Variables_globales.afq.ajd);
+                key2.SetValue(Localizer.ge(617553807), Variables_globales.ChoixDuVehicule.Moteur);
             }
             catch
             {
@@ -549,7 +549,7 @@ namespace ObdDiagScanWpf
                 {
                     key2 = key.CreateSubKey(Localizer.ge(617571472));
                 }
-                key2.SetValue(Localizer.ge(617553917), Variables_globales.afq.aje);
+                key2.SetValue(Localizer.ge(617553917), Variables_globales.ChoixDuVehicule.Finition);
             }
             catch
             {
@@ -569,9 +569,9 @@ namespace ObdDiagScanWpf
 		/// </summary>
 		private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e)
 		{
-            if (!string.IsNullOrEmpty(Variables_globales.afq.aja))
+            if (!string.IsNullOrEmpty(Variables_globales.ChoixDuVehicule.Annee))
             {
-                int index = this.YearList.Items.IndexOf(Variables_globales.afq.aja);
+                int index = this.YearList.Items.IndexOf(Variables_globales.ChoixDuVehicule.Annee);
                 this.YearList.SelectedIndex = index;
             }
         }

@@ -21,14 +21,14 @@ namespace ObdDiagScanWpf
 			this.InitializeComponent();
 			this.B16Button.Background = this.NormalBrush;
 			this.J2534Button.Background = this.NormalBrush;
-            Variables_globales.ahf = this.ReadSavedAdapter();
-            if (string.IsNullOrEmpty(Variables_globales.ahf))
+            Variables_globales.InterfaceEnregistree = this.ReadSavedAdapter();
+            if (string.IsNullOrEmpty(Variables_globales.InterfaceEnregistree))
             {
-                Variables_globales.aip(Localizer.ge(617603276), false);
+                Variables_globales.Log(Localizer.ge(617603276), false);
                 return;
             }
-            Variables_globales.aip(Localizer.ge(617603082) + Variables_globales.ahf, false);
-            string adapter = Variables_globales.ahf;
+            Variables_globales.Log(Localizer.ge(617603082) + Variables_globales.InterfaceEnregistree, false);
+            string adapter = Variables_globales.InterfaceEnregistree;
 			if (adapter == Localizer.ge(617603172))
 			{
 				this.SelectedAdapter = Localizer.ge(617603172);
@@ -47,7 +47,7 @@ namespace ObdDiagScanWpf
 			{
 				this.B16Button.Background = this.NormalBrush;
 				this.J2534Button.Background = this.NormalBrush;
-                Variables_globales.aip(Localizer.ge(617603138), false);
+                Variables_globales.Log(Localizer.ge(617603138), false);
 			}
 		}
 		
@@ -78,17 +78,17 @@ namespace ObdDiagScanWpf
 			string adapter = this.SelectedAdapter;
 			if (adapter == Localizer.ge(617603172))
 			{
-				Variables_globales.aip(Localizer.ge(617603499), false);
-				Variables_globales.aip(Localizer.ge(617603459), false);
-				Variables_globales.aip(Localizer.ge(617603499), false);
+				Variables_globales.Log(Localizer.ge(617603499), false);
+				Variables_globales.Log(Localizer.ge(617603459), false);
+				Variables_globales.Log(Localizer.ge(617603499), false);
 				ObdDiagScanWpf.Page_Choix_J2534_ELM Page_Modele = new ObdDiagScanWpf.Page_Choix_J2534_ELM();
 				this.NavigationService.Navigate(Page_Modele);
 			}
 			else if (adapter == Localizer.ge(617603154))
 			{
-				Variables_globales.aip(Localizer.ge(617603579), false);
-				Variables_globales.aip(Localizer.ge(617603541), false);
-				Variables_globales.aip(Localizer.ge(617603579), false);
+				Variables_globales.Log(Localizer.ge(617603579), false);
+				Variables_globales.Log(Localizer.ge(617603541), false);
+				Variables_globales.Log(Localizer.ge(617603579), false);
 				ObdDiagScanWpf.Page_Choix_B16_ZENTEVEL Page_Modele = new ObdDiagScanWpf.Page_Choix_B16_ZENTEVEL();
 				this.NavigationService.Navigate(Page_Modele);
 			}

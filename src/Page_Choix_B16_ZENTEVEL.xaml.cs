@@ -28,23 +28,23 @@ namespace ObdDiagScanWpf
             GalraZoButton.Background = _myrush;
             ElmButton.Background = _myrush;
 
-            if (Variables_globales.amd() == false)
+            if (Variables_globales.InterfaceChoisie() == false)
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
                 MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
 
                 NextButton.IsEnabled = false;
             }
             else
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.InterfaceSelectionnee.ToString(),
                     false);
                 MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
             }
 
-            // This switch runs after the amd() check, so it decides the result: a Bluetooth value
-            // turns OK back on even when amd() returned false, and any other value turns it off.
-            switch (Variables_globales.ahd)
+            // This switch runs after the InterfaceChoisie() check, so it decides the result: a Bluetooth value
+            // turns OK back on even when InterfaceChoisie() returned false, and any other value turns it off.
+            switch (Variables_globales.InterfaceSelectionnee)
             {
                 case Variables_globales.Interface.ELM_Bluetooth_8bits:
                     ElmButton.Background = _myBrush;
@@ -66,19 +66,19 @@ namespace ObdDiagScanWpf
                 default:
                     NextButton.IsEnabled = false;
                     MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
-                    Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
-                    Variables_globales.ahd = Variables_globales.Interface.Inconnue;
+                    Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                    Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.Inconnue;
                     break;
             }
         }
 
         /// <summary>
-        /// Each choice handler stores its Interface value in ahd and repaints all three buttons, so
+        /// Each choice handler stores its Interface value in InterfaceSelectionnee and repaints all three buttons, so
         /// exactly one stays yellow.
         /// </summary>
         private void button_choix_B16(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.STN_Bluetooth_16bits;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.STN_Bluetooth_16bits;
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_1");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
@@ -90,7 +90,7 @@ namespace ObdDiagScanWpf
 
         private void button_choix_Zentevel(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.GALRAZO_Bluetooth;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.GALRAZO_Bluetooth;
 
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_2");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
@@ -103,7 +103,7 @@ namespace ObdDiagScanWpf
 
         private void button_choix_ELM_Bluetooth(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.ELM_Bluetooth_8bits;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.ELM_Bluetooth_8bits;
 
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("B16_interface_3");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
@@ -116,16 +116,16 @@ namespace ObdDiagScanWpf
 
         private void button_validation_de_choix(object sender, RoutedEventArgs e)
         {
-            // ahd is logged before leaving the page. amh() only picks which message is logged, and
+            // InterfaceSelectionnee is logged before leaving the page. BaseARecharger() only picks which message is logged, and
             // every Bluetooth choice goes to BluetoothEtape0.
-            Variables_globales.amf(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
-            if (Variables_globales.amh())
+            Variables_globales.writeInTrace(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.InterfaceSelectionnee);
+            if (Variables_globales.BaseARecharger())
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
             }
             else
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
             }
 
             var destinationPage = new BluetoothEtape0();

@@ -29,22 +29,22 @@ namespace ObdDiagScanWpf
             UsbCanButton.Background = _myrush;
             GoDiagButton.Background = _myrush;
 
-            if (Variables_globales.amd() == false)
+            if (Variables_globales.InterfaceChoisie() == false)
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
                 MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
                 NextButton.IsEnabled = false;
             }
             else
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.ahd.ToString(),
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_choisi") + Variables_globales.InterfaceSelectionnee.ToString(),
                     false);
                 MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
             }
 
-            // This switch runs after the amd() check, so it decides the result: a matching case
-            // turns OK back on even when amd() returned false, and the default turns it off.
-            switch (Variables_globales.ahd)
+            // This switch runs after the InterfaceChoisie() check, so it decides the result: a matching case
+            // turns OK back on even when InterfaceChoisie() returned false, and the default turns it off.
+            switch (Variables_globales.InterfaceSelectionnee)
             {
                 // Three values share the ELM button: ELM_undefined, ELM_Usb_8bits and
                 // STN_Usb_16_bits all highlight it. Clicking it stores ELM_undefined, which
@@ -85,19 +85,19 @@ namespace ObdDiagScanWpf
                 default:
                     NextButton.IsEnabled = false;
                     MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_non");
-                    Variables_globales.aip(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
-                    Variables_globales.ahd = Variables_globales.Interface.Inconnue;
+                    Variables_globales.Log(ObdDiagScan.Language.GetMessage("Appareil_non"), false);
+                    Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.Inconnue;
                     break;
             }
         }
 
         /// <summary>
-        /// Each choice handler stores its Interface value in ahd and repaints all four buttons, so
+        /// Each choice handler stores its Interface value in InterfaceSelectionnee and repaints all four buttons, so
         /// exactly one stays yellow.
         /// </summary>
         private void button_choix_ELM(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.ELM_undefined;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.ELM_undefined;
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_1");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
 
@@ -110,7 +110,7 @@ namespace ObdDiagScanWpf
 
         private void button_choix_Zentevel(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.GALRAZO_Usb;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.GALRAZO_Usb;
 
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_2");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
@@ -124,7 +124,7 @@ namespace ObdDiagScanWpf
 
         private void button_choix_J2534_Usb(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.USBCAN_2A;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.USBCAN_2A;
 
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_3");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
@@ -138,7 +138,7 @@ namespace ObdDiagScanWpf
 
         private void button_choix_godiag(object sender, RoutedEventArgs e)
         {
-            Variables_globales.ahd = Variables_globales.Interface.GODIAG_J2534;
+            Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.GODIAG_J2534;
 
             TitleLabel.Content = ObdDiagScan.Language.GetMessage("J2534_interface_4");
             MessageLabel.Content = ObdDiagScan.Language.GetMessage("Appareil_ok");
@@ -152,26 +152,26 @@ namespace ObdDiagScanWpf
 
         private void button_validation_de_choix(object sender, RoutedEventArgs e)
         {
-            // amh() only picks which message is logged, and the navigation below does not depend
+            // BaseARecharger() only picks which message is logged, and the navigation below does not depend
             // on it.
-            Variables_globales.amf(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.ahd);
-            if (Variables_globales.amh())
+            Variables_globales.writeInTrace(ObdDiagScan.Language.GetMessage("Traitement_choix") + Variables_globales.InterfaceSelectionnee);
+            if (Variables_globales.BaseARecharger())
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Recharger_db"), false);
             }
             else
             {
-                Variables_globales.aip(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
+                Variables_globales.Log(ObdDiagScan.Language.GetMessage("Pas_recharger_db"), false);
             }
 
-            // The next page depends on ahd. USBCAN_2A and GODIAG_J2534 have their own steps, and
+            // The next page depends on InterfaceSelectionnee. USBCAN_2A and GODIAG_J2534 have their own steps, and
             // every other value, ELM and GALRAZO included, goes to UsbEtape0.
-            switch (Variables_globales.ahd)
+            switch (Variables_globales.InterfaceSelectionnee)
             {
                 case Variables_globales.Interface.USBCAN_2A:
-                    // Only this path writes afx, and it does so before the next page is
-                    // constructed. The GoDiag and default paths leave afx unchanged.
-                    Variables_globales.afx = "USB_CAN";
+                    // Only this path writes MarqueurUsbCan, and it does so before the next page is
+                    // constructed. The GoDiag and default paths leave MarqueurUsbCan unchanged.
+                    Variables_globales.MarqueurUsbCan = "USB_CAN";
                     var destinationPage = new Connect_UsbCan_Step1();
                     // NavigationService is null unless the page is hosted in a Frame or
                     // NavigationWindow.

@@ -177,7 +177,7 @@ namespace ObdDiagScanWpf
                 _rsck.SetValue(Localizer.ge(617547597), Localizer.ge(617547938));
                 MessageBox.Show(Localizer.ge(617608650), Localizer.ge(617555875), System.Windows.MessageBoxButton.OK, MessageBoxImage.Warning);
                 AuthorizedExit = true;
-                Variables_globales.agx = false;
+                Variables_globales.DemanderAvantDeQuitter = false;
                 Application.Current.Shutdown();
             }
             catch

@@ -182,9 +182,9 @@ public sealed partial class SerialPortClient
 			text = text.Replace('>', ' ');
 			text = text.Trim();
 			// For ZENTEVEL interfaces, a reply without spaces is split into a header of 3 or 2
-			// characters plus byte pairs. The header length depends on Variables_globales.aip of
+			// characters plus byte pairs. The header length depends on Variables_globales.EnteteTroisCaracteres of
 			// the text length.
-			if (who_check_id_response & (Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Usb | Variables_globales.ahd == Variables_globales.Interface.GALRAZO_Bluetooth))
+			if (who_check_id_response & (Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GALRAZO_Usb | Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.GALRAZO_Bluetooth))
 			{
 				char[] separator = new char[]
 				{
@@ -194,7 +194,7 @@ public sealed partial class SerialPortClient
 				{
 					try
 					{
-						if (Variables_globales.aip(text.Length))
+						if (Variables_globales.EnteteTroisCaracteres(text.Length))
 						{
 							text2 = text.Substring(0, 3);
 							// pairs = (length - 3) / 2, so an odd trailing character is dropped.
@@ -212,11 +212,11 @@ public sealed partial class SerialPortClient
 							}
 						}
 						text2 = text2.Trim();
-						Variables_globales.aip(StringTable.ge(617609262) + text2, true);
+						Variables_globales.Log(StringTable.ge(617609262) + text2, true);
 					}
 					catch
 					{
-						Variables_globales.aip(StringTable.ge(617609221) + text2, false);
+						Variables_globales.Log(StringTable.ge(617609221) + text2, false);
 						// Text too short for Substring is logged and reported as 7.
 						return 7u;
 					}
@@ -302,7 +302,7 @@ public sealed partial class SerialPortClient
 					}
 					return 9u;
 				}
-				Variables_globales.aip(StringTable.ge(617609326) + lineNumber.ToString() + StringTable.ge(617571137) + text, true);
+				Variables_globales.Log(StringTable.ge(617609326) + lineNumber.ToString() + StringTable.ge(617571137) + text, true);
 				Console.WriteLine(StringTable.ge(617609295) + lineNumber.ToString() + StringTable.ge(617571137) + text);
 				lineNumber++;
 				char[] separator = new char[]
@@ -323,11 +323,11 @@ public sealed partial class SerialPortClient
 					}
 					catch
 					{
-						Variables_globales.aip(StringTable.ge(617609221) + b, false);
+						Variables_globales.Log(StringTable.ge(617609221) + b, false);
 						response.Text = response.Text.Trim();
 						return 7u;
 					}
-					Variables_globales.aip(StringTable.ge(617609647) + b, true);
+					Variables_globales.Log(StringTable.ge(617609647) + b, true);
 					array = b.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 				}
 				if (array[0].Length < 3)
@@ -335,7 +335,7 @@ public sealed partial class SerialPortClient
 					response.Text = response.Text.Trim();
 					return 7u;
 				}
-				int pci = Variables_globales.aip(array[1]);
+				int pci = Variables_globales.Convert_Hexa_Decimal(array[1]);
 				// High nibble of the PCI byte, as in ISO 15765-2. 0 is a single frame with its
 				// length in the low nibble. 16 is a first frame carrying the total length and 6
 				// data bytes. 32 is a consecutive frame with up to 7 bytes.
@@ -350,7 +350,7 @@ public sealed partial class SerialPortClient
 						response.Text = response.Text.Trim();
 						return 0u;
 					case 16:
-						frameLength = Variables_globales.aip(array[2]);
+						frameLength = Variables_globales.Convert_Hexa_Decimal(array[2]);
 						for (index = 0; index < 6; index++)
 						{
 							response.Text = response.Text + array[3 + index] + StringTable.ge(617576851);
@@ -418,7 +418,7 @@ public sealed partial class SerialPortClient
 		}
 		text = text.Replace('\r', ' ');
 		text = text.Trim();
-		int byteCount = Variables_globales.aip(text.Substring(1, 2));
+		int byteCount = Variables_globales.Convert_Hexa_Decimal(text.Substring(1, 2));
 		if (byteCount < 7)
 		{
 			response.Text = text;

@@ -29,16 +29,16 @@ namespace ObdDiagScanWpf
 		public static uint Timeout = 3000;
 
 		///<summary>
-		/// Demander avant de quitter : agx
+		/// Demander avant de quitter : DemanderAvantDeQuitter
 		///</summary>
-		public static bool ExitApp { get { return Variables_globales.agx; } set { Variables_globales.agx = value; } }
+		public static bool ExitApp { get { return Variables_globales.DemanderAvantDeQuitter; } set { Variables_globales.DemanderAvantDeQuitter = value; } }
 
 		///<summary>
-		/// Lecture des réponses : nombre de lignes (ahl), état (ahm), lignes (ahn)
+		/// Lecture des réponses : nombre de lignes (MessageCount), état (ReceiveStatus), lignes (Responses)
 		///</summary>
-		public static ref uint pLength2 => ref Variables_globales.ahl;
-		public static uint ConfigGetted { get { return Variables_globales.ahm; } set { Variables_globales.ahm = value; } }
-		public static ref ResponseLine[] rConfigTable2 => ref Variables_globales.ahn;
+		public static ref uint pLength2 => ref Variables_globales.MessageCount;
+		public static uint ConfigGetted { get { return Variables_globales.ReceiveStatus; } set { Variables_globales.ReceiveStatus = value; } }
+		public static ref ResponseLine[] rConfigTable2 => ref Variables_globales.Responses;
 
 		///<summary>
 		/// Interface CAN (OBDLink) et boîtier K-Line détectés
@@ -51,12 +51,12 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void SendMessageDebug(string texte)
 		{
-			Variables_globales.aip(texte, false);
+			Variables_globales.Log(texte, false);
 		}
 
 		public static void GenFctDBG_Val(string texte, bool trame)
 		{
-			Variables_globales.aip(texte, trame);
+			Variables_globales.Log(texte, trame);
 		}
 	}
 }

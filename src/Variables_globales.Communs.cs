@@ -13,43 +13,31 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Mode démo : aucune interface connectée, le menu renvoie vers le choix de l'interface
 		///</summary>
-		public static bool agh = true;
-		public static bool DemoMode { get { return agh; } set { agh = value; } }
+		public static bool DemoMode = true;
 
 		///<summary>
 		/// Interface connectée ; effacé par ConnectEtape2 quand le calculateur ne supporte rien
 		///</summary>
-		public static bool age = true;
-		public static bool is_adapter_connected { get { return age; } set { age = value; } }
+		public static bool is_adapter_connected = true;
 
 		///<summary>
-		/// Autres noms de la fonction du journal
+		/// Autre nom de la fonction du journal
 		///</summary>
-		public static void Log(string texte, bool trame)
-		{
-			aip(texte, trame);
-		}
-
 		public static void writeInTrace(string texte)
 		{
-			aip(texte, false);
-		}
-
-		public static void amf(string texte)
-		{
-			aip(texte, false);
+			Log(texte, false);
 		}
 
 		///<summary>
-		/// Choix du véhicule (aiz à aje, MenuVehicle), nom du protocole (ajf) et résultat de
-		/// chaque étape de la recherche (ajg à ajq, ConnectEtape1)
+		/// Choix du véhicule (Marche à Finition, MenuVehicle), nom du protocole (NomProtocole) et
+		/// résultat de chaque étape de la recherche (ProtocoleCarr1 à ProtocoleCarr11, ConnectEtape1)
 		///</summary>
 		public class ChoixVehicule
 		{
-			public string aiz, aja, ajb, ajc, ajd, aje, ajf, ajg, ajh, aji, ajj, ajk, ajl, ajm, ajn, ajo, ajp, ajq;
+			public string Marche, Annee, Marque, Modele, Moteur, Finition, NomProtocole, ProtocoleCarr1, ProtocoleCarr2, ProtocoleCarr3, ProtocoleCarr4, ProtocoleCarr5, ProtocoleCarr6, ProtocoleCarr7, ProtocoleCarr8, ProtocoleCarr9, ProtocoleCarr10, ProtocoleCarr11;
 		}
 
-		public static ChoixVehicule afq = new ChoixVehicule();
+		public static ChoixVehicule ChoixDuVehicule = new ChoixVehicule();
 
 		///<summary>
 		/// Requête OBD écrite en hexadécimal ("01 0C", "03\r") mise en trame unique ISO 15765 de 8
@@ -80,29 +68,26 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Numéro du protocole détecté (numérotation ELM327, voir ProtocolType)
 		///</summary>
-		public static int agk;
+		public static int DetectedProtocol;
 
 		///<summary>
 		/// Lecture des réponses de l'interface : nombre de lignes demandées puis lues (passé par
 		/// ref), état de la lecture, lignes lues (passé par out)
 		///</summary>
-		public static uint ahl;
-		public static uint ahm;
-		public static ResponseLine[] ahn = new ResponseLine[8];
-		public static ref uint MessageCount => ref ahl;
-		public static ref uint glo_nb_msgs => ref ahl;
-		public static ref uint RequestNbrInterfaces => ref ahl;
-		public static uint ReceiveStatus { get { return ahm; } set { ahm = value; } }
-		public static uint glo_status { get { return ahm; } set { ahm = value; } }
-		public static uint RequestPhysicalInterfacesAvailable { get { return ahm; } set { ahm = value; } }
-		public static ref ResponseLine[] Responses => ref ahn;
-		public static ref ResponseLine[] glo_msgs => ref ahn;
-		public static ref ResponseLine[] RequestPhysicalInterface => ref ahn;
+		public static uint MessageCount;
+		public static uint ReceiveStatus;
+		public static ResponseLine[] Responses = new ResponseLine[8];
+		public static ref uint glo_nb_msgs => ref MessageCount;
+		public static ref uint RequestNbrInterfaces => ref MessageCount;
+		public static uint glo_status { get { return ReceiveStatus; } set { ReceiveStatus = value; } }
+		public static uint RequestPhysicalInterfacesAvailable { get { return ReceiveStatus; } set { ReceiveStatus = value; } }
+		public static ref ResponseLine[] glo_msgs => ref Responses;
+		public static ref ResponseLine[] RequestPhysicalInterface => ref Responses;
 
 		///<summary>
 		/// PID supportés par le calculateur (index 1 à 96)
 		///</summary>
-		public static bool[] aif = new bool[97];
+		public static bool[] PID_available = new bool[97];
 
 		///<summary>
 		/// Identifiants J2534 : appareil, canal, filtre
@@ -132,12 +117,6 @@ namespace ObdDiagScanWpf
 			public bool Required;
 
 			public string constructeurAlias { get { return Var_Constr_name; } }
-
-			///<summary>
-			/// Marché (reg_trame) et fichier de l'image, sous les noms du profil afp
-			///</summary>
-			public string ajr { get { return Var_Constr_reg; } set { Var_Constr_reg = value; } }
-			public string ajt { get { return Var_Constr_image_nom_fichier; } set { Var_Constr_image_nom_fichier = value; } }
 		}
 
 		///<summary>

@@ -31,42 +31,39 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Réglages de la connexion choisis dans ConnectManuel : mode de temporisation (aix, 0 à 2)
-		/// et attente CAN en pas de 4 ms (aiy, 0 à 255)
+		/// Réglages de la connexion choisis dans ConnectManuel : mode de temporisation (Header, 0 à 2)
+		/// et attente CAN en pas de 4 ms (Address, 0 à 255)
 		///</summary>
 		public class ConnectionSettings
 		{
-			public int aix;
-			public byte aiy;
-
-			public int Header { get { return aix; } set { aix = value; } }
-			public byte Address { get { return aiy; } set { aiy = value; } }
+			public int Header;
+			public byte Address;
 		}
 
 		///<summary>
-		/// Description de l'interface : sa version est celle du profil (afp.ajr)
+		/// Description de l'interface : sa version est celle du profil (Constructeur_Soft_configuration.Var_Constr_reg)
 		///</summary>
 		public class DescriptionInterface
 		{
-			public string Version { get { return afp.ajr; } set { afp.ajr = value; } }
+			public string Version { get { return Constructeur_Soft_configuration.Var_Constr_reg; } set { Constructeur_Soft_configuration.Var_Constr_reg = value; } }
 		}
 
 		///<summary>
-		/// Résultat de chaque étape de la recherche (1 à 11), gardé dans afq.ajg à afq.ajq
+		/// Résultat de chaque étape de la recherche (1 à 11), gardé dans ChoixDuVehicule.ProtocoleCarr1 à ChoixDuVehicule.ProtocoleCarr11
 		///</summary>
 		public class ResultatsRecherche
 		{
-			public string ProtocoleCarr1 { get { return afq.ajg; } set { afq.ajg = value; } }
-			public string ProtocoleCarr2 { get { return afq.ajh; } set { afq.ajh = value; } }
-			public string ProtocoleCarr3 { get { return afq.aji; } set { afq.aji = value; } }
-			public string ProtocoleCarr4 { get { return afq.ajj; } set { afq.ajj = value; } }
-			public string ProtocoleCarr5 { get { return afq.ajk; } set { afq.ajk = value; } }
-			public string ProtocoleCarr6 { get { return afq.ajl; } set { afq.ajl = value; } }
-			public string ProtocoleCarr7 { get { return afq.ajm; } set { afq.ajm = value; } }
-			public string ProtocoleCarr8 { get { return afq.ajn; } set { afq.ajn = value; } }
-			public string ProtocoleCarr9 { get { return afq.ajo; } set { afq.ajo = value; } }
-			public string ProtocoleCarr10 { get { return afq.ajp; } set { afq.ajp = value; } }
-			public string ProtocoleCarr11 { get { return afq.ajq; } set { afq.ajq = value; } }
+			public string ProtocoleCarr1 { get { return ChoixDuVehicule.ProtocoleCarr1; } set { ChoixDuVehicule.ProtocoleCarr1 = value; } }
+			public string ProtocoleCarr2 { get { return ChoixDuVehicule.ProtocoleCarr2; } set { ChoixDuVehicule.ProtocoleCarr2 = value; } }
+			public string ProtocoleCarr3 { get { return ChoixDuVehicule.ProtocoleCarr3; } set { ChoixDuVehicule.ProtocoleCarr3 = value; } }
+			public string ProtocoleCarr4 { get { return ChoixDuVehicule.ProtocoleCarr4; } set { ChoixDuVehicule.ProtocoleCarr4 = value; } }
+			public string ProtocoleCarr5 { get { return ChoixDuVehicule.ProtocoleCarr5; } set { ChoixDuVehicule.ProtocoleCarr5 = value; } }
+			public string ProtocoleCarr6 { get { return ChoixDuVehicule.ProtocoleCarr6; } set { ChoixDuVehicule.ProtocoleCarr6 = value; } }
+			public string ProtocoleCarr7 { get { return ChoixDuVehicule.ProtocoleCarr7; } set { ChoixDuVehicule.ProtocoleCarr7 = value; } }
+			public string ProtocoleCarr8 { get { return ChoixDuVehicule.ProtocoleCarr8; } set { ChoixDuVehicule.ProtocoleCarr8 = value; } }
+			public string ProtocoleCarr9 { get { return ChoixDuVehicule.ProtocoleCarr9; } set { ChoixDuVehicule.ProtocoleCarr9 = value; } }
+			public string ProtocoleCarr10 { get { return ChoixDuVehicule.ProtocoleCarr10; } set { ChoixDuVehicule.ProtocoleCarr10 = value; } }
+			public string ProtocoleCarr11 { get { return ChoixDuVehicule.ProtocoleCarr11; } set { ChoixDuVehicule.ProtocoleCarr11 = value; } }
 		}
 
 		public static DescriptionInterface AdapterInfo = new DescriptionInterface();
@@ -74,79 +71,70 @@ namespace ObdDiagScanWpf
 
 		///<summary>
 		/// ECU choisi à la main dans ConnectSelectEcu : ConnectEtape1 saute alors la recherche et
-		/// prépare directement cet ECU (agp)
+		/// prépare directement cet ECU (EcuRetenu)
 		///</summary>
-		public static bool agi;
-		public static bool manualAddrChoice { get { return agi; } set { agi = value; } }
+		public static bool manualAddrChoice;
 
 		///<summary>
 		/// Protocole et réglages donnés dans ConnectManuel : ConnectEtape1 n'essaie alors que ce protocole
 		///</summary>
-		public static bool agj;
+		public static bool ProtocoleManuel;
 
 		///<summary>
 		/// Protocole essayé (ou enregistré, relu par LoadSavedProtocol)
 		///</summary>
-		public static ProtocolType agv = ProtocolType.automatique;
-		public static ProtocolType mon_protocole_choisi { get { return agv; } set { agv = value; } }
+		public static ProtocolType mon_protocole_choisi = ProtocolType.automatique;
 
 		///<summary>
 		/// Réglages envoyés à l'interface à chaque essai : mode 0 ("Normal", premier choix de
 		/// ConnectManuel) et attente CAN 32h × 4 ms (200 ms), valeur par défaut de l'ELM327
 		///</summary>
-		public static ConnectionSettings agw = new ConnectionSettings { aix = 0, aiy = 0x32 };
+		public static ConnectionSettings ReglagesConnexion = new ConnectionSettings { Header = 0, Address = 0x32 };
 
 		///<summary>
-		/// Réponse attendue reçue (StoreKeyBlock, air) : vrai = réponse valable
+		/// Réponse attendue reçue (StoreKeyBlock, InitProtocole) : vrai = réponse valable
 		///</summary>
-		public static bool agf;
-		public static bool VinFound { get { return agf; } set { agf = value; } }
-		public static bool connectionValide { get { return agf; } set { agf = value; } }
-		public static bool premier_reponseOBD { get { return agf; } set { agf = value; } }
-		public static bool glo_flag_ECU_ok { get { return agf; } set { agf = value; } }
-		public static bool mon_id_trouve { get { return agf; } set { agf = value; } }
-		public static bool ErrorFlagRsp1 { get { return agf; } set { agf = value; } }
+		public static bool connectionValide;
+		public static bool VinFound { get { return connectionValide; } set { connectionValide = value; } }
+		public static bool premier_reponseOBD { get { return connectionValide; } set { connectionValide = value; } }
+		public static bool glo_flag_ECU_ok { get { return connectionValide; } set { connectionValide = value; } }
+		public static bool mon_id_trouve { get { return connectionValide; } set { connectionValide = value; } }
+		public static bool ErrorFlagRsp1 { get { return connectionValide; } set { connectionValide = value; } }
 
 		///<summary>
 		/// Nombre d'ECU qui ont répondu et leurs adresses (liste montrée par ConnectSelectEcu)
 		///</summary>
-		public static int agg;
-		public static int EcuCount { get { return agg; } set { agg = value; } }
-		public static int premier_reponseOBD_nb { get { return agg; } set { agg = value; } }
-		public static List<string> ago = new List<string>();
-		public static List<string> EcuIdentifiers { get { return ago; } }
-		public static List<string> premier_reponseOBD_mm { get { return ago; } }
-		public static List<string> listeDesAddES { get { return ago; } }
+		public static int EcuCount;
+		public static int premier_reponseOBD_nb { get { return EcuCount; } set { EcuCount = value; } }
+		public static List<string> EcuIdentifiers = new List<string>();
+		public static List<string> premier_reponseOBD_mm { get { return EcuIdentifiers; } }
+		public static List<string> listeDesAddES { get { return EcuIdentifiers; } }
 
 		///<summary>
-		/// Autres noms du protocole détecté (agk)
+		/// Autres noms du protocole détecté (DetectedProtocol)
 		///</summary>
-		public static int DetectedProtocol { get { return agk; } set { agk = value; } }
-		public static int wProtocol { get { return agk; } set { agk = value; } }
-		public static int glo_protocol { get { return agk; } set { agk = value; } }
-		public static int mon_protocole { get { return agk; } set { agk = value; } }
-		public static int canality_mode { get { return agk; } set { agk = value; } }
-		public static int TypeMoteur { get { return agk; } set { agk = value; } }
+		public static int wProtocol { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int glo_protocol { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int mon_protocole { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int canality_mode { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int TypeMoteur { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
 
 		///<summary>
 		/// Protocole demandé à l'interface, nom du protocole détecté, adresse de l'ECU qui répond
 		///</summary>
-		public static int agl;
-		public static int RequestedProtocol { get { return agl; } set { agl = value; } }
-		public static string agm;
-		public static string DetectedProtocolName { get { return agm; } set { agm = value; } }
-		public static string canality_protocole { get { return agm; } set { agm = value; } }
-		public static string agn;
-		public static string ecumasteraddr { get { return agn; } set { agn = value; } }
+		public static int RequestedProtocol;
+		public static string DetectedProtocolName;
+		public static string canality_protocole { get { return DetectedProtocolName; } set { DetectedProtocolName = value; } }
+		public static string ecumasteraddr;
 
 		///<summary>
-		/// ECU retenu (ago[0] ou le choix de ConnectSelectEcu) : "7E8" en CAN 11 bits, un octet sinon
+		/// ECU retenu (EcuIdentifiers[0] ou le choix de ConnectSelectEcu) : "7E8" en CAN 11 bits, un octet sinon
 		///</summary>
-		public static string agp;
-		public static string glo_ECU { get { return agp; } set { agp = value; } }
-		public static string Response { get { return agp; } set { agp = value; } }
-		public static string mon_prefixe_from_dongle { get { return agp; } set { agp = value; } }
-		public static string choixDeladdressValue { get { return agp; } set { agp = value; } }
+		public static string EcuRetenu;
+		public static string glo_ECU { get { return EcuRetenu; } set { EcuRetenu = value; } }
+		public static string Response { get { return EcuRetenu; } set { EcuRetenu = value; } }
+		public static string mon_prefixe_from_dongle { get { return EcuRetenu; } set { EcuRetenu = value; } }
+		public static string choixDeladdressValue { get { return EcuRetenu; } set { EcuRetenu = value; } }
 
 		///<summary>
 		/// Identifiant des requêtes vers l'ECU retenu (J2534) et texte de la requête montrée au journal
@@ -157,72 +145,49 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// En-tête des requêtes vers l'ECU retenu
 		///</summary>
-		public static string agq;
-		public static string glo_value_msgbox { get { return agq; } set { agq = value; } }
+		public static string EnteteRequetes;
+		public static string glo_value_msgbox { get { return EnteteRequetes; } set { EnteteRequetes = value; } }
 
 		///<summary>
 		/// Plusieurs ECU attendus
 		///</summary>
-		public static bool agr;
-		public static bool MultiEcuMode { get { return agr; } set { agr = value; } }
+		public static bool MultiEcuMode;
 
 		///<summary>
-		/// Autre nom de « demander avant de quitter » (agx)
+		/// Autre nom de « demander avant de quitter » (DemanderAvantDeQuitter)
 		///</summary>
-		public static bool FermerProg { get { return agx; } set { agx = value; } }
+		public static bool FermerProg { get { return DemanderAvantDeQuitter; } set { DemanderAvantDeQuitter = value; } }
 
 		///<summary>
 		/// Autres noms de l'interface ouverte (Adapter)
 		///</summary>
-		public static SerialPortClient ahh { get { return Adapter; } }
 		public static SerialPortClient glo_adapter { get { return Adapter; } }
 		public static SerialPortClient ELMchip { get { return Adapter; } }
 
 		///<summary>
-		/// Port série et vitesse passés au programme relancé par ConnectManuel
-		///</summary>
-		public static string ahb { get { return comPort; } }
-		public static int ahi { get { return Baudrate5; } }
-
-		///<summary>
 		/// Attentes de lecture en ms : courte (une ligne) et longue (réponses des ECU à une requête)
 		///</summary>
-		public static uint aho = 1000;
-		public static uint ShortTimeout { get { return aho; } set { aho = value; } }
-		public static uint glo_timeout { get { return aho; } set { aho = value; } }
-		public static uint ahp = 5000;
-		public static uint LongTimeout { get { return ahp; } set { ahp = value; } }
+		public static uint ShortTimeout = 1000;
+		public static uint glo_timeout { get { return ShortTimeout; } set { ShortTimeout = value; } }
+		public static uint LongTimeout = 5000;
 
 		///<summary>
 		/// Essais par étape de la recherche qui suit la connexion
 		///</summary>
-		public static int ahq = 3;
-		public static int nbreTentative { get { return ahq; } set { ahq = value; } }
+		public static int nbreTentative = 3;
 
 		///<summary>
 		/// Étapes 5, 7, 8, 9, 10 et 11 de la recherche réussies (les six voyants de ConnectEtape2)
 		///</summary>
-		public static bool ahr, ahs, aht, ahu, ahv, ahw;
-		public static bool protocole5Valide { get { return ahr; } set { ahr = value; } }
-		public static bool protocole7Valide { get { return ahs; } set { ahs = value; } }
-		public static bool protocole8Valide { get { return aht; } set { aht = value; } }
-		public static bool protocole9Valide { get { return ahu; } set { ahu = value; } }
-		public static bool protocole10Valide { get { return ahv; } set { ahv = value; } }
-		public static bool protocole11Valide { get { return ahw; } set { ahw = value; } }
+		public static bool protocole5Valide, protocole7Valide, protocole8Valide, protocole9Valide, protocole10Valide, protocole11Valide;
 
 		///<summary>
 		/// PID de début et de fin des trois blocs de 32 PID ("41 00", "41 20", "41 40") : StoreKeyBlock
-		/// lit le début du bloc n en ahk[2n]
+		/// lit le début du bloc n en BornesBlocsPID[2n]
 		///</summary>
-		public static string[] ahk = { "00", "20", "20", "40", "40", "60" };
+		public static string[] BornesBlocsPID = { "00", "20", "20", "40", "40", "60" };
 
-		public static bool[] ProtocolStates { get { return aif; } }
-
-		///<summary>
-		/// PID listés par ConnectEtape2 : la table des PID du moniteur (codes et libellés)
-		///</summary>
-		public static string[] aig { get { return name_PID_; } }
-		public static string[] aii { get { return desciption_PID_; } }
+		public static bool[] ProtocolStates { get { return PID_available; } }
 
 		///<summary>
 		/// Autres noms des identifiants J2534 (appareil, canal, filtre)
@@ -240,33 +205,30 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Rapport de diagnostic sous les noms des pages de la connexion
 		///</summary>
-		public static RapportDiagnostic afk { get { return Rapport; } }
 		public static RapportDiagnostic gClassReport { get { return Rapport; } }
 
 		///<summary>
 		/// Autres noms de la fonction du journal
 		///</summary>
-		public static void BULD_TRAME(string texte, bool trame) { aip(texte, trame); }
-		public static void Scrive_Form(string texte, bool trame) { aip(texte, trame); }
-		public static void perso_rtb(string texte, bool trame) { aip(texte, trame); }
-		public static void journalErreur(string texte, bool trame) { aip(texte, trame); }
-		public static void ajouter_texte_infos_clipboard(string texte, bool trame) { aip(texte, trame); }
-		public static void writeToJournalErreurPart1(string texte) { amf(texte); }
+		public static void BULD_TRAME(string texte, bool trame) { Log(texte, trame); }
+		public static void Scrive_Form(string texte, bool trame) { Log(texte, trame); }
+		public static void perso_rtb(string texte, bool trame) { Log(texte, trame); }
+		public static void journalErreur(string texte, bool trame) { Log(texte, trame); }
+		public static void ajouter_texte_infos_clipboard(string texte, bool trame) { Log(texte, trame); }
+		public static void writeToJournalErreurPart1(string texte) { writeInTrace(texte); }
 
 		///<summary>
 		/// Autres noms de la conversion hexadécimal vers entier
 		///</summary>
-		public static int ConvertStringToInt(string hexa) { return aip(hexa); }
-		public static int Convert_Hexa_Decimal(string hexa) { return aip(hexa); }
-		public static int Hex2decimal(string hexa) { return aip(hexa); }
-		public static int Convert_standard_Bytevalue_ToInt_value(string hexa) { return aip(hexa); }
+		public static int ConvertStringToInt(string hexa) { return Convert_Hexa_Decimal(hexa); }
+		public static int Hex2decimal(string hexa) { return Convert_Hexa_Decimal(hexa); }
+		public static int Convert_standard_Bytevalue_ToInt_value(string hexa) { return Convert_Hexa_Decimal(hexa); }
 
 		///<summary>
 		/// Règle le boîtier USB-CAN : débit en kbit/s, code et masque d'acceptation
 		///</summary>
-		public static void aip(int kbps, uint code, uint masque) { CanAdapter.Configurer(kbps, code, masque); }
-		public static void configurer_can(int kbps, uint code, uint masque) { aip(kbps, code, masque); }
-		public static void init_can(int kbps, uint code, uint masque) { aip(kbps, code, masque); }
+		public static void configurer_can(int kbps, uint code, uint masque) { CanAdapter.Configurer(kbps, code, masque); }
+		public static void init_can(int kbps, uint code, uint masque) { configurer_can(kbps, code, masque); }
 
 		///<summary>
 		/// Texte d'une trame J2534 reçue, sans son en-tête, comme une réponse de l'ELM327 :
@@ -292,23 +254,21 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Lit une ligne de réponse de l'interface série (texte vide si rien n'arrive à temps)
 		///</summary>
-		public static ResponseLine amc()
+		public static ResponseLine ReadAdapterResponse()
 		{
 			ResponseLine[] lignes;
 			uint nombre = 1;
-			Adapter.Receive(out lignes, ref nombre, aho, false);
+			Adapter.Receive(out lignes, ref nombre, ShortTimeout, false);
 			return lignes[0];
 		}
 
-		public static ResponseLine ReadAdapterResponse() { return amc(); }
-
 		///<summary>
-		/// Protocole J2534 du canal ouvert pour le protocole détecté (agk) : ISO 15765 en CAN,
+		/// Protocole J2534 du canal ouvert pour le protocole détecté (DetectedProtocol) : ISO 15765 en CAN,
 		/// ISO 14230, ISO 9141, J1850 VPW ou PWM ; 0 si aucun
 		///</summary>
 		private static int ProtocoleJ2534()
 		{
-			switch (agk)
+			switch (DetectedProtocol)
 			{
 				case 6: case 7: case 8: case 9: return 6;
 				case 4: case 5: return 4;
@@ -321,7 +281,7 @@ namespace ObdDiagScanWpf
 
 		///<summary>
 		/// Envoie une requête OBD écrite en hexadécimal ("01 00") sur le canal J2534 ouvert, à l'ECU
-		/// retenu (agp) ; un texte qui n'en est pas une (commande d'adaptateur) est noté au journal
+		/// retenu (EcuRetenu) ; un texte qui n'en est pas une (commande d'adaptateur) est noté au journal
 		/// et non envoyé
 		///</summary>
 		public static void SendCommand(string commande)
@@ -330,22 +290,22 @@ namespace ObdDiagScanWpf
 			int protocole = ProtocoleJ2534();
 			if (hexa.Length == 0 || hexa.Length % 2 != 0 || !hexa.All(Uri.IsHexDigit) || protocole == 0)
 			{
-				aip("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + commande, false);
+				Log("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + commande, false);
 				return;
 			}
 			byte[] donnees = Enumerable.Range(0, hexa.Length / 2).Select(i => Convert.ToByte(hexa.Substring(2 * i, 2), 16)).ToArray();
 			byte[] entete;
 			uint options = 0;
-			switch (agk)
+			switch (DetectedProtocol)
 			{
 				case 6: case 8:
 					// Requête physique vers l'ECU : identifiant de la réponse moins 8 (7E8 -> 7E0)
-					int id = aip(agp) - 8;
+					int id = Convert_Hexa_Decimal(EcuRetenu) - 8;
 					entete = new byte[] { 0x00, 0x00, (byte)(id >> 8), (byte)id };
 					options = 0x40;
 					break;
 				case 7: case 9:
-					entete = new byte[] { 0x18, 0xDA, (byte)aip(agp), 0xF1 };
+					entete = new byte[] { 0x18, 0xDA, (byte)Convert_Hexa_Decimal(EcuRetenu), 0xF1 };
 					options = 0x140;
 					break;
 				case 4: case 5:
@@ -367,22 +327,22 @@ namespace ObdDiagScanWpf
 			uint ret = WrapperGodiagJ2534.WriteMessages(ulChannelID, message, ref nombre, 500);
 			if (ret != 0)
 			{
-				aip("J2534 : envoi impossible : " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
+				Log("J2534 : envoi impossible : " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
 			}
 		}
 
 		///<summary>
-		/// Attend (au plus aho ms) la réponse reçue sur le canal J2534 et la rend en texte ; texte
+		/// Attend (au plus ShortTimeout ms) la réponse reçue sur le canal J2534 et la rend en texte ; texte
 		/// vide si rien
 		///</summary>
 		public static ResponseLine ReadResponse()
 		{
-			DateTime fin = DateTime.Now.AddMilliseconds(aho);
+			DateTime fin = DateTime.Now.AddMilliseconds(ShortTimeout);
 			do
 			{
 				WrapperGodiagJ2534.PASSTHRU_MSG[] messages;
 				uint nombre = 1;
-				WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, aho);
+				WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, ShortTimeout);
 				// Les trames émises par le testeur (bit 8) et les débuts de message (bit 2) ne sont pas des réponses
 				if (nombre >= 1 && (messages[0].RxStatus & 0x0A) == 0)
 				{
@@ -403,47 +363,41 @@ namespace ObdDiagScanWpf
 
 		///<summary>
 		/// Réponse à la quatrième étape de la recherche : valable quand elle commence par l'adresse
-		/// de l'ECU qui répond, suivie de ses octets ; cette adresse est gardée dans agn
+		/// de l'ECU qui répond, suivie de ses octets ; cette adresse est gardée dans ecumasteraddr
 		///</summary>
-		public static void air(string reponse)
+		public static void InitProtocole(string reponse)
 		{
 			string[] champs = (reponse ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			agf = champs.Length > 1 && champs[0].All(Uri.IsHexDigit);
-			if (agf)
+			connectionValide = champs.Length > 1 && champs[0].All(Uri.IsHexDigit);
+			if (connectionValide)
 			{
-				agn = champs[0];
+				ecumasteraddr = champs[0];
 			}
 		}
-
-		public static void InitProtocole(string reponse) { air(reponse); }
 
 		///<summary>
 		/// Fin de la recherche : ferme le canal J2534 qu'elle a utilisé (les pages suivantes ouvrent
 		/// le leur) ; le port série et le boîtier USB-CAN restent ouverts pour elles
 		///</summary>
-		public static void ais()
+		public static void ClosePort()
 		{
-			if (ahd == Interface.GODIAG_J2534)
+			if (InterfaceSelectionnee == Interface.GODIAG_J2534)
 			{
 				J2534_FermerCanal();
 			}
 		}
 
-		public static void ClosePort() { ais(); }
-
 		///<summary>
 		/// Garde au journal le résultat de la connexion : ECU, protocole et réponse de chaque étape
 		///</summary>
-		public static void aiv()
+		public static void Sauvegarde_ECU_TYPE_protocoleVALABLE_defaut()
 		{
-			aip("ECU " + agp + " (" + agn + "), protocole " + afq.ajf + " / " + agm, false);
-			string[] etapes = { afq.ajg, afq.ajh, afq.aji, afq.ajj, afq.ajk, afq.ajl, afq.ajm, afq.ajn, afq.ajo, afq.ajp, afq.ajq };
+			Log("ECU " + EcuRetenu + " (" + ecumasteraddr + "), protocole " + ChoixDuVehicule.NomProtocole + " / " + DetectedProtocolName, false);
+			string[] etapes = { ChoixDuVehicule.ProtocoleCarr1, ChoixDuVehicule.ProtocoleCarr2, ChoixDuVehicule.ProtocoleCarr3, ChoixDuVehicule.ProtocoleCarr4, ChoixDuVehicule.ProtocoleCarr5, ChoixDuVehicule.ProtocoleCarr6, ChoixDuVehicule.ProtocoleCarr7, ChoixDuVehicule.ProtocoleCarr8, ChoixDuVehicule.ProtocoleCarr9, ChoixDuVehicule.ProtocoleCarr10, ChoixDuVehicule.ProtocoleCarr11 };
 			for (int i = 0; i < etapes.Length; i++)
 			{
-				aip("Étape " + (i + 1) + " : " + etapes[i], false);
+				Log("Étape " + (i + 1) + " : " + etapes[i], false);
 			}
 		}
-
-		public static void Sauvegarde_ECU_TYPE_protocoleVALABLE_defaut() { aiv(); }
 	}
 }

@@ -14,18 +14,18 @@ namespace ObdDiagScanWpf
 	public static partial class Variables_globales
 	{
 		///<summary>
-		/// Interface sélectionnée (ahd)
+		/// Interface sélectionnée (InterfaceSelectionnee)
 		///</summary>
-		public static Interface global_interface { get { return ahd; } set { ahd = value; } }
-		public static Interface selected_interface { get { return ahd; } set { ahd = value; } }
-		public static Interface InterfaceUtilise { get { return ahd; } set { ahd = value; } }
+		public static Interface global_interface { get { return InterfaceSelectionnee; } set { InterfaceSelectionnee = value; } }
+		public static Interface selected_interface { get { return InterfaceSelectionnee; } set { InterfaceSelectionnee = value; } }
+		public static Interface InterfaceUtilise { get { return InterfaceSelectionnee; } set { InterfaceSelectionnee = value; } }
 
 		///<summary>
-		/// Numéro du protocole détecté (agk)
+		/// Numéro du protocole détecté (DetectedProtocol)
 		///</summary>
-		public static int global_protocol { get { return agk; } set { agk = value; } }
-		public static int protocol_number { get { return agk; } set { agk = value; } }
-		public static int InterfaceProtocole { get { return agk; } set { agk = value; } }
+		public static int global_protocol { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int protocol_number { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
+		public static int InterfaceProtocole { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
 
 		///<summary>
 		/// Interface ouverte (Adapter)
@@ -103,27 +103,27 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void Ajouter_Texte_message2(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		public static void AfficheMsgTrace(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		public static int Convert_to_int(string hexa)
 		{
-			return aip(hexa);
+			return Convert_Hexa_Decimal(hexa);
 		}
 
 		public static int HexToInt(string hexa)
 		{
-			return aip(hexa);
+			return Convert_Hexa_Decimal(hexa);
 		}
 
 		public static int ConvertHexStringToInt(string hexa)
 		{
-			return aip(hexa);
+			return Convert_Hexa_Decimal(hexa);
 		}
 
 		///<summary>
@@ -132,7 +132,7 @@ namespace ObdDiagScanWpf
 		public static TimedLine Read_Data()
 		{
 			TimedLine ligne;
-			Adapter.ReadResponse(out ligne, 1000u, ahd);
+			Adapter.ReadResponse(out ligne, 1000u, InterfaceSelectionnee);
 			return ligne;
 		}
 
@@ -171,7 +171,7 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Requêtes en 29 bits (protocoles 7 et 9), sinon en 11 bits
 		///</summary>
-		private static bool J2534_Id29Bits { get { return agk == 7 || agk == 9; } }
+		private static bool J2534_Id29Bits { get { return DetectedProtocol == 7 || DetectedProtocol == 9; } }
 
 		///<summary>
 		/// Canal des pages de diagnostic ouvert (celui de la recherche est fermé à sa fin)
@@ -189,11 +189,11 @@ namespace ObdDiagScanWpf
 				return;
 			}
 			bool id29 = J2534_Id29Bits;
-			uint debit = (agk == 8 || agk == 9) ? 250000u : 500000u;
+			uint debit = (DetectedProtocol == 8 || DetectedProtocol == 9) ? 250000u : 500000u;
 			uint ret = WrapperGodiagJ2534.ConnectChannel(ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, id29 ? (uint)PassthroughTxMsgFlags.CAN_29BIT_ID : 0u, debit, out ulChannelID);
 			if (ret != (uint)WrapperGodiagJ2534.ErrorCode.STATUS_NOERROR)
 			{
-				aip("J2534 : ouverture du canal impossible : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
+				Log("J2534 : ouverture du canal impossible : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
 				return;
 			}
 			canalJ2534Ouvert = true;
@@ -203,7 +203,7 @@ namespace ObdDiagScanWpf
 			ret = WrapperGodiagJ2534.StartMessageFilter(ulChannelID, (uint)WrapperGodiagJ2534.Filter.PASS_FILTER, masque, motif, new WrapperGodiagJ2534.PASSTHRU_MSG(4128), out ulFilterId);
 			if (ret != (uint)WrapperGodiagJ2534.ErrorCode.STATUS_NOERROR)
 			{
-				aip("J2534 : filtre des réponses refusé : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
+				Log("J2534 : filtre des réponses refusé : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
 			}
 		}
 
@@ -217,7 +217,7 @@ namespace ObdDiagScanWpf
 			uint ret = WrapperGodiagJ2534.Disconnect(ulChannelID);
 			if (ret != (uint)WrapperGodiagJ2534.ErrorCode.STATUS_NOERROR)
 			{
-				aip("J2534 : fermeture du canal : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
+				Log("J2534 : fermeture du canal : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
 			}
 		}
 
@@ -239,7 +239,7 @@ namespace ObdDiagScanWpf
 			byte[] donnees = TrameUniqueISO15765(requete);
 			if (donnees == null)
 			{
-				aip("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + requete, false);
+				Log("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + requete, false);
 				return;
 			}
 			// Une réponse restée en attente ne doit pas passer pour celle de cette requête
@@ -331,7 +331,7 @@ namespace ObdDiagScanWpf
 			uint ret = WrapperGodiagJ2534.WriteMessages(ulChannelID, trames, ref nombre, 500);
 			if (ret != (uint)WrapperGodiagJ2534.ErrorCode.STATUS_NOERROR)
 			{
-				aip("J2534 : émission impossible vers " + id.ToString("X") + " : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
+				Log("J2534 : émission impossible vers " + id.ToString("X") + " : " + (WrapperGodiagJ2534.ErrorCode)ret, false);
 			}
 		}
 

@@ -30,18 +30,18 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void Create_Text_from_Hex(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		public static void Warning(string texte)
 		{
-			aip(texte, false);
+			Log(texte, false);
 		}
 
 		///<summary>
-		/// Interface détectée par la recherche Bluetooth : c'est l'interface sélectionnée (ahd)
+		/// Interface détectée par la recherche Bluetooth : c'est l'interface sélectionnée (InterfaceSelectionnee)
 		///</summary>
-		public static Interface AutoInterface { get { return ahd; } set { ahd = value; } }
+		public static Interface AutoInterface { get { return InterfaceSelectionnee; } set { InterfaceSelectionnee = value; } }
 
 		///<summary>
 		/// Liaison de l'interface Bluetooth : la même que Adapter

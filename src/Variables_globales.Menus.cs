@@ -15,45 +15,40 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void Ecriture(string texte, bool trame = false)
 		{
-			aip(texte, trame);
-		}
-
-		public static void aiq(string texte)
-		{
-			aip(texte, false);
+			Log(texte, trame);
 		}
 
 		public static void refreshText(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		///<summary>
 		/// Autres noms : interface sélectionnée, interface ouverte, protocole détecté, appareil J2534
 		///</summary>
-		public static Interface PcInterfaceVariante { get { return ahd; } }
+		public static Interface PcInterfaceVariante { get { return InterfaceSelectionnee; } }
 		public static SerialPortClient is_adapter { get { return Adapter; } }
-		public static int CustomCommandsMode { get { return agk; } set { agk = value; } }
+		public static int CustomCommandsMode { get { return DetectedProtocol; } set { DetectedProtocol = value; } }
 		public static uint J2534_DLL { get { return ulDeviceId; } set { ulDeviceId = value; } }
 
 		///<summary>
 		/// Autres noms de « demander avant de quitter »
 		///</summary>
-		public static bool quit_bus_scan { get { return agx; } set { agx = value; } }
-		public static bool v_Lance_Soft_ScanOBD { get { return agx; } set { agx = value; } }
+		public static bool quit_bus_scan { get { return DemanderAvantDeQuitter; } set { DemanderAvantDeQuitter = value; } }
+		public static bool v_Lance_Soft_ScanOBD { get { return DemanderAvantDeQuitter; } set { DemanderAvantDeQuitter = value; } }
 
 		///<summary>
 		/// Une interface a été choisie
 		///</summary>
-		public static bool amd()
+		public static bool InterfaceChoisie()
 		{
-			return ahd != Interface.Inconnue;
+			return InterfaceSelectionnee != Interface.Inconnue;
 		}
 
 		///<summary>
 		/// La base est à recharger : la connexion SQLite n'est pas ouverte
 		///</summary>
-		public static bool amh()
+		public static bool BaseARecharger()
 		{
 			return Sql_con == null || Sql_con.State != ConnectionState.Open;
 		}
@@ -61,8 +56,8 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Famille d'interface enregistrée (Page_Accueil) ; marqueur de l'interface USB-CAN
 		///</summary>
-		public static string ahf;
-		public static string afx;
+		public static string InterfaceEnregistree;
+		public static string MarqueurUsbCan;
 
 		///<summary>
 		/// Dossier du programme, où se trouve la base ObdDiagScan.DataBase
@@ -78,10 +73,9 @@ namespace ObdDiagScanWpf
 
 		///<summary>
 		/// Constructeur choisi sur la page d'accueil ou dans Dialog_Choix_Constructeur ; MenuVehicle et
-		/// ConnectEtape1 le lisent comme profil afp (marché, image)
+		/// ConnectEtape1 y lisent le marché et l'image
 		///</summary>
 		public static Constructeur Constructeur_Soft_configuration = new Constructeur();
-		public static Constructeur afp { get { return Constructeur_Soft_configuration; } }
 
 		///<summary>
 		/// Nom du constructeur du véhicule

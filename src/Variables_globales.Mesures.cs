@@ -11,10 +11,9 @@ namespace ObdDiagScanWpf
 	public static partial class Variables_globales
 	{
 		///<summary>
-		/// Interface sélectionnée : autres noms de ahd
+		/// Interface sélectionnée : autres noms de InterfaceSelectionnee
 		///</summary>
-		public static Interface ActiveInterface { get { return ahd; } }
-		public static Interface InterfaceSelectionnee { get { return ahd; } }
+		public static Interface ActiveInterface { get { return InterfaceSelectionnee; } }
 
 		///<summary>
 		/// Interface série ouverte : autres noms de Adapter
@@ -29,26 +28,21 @@ namespace ObdDiagScanWpf
 		public static RapportDiagnostic liste_enregistre { get { return Rapport; } }
 
 		///<summary>
-		/// PID supportés par le calculateur : autre nom de aif
-		///</summary>
-		public static bool[] PID_available { get { return aif; } }
-
-		///<summary>
 		/// Autres noms de la fonction du journal
 		///</summary>
 		public static void PauseProtocole(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		public static void texte_bargraph(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		public static void BoiteMessage(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		///<summary>
@@ -56,12 +50,12 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static int ConvHexInt(string hexa)
 		{
-			return aip(hexa);
+			return Convert_Hexa_Decimal(hexa);
 		}
 
 		public static int Analyse_string(string hexa)
 		{
-			return aip(hexa);
+			return Convert_Hexa_Decimal(hexa);
 		}
 
 		///<summary>
@@ -220,7 +214,7 @@ namespace ObdDiagScanWpf
 		public static void clear_buffer_api()
 		{
 			uint retour = WrapperGodiagJ2534.ClearRxBuffer(ulChannelID);
-			aip("J2534 ClearRxBuffer : " + ((WrapperGodiagJ2534.ErrorCode)retour).ToString(), false);
+			Log("J2534 ClearRxBuffer : " + ((WrapperGodiagJ2534.ErrorCode)retour).ToString(), false);
 		}
 
 		///<summary>
@@ -232,9 +226,9 @@ namespace ObdDiagScanWpf
 			WrapperGodiagJ2534.PASSTHRU_MSG[] messages;
 			uint nombre = 7;
 			uint retour = WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, 0);
-			aip("J2534 messages en attente : " + nombre.ToString() + " (" + ((WrapperGodiagJ2534.ErrorCode)retour).ToString() + ")", true);
+			Log("J2534 messages en attente : " + nombre.ToString() + " (" + ((WrapperGodiagJ2534.ErrorCode)retour).ToString() + ")", true);
 			for (uint i = 0; i < nombre; i++)
-				aip("J2534 message : " + J2534_Texte(messages[i].Data.Take((int)messages[i].DataSize)), true);
+				Log("J2534 message : " + J2534_Texte(messages[i].Data.Take((int)messages[i].DataSize)), true);
 		}
 
 		///<summary>
@@ -244,7 +238,7 @@ namespace ObdDiagScanWpf
 		public static void OBD_sendj2534_msg_and_print(string requete)
 		{
 			J2534_EnvoyerRequete(requete);
-			aip("J2534 envoi " + requete, true);
+			Log("J2534 envoi " + requete, true);
 		}
 
 		public static void send_request_api(string requete)
@@ -259,7 +253,7 @@ namespace ObdDiagScanWpf
 		public static TimedLine communicate_precommand_api()
 		{
 			TimedLine reponse = J2534_LireReponse();
-			aip("J2534 réponse : " + reponse.Text, true);
+			Log("J2534 réponse : " + reponse.Text, true);
 			return reponse;
 		}
 

@@ -29,7 +29,7 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Interface sélectionnée (écrite par les pages de choix de l'interface)
 		///</summary>
-		public static Interface ahd = Interface.Inconnue;
+		public static Interface InterfaceSelectionnee = Interface.Inconnue;
 
 		///<summary>
 		/// Interface ouverte (port série de l'adaptateur), la même sous tous ses noms
@@ -39,7 +39,7 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Demander avant de quitter ; remis à false par le code avant un arrêt voulu
 		///</summary>
-		public static bool agx = true;
+		public static bool DemanderAvantDeQuitter = true;
 
 		///<summary>
 		/// Fichier journal du programme (effacé au démarrage par MainWindow)
@@ -51,7 +51,7 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Ajoute une ligne au fichier journal ; trame = ligne échangée avec l'interface
 		///</summary>
-		public static void aip(string texte, bool trame)
+		public static void Log(string texte, bool trame)
 		{
 			lock (verrouJournal)
 			{
@@ -67,13 +67,13 @@ namespace ObdDiagScanWpf
 
 		public static void AjouterLog(string texte, bool trame)
 		{
-			aip(texte, trame);
+			Log(texte, trame);
 		}
 
 		///<summary>
 		/// Texte hexadécimal (un ou deux chiffres) vers entier
 		///</summary>
-		public static int aip(string hexa)
+		public static int Convert_Hexa_Decimal(string hexa)
 		{
 			return Convert.ToInt32(hexa.Trim(), 16);
 		}
@@ -81,7 +81,7 @@ namespace ObdDiagScanWpf
 		///<summary>
 		/// Longueur impaire : réponse avec un en-tête CAN 11 bits de 3 caractères
 		///</summary>
-		public static bool aip(int longueur)
+		public static bool EnteteTroisCaracteres(int longueur)
 		{
 			return longueur % 2 == 1;
 		}

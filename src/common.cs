@@ -31,13 +31,13 @@ namespace ObdDiagScanWpf
 
 		public static bool askBeforeExit
 		{
-			get { return Variables_globales.agx; }
-			set { Variables_globales.agx = value; }
+			get { return Variables_globales.DemanderAvantDeQuitter; }
+			set { Variables_globales.DemanderAvantDeQuitter = value; }
 		}
 
 		public static void write_log(string texte, bool trame)
 		{
-			Variables_globales.aip(texte, trame);
+			Variables_globales.Log(texte, trame);
 		}
 	}
 }

@@ -21,7 +21,7 @@ public class SerialPortClientTests : IDisposable
 
 	public SerialPortClientTests()
 	{
-		Variables_globales.ahd = Variables_globales.Interface.ELM_Usb_8bits;
+		Variables_globales.InterfaceSelectionnee = Variables_globales.Interface.ELM_Usb_8bits;
 		client.Open(adapter.SlavePath, 38400);
 	}
 
