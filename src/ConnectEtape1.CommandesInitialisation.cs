@@ -574,85 +574,85 @@ namespace ObdDiagScanWpf
 			{
 				//Select Protocol 
 				Variables_globales.Log("easyls / iso / all / obd2", true);
-				Variables_globales.Adapter.fj("easyls / iso / all / obd2");
+				Variables_globales.Adapter.Send("easyls / iso / all / obd2");
 				// MessageCount is passed by ref, so it is set back to 1 before each read in case the
 				// previous call changed it.
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
 				// This reads Responses[0] even when ReceiveStatus reported an error. If Responses is null or empty, it
 				// throws and the method returns false.
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				// Select CAN
 				Variables_globales.Log("can_negotiation", true);
-				Variables_globales.Adapter.fj("can_negotiation");
+				Variables_globales.Adapter.Send("can_negotiation");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, false);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, false);
 
 				// protocole de connection
 				Variables_globales.Log("protocol = " + Variables_globales.EcuRetenu, true);
-				Variables_globales.Adapter.fj("protocol = " + Variables_globales.EcuRetenu);
+				Variables_globales.Adapter.Send("protocol = " + Variables_globales.EcuRetenu);
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, false);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, false);
 
 				Variables_globales.Log("iso_segment_a_tx_id", true);
-				Variables_globales.Adapter.fj("iso_segment_a_tx_id");
+				Variables_globales.Adapter.Send("iso_segment_a_tx_id");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				Variables_globales.Log("iso_segment_b_tx_id = " + Variables_globales.EcuRetenu + " 10 F1", true);
-				Variables_globales.Adapter.fj("iso_segment_b_tx_id = " + Variables_globales.EcuRetenu + " 10 F1");
+				Variables_globales.Adapter.Send("iso_segment_b_tx_id = " + Variables_globales.EcuRetenu + " 10 F1");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				Variables_globales.Log("iso_segment_b_rx_id = " + Variables_globales.EcuRetenu + " 10 F1", true);
-				Variables_globales.Adapter.fj("iso_segment_b_rx_id = " + Variables_globales.EcuRetenu + " 10 F1");
+				Variables_globales.Adapter.Send("iso_segment_b_rx_id = " + Variables_globales.EcuRetenu + " 10 F1");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), false);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				// effacer buffer
-				Variables_globales.Adapter.fk();
+				Variables_globales.Adapter.Flush();
 
 				// Connection au v認hicule
 				int nbr_essai = 0;
@@ -661,12 +661,12 @@ namespace ObdDiagScanWpf
 				do
 				{
 					// clear vehicle receive buffer
-					Variables_globales.Adapter.fj("麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.Adapter.Send("麝艟悞杳臟麯湿笓杘艞麞");
 
 					// Data
 					Variables_globales.Log("Message Envoy=", true);
 					ResponseLine com = Variables_globales.ReadAdapterResponse();
-					StoreKeyBlock(com.dc, 0);
+					StoreKeyBlock(com.Text, 0);
 					nbr_essai = nbr_essai + 1;
 				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 
@@ -923,29 +923,29 @@ namespace ObdDiagScanWpf
 			{
 				//Select Protocol 
 				Variables_globales.Log("easyls / iso / all / obd2", true);
-				Variables_globales.Adapter.fj("easyls / iso / all / obd2");
+				Variables_globales.Adapter.Send("easyls / iso / all / obd2");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				// Select CAN
 				Variables_globales.Log("can_negotiation", true);
-				Variables_globales.Adapter.fj("can_negotiation");
+				Variables_globales.Adapter.Send("can_negotiation");
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				//Conversion Adresse source
 				int source_int = Variables_globales.Convert_Hexa_Decimal(Variables_globales.EcuRetenu.Substring(1, 2)) - 8;
@@ -953,44 +953,44 @@ namespace ObdDiagScanWpf
 
 				// protocole de connection
 				Variables_globales.Log("protocol = " + Variables_globales.EcuRetenu, true);
-				Variables_globales.Adapter.fj("protocol = " + Variables_globales.EcuRetenu);
+				Variables_globales.Adapter.Send("protocol = " + Variables_globales.EcuRetenu);
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				// Envoi requete
 				Variables_globales.Log("02 30 00 B0 " + Variables_globales.EnteteRequetes, true);
-				Variables_globales.Adapter.fj("02 30 00 B0 " + Variables_globales.EnteteRequetes);
+				Variables_globales.Adapter.Send("02 30 00 B0 " + Variables_globales.EnteteRequetes);
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				Variables_globales.Log(Localizer.ge(617568544) + Variables_globales.EnteteRequetes, true);
-				Variables_globales.Adapter.fj(Localizer.ge(617568544) + Variables_globales.EnteteRequetes);
+				Variables_globales.Adapter.Send(Localizer.ge(617568544) + Variables_globales.EnteteRequetes);
 				Variables_globales.MessageCount = 1;
-				Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+				Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
 				if (Variables_globales.ReceiveStatus != 0)
 				{
-					Variables_globales.Log("msg = " + Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+					Variables_globales.Log("msg = " + Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
 					Variables_globales.Log("card_qty = " + Variables_globales.MessageCount.ToString(), true);
 				}
 
-				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].dc, true);
+				Variables_globales.Log("Conducteur = " + Variables_globales.Responses[0].Text, true);
 
 				// effacer buffer
-				Variables_globales.Adapter.fk();
+				Variables_globales.Adapter.Flush();
 
 				// Connection au v認hicule
 				int nbr_essai = 0;
@@ -999,12 +999,12 @@ namespace ObdDiagScanWpf
 				do
 				{
 					// clear vehicle receive buffer
-					Variables_globales.Adapter.fj("麝艟悞杳臟麯湿笓杘艞麞");
+					Variables_globales.Adapter.Send("麝艟悞杳臟麯湿笓杘艞麞");
 
 					// Data
 					Variables_globales.Log("Message Envoy=", true);
 					ResponseLine com = Variables_globales.ReadAdapterResponse();
-					StoreKeyBlock(com.dc, 0);
+					StoreKeyBlock(com.Text, 0);
 					nbr_essai = nbr_essai + 1;
 				} while ((Variables_globales.connectionValide == false) && (nbr_essai < 5));
 

@@ -31,18 +31,18 @@ namespace ObdDiagScanWpf
                 // The numeric enum value is used both in the command text and in the 4 and 5
                 // checks below.
                 int protocolNumber = (int)protocol;
-                Variables_globales.Adapter.fj(Localizer.ge(617563363));
+                Variables_globales.Adapter.Send(Localizer.ge(617563363));
                 Variables_globales.Log(Localizer.ge(617563363), true);
                 // MessageCount is passed by ref and overwritten with the number of lines actually read. It
                 // must be set back to the wanted count before every read; here that count is at
                 // most 2 lines with the 3000 timeout argument.
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 // A non-zero status is logged with its text and the line count, but it does not
                 // stop the sequence; the next setup command is still sent.
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 // Covers only as many lines as the read reported, which may be fewer than
@@ -50,90 +50,90 @@ namespace ObdDiagScanWpf
                 // int index is not signed against unsigned.
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
-                Variables_globales.Adapter.fj(Localizer.ge(617563199));
+                Variables_globales.Adapter.Send(Localizer.ge(617563199));
                 Variables_globales.Log(Localizer.ge(617563199), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
-                Variables_globales.Adapter.fj(Localizer.ge(617563179));
+                Variables_globales.Adapter.Send(Localizer.ge(617563179));
                 Variables_globales.Log(Localizer.ge(617563179), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
-                Variables_globales.Adapter.fj(Localizer.ge(617563159) + protocolNumber.ToString());
+                Variables_globales.Adapter.Send(Localizer.ge(617563159) + protocolNumber.ToString());
                 // RequestedProtocol is written before the reply is read, so it holds the requested protocol
                 // number even when the adapter rejects the command.
                 Variables_globales.RequestedProtocol = protocolNumber;
                 Variables_globales.Log(Localizer.ge(617563159) + protocolNumber.ToString(), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
-                Variables_globales.Adapter.fj(Localizer.ge(617563138) + settings.Header.ToString());
+                Variables_globales.Adapter.Send(Localizer.ge(617563138) + settings.Header.ToString());
                 Variables_globales.Log(Localizer.ge(617563138) + settings.Header.ToString(), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
                 // Address is formatted with a format string taken from Localizer, so the command
                 // carries that form rather than the default ToString output.
-                Variables_globales.Adapter.fj(Localizer.ge(617563150) + settings.Address.ToString(Localizer.ge(617576892)));
+                Variables_globales.Adapter.Send(Localizer.ge(617563150) + settings.Address.ToString(Localizer.ge(617576892)));
                 Variables_globales.Log(Localizer.ge(617563150) + settings.Address.ToString(Localizer.ge(617576892)), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, false);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, false);
                 }
-                Variables_globales.Adapter.fj(Localizer.ge(617563257));
+                Variables_globales.Adapter.Send(Localizer.ge(617563257));
                 Variables_globales.Log(Localizer.ge(617563257), true);
                 Variables_globales.MessageCount = 2u;
-                Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
+                Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, 3000u, false);
                 if (Variables_globales.ReceiveStatus != 0u)
                 {
-                    Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                    Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                 {
-                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                    Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
                 // Counts failed probes in this loop. The unit-count loop below reuses the same
                 // variable after resetting it to 0.
@@ -142,7 +142,7 @@ namespace ObdDiagScanWpf
                 {
                     // Runs at the top of every probe attempt, including the first one and those
                     // after the fallback commands.
-                    Variables_globales.Adapter.fk();
+                    Variables_globales.Adapter.Flush();
                     Variables_globales.Log(Localizer.ge(617563237), false);
                     // Before the fallback, the label shows the protocol name and, from the second
                     // attempt on, the zero-based attempt count. After the fallback it shows
@@ -170,13 +170,13 @@ namespace ObdDiagScanWpf
                     // command, a one-line read, then a 500 ms pause before probing.
                     if (protocolNumber == 4 & (Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.STN_Bluetooth_16bits | Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.STN_Usb_16_bits))
                     {
-                        Variables_globales.Adapter.fj(Localizer.ge(617563452));
+                        Variables_globales.Adapter.Send(Localizer.ge(617563452));
                         Variables_globales.Log(Localizer.ge(617563452), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                            Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
                         Thread.Sleep(500);
                     }
@@ -184,31 +184,31 @@ namespace ObdDiagScanWpf
                     // one of the two blocks can run, since protocolNumber cannot be both 4 and 5.
                     if (protocolNumber == 5 & (Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.STN_Bluetooth_16bits | Variables_globales.InterfaceSelectionnee == Variables_globales.Interface.STN_Usb_16_bits))
                     {
-                        Variables_globales.Adapter.fj(Localizer.ge(617563432));
+                        Variables_globales.Adapter.Send(Localizer.ge(617563432));
                         Variables_globales.Log(Localizer.ge(617563432), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                            Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
                         Thread.Sleep(500);
                     }
-                    Variables_globales.Adapter.fk();
-                    Variables_globales.Adapter.fj(Localizer.ge(617576486));
+                    Variables_globales.Adapter.Flush();
+                    Variables_globales.Adapter.Send(Localizer.ge(617576486));
                     Variables_globales.Log(Localizer.ge(617576486), true);
                     // The probe read accepts up to 8 reply lines, and the scan below looks only at
                     // those lines.
                     Variables_globales.MessageCount = 8u;
-                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
+                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
                     if (Variables_globales.ReceiveStatus != 0u)
                     {
-                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                     }
                     for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                     {
-                        Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                        Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                     }
                     int lineIndex = 0;
                     // Stops at the first line after which connectionValide is true, so lineIndex still points
@@ -216,9 +216,9 @@ namespace ObdDiagScanWpf
                     // true; the scan ends early only if StoreKeyBlock or other code does.
                     while (lineIndex < (long)((ulong)Variables_globales.MessageCount) & !Variables_globales.connectionValide)
                     {
-                        if (Variables_globales.Responses[lineIndex].dc != null)
+                        if (Variables_globales.Responses[lineIndex].Text != null)
                         {
-                            this.StoreKeyBlock(Variables_globales.Responses[lineIndex].dc, 0);
+                            this.StoreKeyBlock(Variables_globales.Responses[lineIndex].Text, 0);
                         }
                         else
                         {
@@ -235,33 +235,33 @@ namespace ObdDiagScanWpf
                     // whatever the unit count turns out to be.
                     if (Variables_globales.connectionValide)
                     {
-                        Variables_globales.Log(Localizer.ge(617563412) + Variables_globales.Responses[lineIndex].dc, true);
+                        Variables_globales.Log(Localizer.ge(617563412) + Variables_globales.Responses[lineIndex].Text, true);
                         // EcuCount is the expected unit count: the number of probe lines containing the
                         // marker text. Later passes must find exactly this many addresses.
                         Variables_globales.EcuCount = 0;
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            if (Variables_globales.Responses[i].dc.Contains(Localizer.ge(617563406)))
+                            if (Variables_globales.Responses[i].Text.Contains(Localizer.ge(617563406)))
                             {
                                 Variables_globales.EcuCount++;
                             }
                         }
                         Variables_globales.Log(Localizer.ge(617563514) + Variables_globales.EcuCount.ToString(), false);
-                        Variables_globales.Adapter.fj(Localizer.ge(617563481));
+                        Variables_globales.Adapter.Send(Localizer.ge(617563481));
                         Variables_globales.Log(Localizer.ge(617563481), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                         if (Variables_globales.ReceiveStatus != 0u)
                         {
-                            Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                            Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                         }
-                        Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                        Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                         // The protocol comes from the last character of the first reply line, read
                         // as one hex digit. '0' to '9' give 0 to 9 and 'A' to 'C' give 10 to 12,
                         // so a line ending in 'B' sets DetectedProtocol to 11. Lower-case letters and any other
                         // character give -1.
-                        char[] protocolChars = Variables_globales.Responses[0].dc.ToCharArray();
+                        char[] protocolChars = Variables_globales.Responses[0].Text.ToCharArray();
                         // An empty first line makes this index -1; the exception reaches the outer
                         // catch and the method returns false.
                         char lastChar = protocolChars[protocolChars.Length - 1];
@@ -325,16 +325,16 @@ namespace ObdDiagScanWpf
                                 break;
                         }
                         Variables_globales.Log(Localizer.ge(617563939) + Variables_globales.DetectedProtocolName, false);
-                        Variables_globales.Adapter.fj(Localizer.ge(617563930));
+                        Variables_globales.Adapter.Send(Localizer.ge(617563930));
                         Variables_globales.Log(Localizer.ge(617563930), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                         if (Variables_globales.ReceiveStatus != 0u)
                         {
-                            Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                            Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                         }
-                        Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                        Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                         // attempt restarts at 0 so the unit-count retries get their own limit of
                         // 5, separate from the probe attempts.
                         attempt = 0;
@@ -344,18 +344,18 @@ namespace ObdDiagScanWpf
                             // this pass are kept and compared with EcuCount.
                             int ecuCount = 0;
                             Variables_globales.EcuIdentifiers.Clear();
-                            Variables_globales.Adapter.fj(Localizer.ge(617576486));
+                            Variables_globales.Adapter.Send(Localizer.ge(617576486));
                             Variables_globales.Log(Localizer.ge(617576486), true);
                             Variables_globales.MessageCount = 8u;
-                            Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
+                            Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
                             if (Variables_globales.ReceiveStatus != 0u)
                             {
-                                Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                                Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                 Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                             }
                             for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                             {
-                                Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                                Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                             }
                             // DetectedProtocol selects how addresses are pulled from each line. For 6 and 8,
                             // every space-separated token of 3 or more characters counts. For 7
@@ -366,7 +366,7 @@ namespace ObdDiagScanWpf
                             {
                                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                                 {
-                                    foreach (string token in Variables_globales.Responses[i].dc.Split(new char[]
+                                    foreach (string token in Variables_globales.Responses[i].Text.Split(new char[]
                                     {
                                         ' '
                                     }))
@@ -396,16 +396,16 @@ namespace ObdDiagScanWpf
                                     }
                                     Variables_globales.EcuCount = 1;
                                     Variables_globales.Log(Localizer.ge(617563975), false);
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
@@ -416,7 +416,7 @@ namespace ObdDiagScanWpf
                             {
                                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                                 {
-                                    string[] fields = Variables_globales.Responses[i].dc.Split(new char[]
+                                    string[] fields = Variables_globales.Responses[i].Text.Split(new char[]
                                     {
                                         ' '
                                     });
@@ -434,7 +434,7 @@ namespace ObdDiagScanWpf
                                     }
                                     catch
                                     {
-                                        Variables_globales.Log(Localizer.ge(617564213) + Variables_globales.Responses[i].dc, true);
+                                        Variables_globales.Log(Localizer.ge(617564213) + Variables_globales.Responses[i].Text, true);
                                     }
                                 }
                                 if (ecuCount != Variables_globales.EcuCount)
@@ -447,16 +447,16 @@ namespace ObdDiagScanWpf
                                     }
                                     Variables_globales.EcuCount = 1;
                                     Variables_globales.Log(Localizer.ge(617563975), true);
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
@@ -467,7 +467,7 @@ namespace ObdDiagScanWpf
                             {
                                 for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                                 {
-                                    string[] fields = Variables_globales.Responses[i].dc.Split(new char[]
+                                    string[] fields = Variables_globales.Responses[i].Text.Split(new char[]
                                     {
                                         ' '
                                     });
@@ -482,7 +482,7 @@ namespace ObdDiagScanWpf
                                     }
                                     catch
                                     {
-                                        Variables_globales.Log(Localizer.ge(617564604) + Variables_globales.Responses[i].dc, true);
+                                        Variables_globales.Log(Localizer.ge(617564604) + Variables_globales.Responses[i].Text, true);
                                     }
                                 }
                                 if (ecuCount != Variables_globales.EcuCount)
@@ -495,16 +495,16 @@ namespace ObdDiagScanWpf
                                     }
                                     Variables_globales.EcuCount = 1;
                                     Variables_globales.Log(Localizer.ge(617564635), true);
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
@@ -517,7 +517,7 @@ namespace ObdDiagScanWpf
                                 // used by the branches above.
                                 foreach (ResponseLine line in Variables_globales.Responses)
                                 {
-                                    string[] fields = line.dc.Split(new char[]
+                                    string[] fields = line.Text.Split(new char[]
                                     {
                                         ' '
                                     });
@@ -532,7 +532,7 @@ namespace ObdDiagScanWpf
                                     }
                                     catch
                                     {
-                                        Variables_globales.Log(Localizer.ge(617564604) + line.dc, true);
+                                        Variables_globales.Log(Localizer.ge(617564604) + line.Text, true);
                                     }
                                 }
                                 if (ecuCount != Variables_globales.EcuCount)
@@ -545,16 +545,16 @@ namespace ObdDiagScanWpf
                                     }
                                     Variables_globales.EcuCount = 1;
                                     Variables_globales.Log(Localizer.ge(617564818), true);
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
@@ -571,22 +571,22 @@ namespace ObdDiagScanWpf
                                 {
                                     Variables_globales.Log(Localizer.ge(617565063), true);
                                     Variables_globales.EcuCount = 1;
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
                                 foreach (ResponseLine line in Variables_globales.Responses)
                                 {
-                                    string[] fields = line.dc.Split(new char[]
+                                    string[] fields = line.Text.Split(new char[]
                                     {
                                         ' '
                                     });
@@ -601,7 +601,7 @@ namespace ObdDiagScanWpf
                                     }
                                     catch
                                     {
-                                        Variables_globales.Log(Localizer.ge(617564604) + line.dc, true);
+                                        Variables_globales.Log(Localizer.ge(617564604) + line.Text, true);
                                     }
                                 }
                                 // This branch tests for a match first. On a mismatch the retry
@@ -617,16 +617,16 @@ namespace ObdDiagScanWpf
                                 {
                                     Variables_globales.EcuCount = 1;
                                     Variables_globales.Log(Localizer.ge(617564797), true);
-                                    Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                                    Variables_globales.Adapter.Send(Localizer.ge(617564334));
                                     Variables_globales.Log(Localizer.ge(617564334), true);
                                     Variables_globales.MessageCount = 1u;
-                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                                    Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                                     if (Variables_globales.ReceiveStatus != 0u)
                                     {
-                                        Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                                        Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                                     }
-                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                                    Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                                     Variables_globales.MultiEcuMode = false;
                                     return true;
                                 }
@@ -638,16 +638,16 @@ namespace ObdDiagScanWpf
                         if (Variables_globales.EcuCount <= 1 || (Variables_globales.DetectedProtocol != 1 && Variables_globales.DetectedProtocol != 2 && Variables_globales.DetectedProtocol != 3 && Variables_globales.DetectedProtocol != 4 && Variables_globales.DetectedProtocol != 5))
                         {
                             Variables_globales.MultiEcuMode = false;
-                            Variables_globales.Adapter.fj(Localizer.ge(617564334));
+                            Variables_globales.Adapter.Send(Localizer.ge(617564334));
                             Variables_globales.Log(Localizer.ge(617564334), true);
                             Variables_globales.MessageCount = 1u;
-                            Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                            Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                             if (Variables_globales.ReceiveStatus != 0u)
                             {
-                                Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), false);
+                                Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                 Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                             }
-                            Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].dc, true);
+                            Variables_globales.Log(Localizer.ge(617563460) + Variables_globales.Responses[0].Text, true);
                         }
                         else
                         {
@@ -657,7 +657,7 @@ namespace ObdDiagScanWpf
                     }
                     // Reached when no reply line set connectionValide; the first reply line is logged before
                     // the attempt is counted.
-                    Variables_globales.Log(Localizer.ge(617564978) + Variables_globales.Responses[0].dc, true);
+                    Variables_globales.Log(Localizer.ge(617564978) + Variables_globales.Responses[0].Text, true);
                     attempt++;
                     if (attempt >= maxAttempts)
                     {
@@ -675,44 +675,44 @@ namespace ObdDiagScanWpf
                         Variables_globales.Log(Localizer.ge(617564932), true);
                         Variables_globales.Log(Localizer.ge(617565023), true);
                         Variables_globales.Log(Localizer.ge(617564932), true);
-                        Variables_globales.Adapter.fj(Localizer.ge(617565330));
+                        Variables_globales.Adapter.Send(Localizer.ge(617565330));
                         Variables_globales.Log(Localizer.ge(617565330), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                         if (Variables_globales.ReceiveStatus != 0u)
                         {
-                            Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                            Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
-                        Variables_globales.Adapter.fj(Localizer.ge(617565313));
+                        Variables_globales.Adapter.Send(Localizer.ge(617565313));
                         Variables_globales.Log(Localizer.ge(617565313), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                         if (Variables_globales.ReceiveStatus != 0u)
                         {
-                            Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                            Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
-                        Variables_globales.Adapter.fj(Localizer.ge(617565428));
+                        Variables_globales.Adapter.Send(Localizer.ge(617565428));
                         Variables_globales.Log(Localizer.ge(617565428), true);
                         Variables_globales.MessageCount = 1u;
-                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.fj(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
+                        Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.ShortTimeout, false);
                         if (Variables_globales.ReceiveStatus != 0u)
                         {
-                            Variables_globales.Log(Variables_globales.Adapter.fj(Variables_globales.ReceiveStatus), true);
+                            Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
                         for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
                         {
-                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].dd.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].dc, true);
+                            Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
                         // The fallback round always gets 3 probe attempts, whatever
                         // number_sequences was. For example, number_sequences = 5 on ISO9141

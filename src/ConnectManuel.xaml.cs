@@ -34,7 +34,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log("AUTOCONNECTEXIT", false);
 
   
-                    Variables_globales.Adapter.fj();
+                    Variables_globales.Adapter.Close();
 
                    
                     Process RestartProcess = new Process();

@@ -10,13 +10,11 @@ namespace ObdDiagScanWpf
 
 		public uint ElapsedMs;
 
-		public string dc { get { return Text; } set { Text = value; } }
 		public string answer { get { return Text; } set { Text = value; } }
 		public string Response { get { return Text; } set { Text = value; } }
 		public string Reponse { get { return Text; } set { Text = value; } }
 		public string Data { get { return Text; } set { Text = value; } }
 
-		public uint dd { get { return ElapsedMs; } set { ElapsedMs = value; } }
 		public uint NbreEssaiReceptionTrame { get { return ElapsedMs; } set { ElapsedMs = value; } }
 		public uint Code { get { return ElapsedMs; } set { ElapsedMs = value; } }
 

@@ -30,11 +30,6 @@ public sealed partial class SerialPortClient
 		return result;
 	}
 
-	public uint fj(out ResponseLine[] responses, ref uint max_resp, uint timeout, bool who_check_id_response)
-	{
-		return Receive(out responses, ref max_resp, timeout, who_check_id_response);
-	}
-
 	public uint Read(out ResponseLine[] responses, ref uint max_resp, uint timeout, bool who_check_id_response)
 	{
 		return Receive(out responses, ref max_resp, timeout, who_check_id_response);
@@ -53,11 +48,6 @@ public sealed partial class SerialPortClient
 	public uint ReceiveTimedLine(out TimedLine response, uint timeout, Variables_globales.Interface interfaceType)
 	{
 		return ReadResponse(out response, timeout, interfaceType);
-	}
-
-	public void fj(string a)
-	{
-		Send(a);
 	}
 
 	public void SendCommand(string a)
@@ -93,11 +83,6 @@ public sealed partial class SerialPortClient
 		Send(a);
 	}
 
-	public string fj(uint a)
-	{
-		return GetStatusText(a);
-	}
-
 	public string GetErrorText(uint a)
 	{
 		return GetStatusText(a);
@@ -116,11 +101,6 @@ public sealed partial class SerialPortClient
 	/// <summary>
 	/// Between two exchanges the pages clear what the adapter sent, under these names.
 	/// </summary>
-	public void fk()
-	{
-		Flush();
-	}
-
 	public void ClearBuffer()
 	{
 		Flush();
@@ -166,11 +146,6 @@ public sealed partial class SerialPortClient
 			Port.Open();
 			utime = DateTime.Now.Ticks;
 		}
-	}
-
-	public void fj()
-	{
-		Close();
 	}
 
 	public void DisposeAllCommPorts()
