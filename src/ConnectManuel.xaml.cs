@@ -29,7 +29,7 @@ namespace ObdDiagScanWpf
 
 
                    
-                    // This setting is written and fj is called before the new process starts. If a
+                    // This setting is written and Close is called before the new process starts. If a
                     // step throws, the steps before it are not undone.
                     Variables_globales.Log("AUTOCONNECTEXIT", false);
 
