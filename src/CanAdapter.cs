@@ -94,32 +94,21 @@ namespace ObdDiagScanWpf
 
 		#region Autres noms des champs
 
-		public static uint co { get { return typePeripherique; } set { typePeripherique = value; } }
 		public static uint CANUSB_Access { get { return typePeripherique; } set { typePeripherique = value; } }
 		public static uint CANDevice { get { return typePeripherique; } set { typePeripherique = value; } }
 		public static uint DeviceType { get { return typePeripherique; } set { typePeripherique = value; } }
-		public static uint Kline { get { return typePeripherique; } set { typePeripherique = value; } }
 		public static uint DevType { get { return typePeripherique; } set { typePeripherique = value; } }
-		public static uint DeviceHandle { get { return typePeripherique; } set { typePeripherique = value; } }
 
-		public static uint cp { get { return indexPeripherique; } set { indexPeripherique = value; } }
 		public static uint CanalUSB { get { return indexPeripherique; } set { indexPeripherique = value; } }
 		public static uint DeviceIndex { get { return indexPeripherique; } set { indexPeripherique = value; } }
-		public static uint J1850 { get { return indexPeripherique; } set { indexPeripherique = value; } }
 		public static uint DevIndex { get { return indexPeripherique; } set { indexPeripherique = value; } }
-		public static uint ChannelHandle { get { return indexPeripherique; } set { indexPeripherique = value; } }
 
-		public static uint cm { get { return canal; } set { canal = value; } }
-		public static uint cn { get { return canal; } set { canal = value; } }
 		public static uint CanalUSBInstance { get { return canal; } set { canal = value; } }
 		public static uint CANChannel { get { return canal; } set { canal = value; } }
 		public static uint ChannelIndex { get { return canal; } set { canal = value; } }
-		public static uint PWMCan { get { return canal; } set { canal = value; } }
 		public static uint CANIndex { get { return canal; } set { canal = value; } }
 		public static uint SendChannel { get { return canal; } set { canal = value; } }
 		public static uint ReceiveChannel { get { return canal; } set { canal = value; } }
-		public static uint TxId { get { return canal; } set { canal = value; } }
-		public static uint RxId { get { return canal; } set { canal = value; } }
 
 		#endregion
 
@@ -132,12 +121,9 @@ namespace ObdDiagScanWpf
 			public byte Longueur;
 			public byte[] Donnees;
 
-			public uint hn { get { return Identifiant; } set { Identifiant = value; } }
 			public uint Id { get { return Identifiant; } set { Identifiant = value; } }
-			public byte ht { get { return Longueur; } set { Longueur = value; } }
 			public byte Length { get { return Longueur; } set { Longueur = value; } }
 			public byte DataLen { get { return Longueur; } set { Longueur = value; } }
-			public byte[] hu { get { return Donnees; } set { Donnees = value; } }
 			public byte[] Data { get { return Donnees; } set { Donnees = value; } }
 		}
 
@@ -278,7 +264,6 @@ namespace ObdDiagScanWpf
 
 		#region Autres noms des méthodes
 
-		public static void cr(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
 		public static void CANUSB_Transmit(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
 		public static void CANbcc_WriteMailbox(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
 		public static void Transmit(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
@@ -287,19 +272,15 @@ namespace ObdDiagScanWpf
 		public static void Send(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
 		public static void Transfer(uint type, uint index, uint numeroCanal, string requete) { Envoyer(type, index, numeroCanal, requete); }
 
-		public static void cr(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 		public static void CANUSB_Lecture(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 		public static void CANbcc_ReadMailbox(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 		public static void Receive(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 		public static void USB_CAN_Read_OBD2(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 		public static void CAN_Receiv(uint type, uint index, uint numeroCanal, out string reponse, uint attente) { LireReponse(type, index, numeroCanal, out reponse, attente); }
 
-		public static uint cr(uint type, uint index, uint numeroCanal, out CanFrame[] trames, uint attente) { return LireTrames(type, index, numeroCanal, out trames, attente); }
-		public static uint cs(uint type, uint index, uint numeroCanal, out CanFrame[] trames, uint attente) { return LireTrames(type, index, numeroCanal, out trames, attente); }
 		public static uint Receive(uint type, uint index, uint numeroCanal, out CanFrame[] trames, uint attente) { return LireTrames(type, index, numeroCanal, out trames, attente); }
 		public static uint Transfer(uint type, uint index, uint numeroCanal, out CanFrame[] trames, uint attente) { return LireTrames(type, index, numeroCanal, out trames, attente); }
 
-		public static void cz(uint type, uint index, uint numeroCanal) { Reinitialiser(type, index, numeroCanal); }
 		public static void CANUSB_StopCAN_Channel(uint type, uint index, uint numeroCanal) { Reinitialiser(type, index, numeroCanal); }
 		public static void CANbcc_ResetChip(uint type, uint index, uint numeroCanal) { Reinitialiser(type, index, numeroCanal); }
 		public static void ResetChannel(uint type, uint index, uint numeroCanal) { Reinitialiser(type, index, numeroCanal); }

@@ -25,7 +25,7 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					// Dispatcher.Invoke runs SetControlText on the UI thread and waits for it to
 					// finish before the command exchange continues.
@@ -33,7 +33,7 @@ namespace ObdDiagScanWpf
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATZ
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					// The ATZ, ATE0 and ATH1 steps succeed only when the reply decodes as bitmap
 					// block 0, 1 or 2. Any other reply counts as a failed attempt.
 					StoreKeyBlock(data, 0);
@@ -55,7 +55,7 @@ namespace ObdDiagScanWpf
 					}
 					// Called only between failed attempts. It is not called after a success or
 					// after the last failed attempt.
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				// The attempt counter is shared by all steps, so it must be reset before each new
 				// loop.
@@ -65,13 +65,13 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATE0 " });   // envoi OBD
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATE0
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					StoreKeyBlock(data, 1);
 					if (Variables_globales.connectionValide == true)
 					{
@@ -87,7 +87,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				nbr_essai = 0;
 
@@ -95,13 +95,13 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					Dispatcher.Invoke(setText, new object[] { StatusLabel, " ATH1 " });   // envoi OBD
 
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATH1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					StoreKeyBlock(data, 2);
 					if (Variables_globales.connectionValide == true)
 					{
@@ -117,7 +117,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				// This runs after the three bitmap steps whatever their outcome, so the last flag
 				// of PID_available is false from here on.
@@ -129,11 +129,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATH3
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					// StoreKeyBlock is not called for this step. The success test below reads connectionValide
 					// as InitProtocole(data) leaves it.
 					Variables_globales.InitProtocole(data);
@@ -158,7 +158,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				nbr_essai = 0;
 
@@ -167,11 +167,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSP0
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					// A null reply throws here, which ends in the outer catch and shuts the
 					// application down. Success means the reply contains "SEARCHING".
 					Variables_globales.protocole5Valide = data.Contains("SEARCHING");
@@ -200,7 +200,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				// Only this step's found is tested. It is reset below so that each later step
 				// starts from false.
@@ -216,11 +216,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATDPN
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					// Success means the reply contains "UNABLE TO CONNECT". Unlike the other steps
 					// from ATSP0 on, no global flag keeps the result; it is only logged and
 					// stored.
@@ -247,7 +247,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -261,11 +261,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 B0 10 F1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					Variables_globales.protocole7Valide = data.Contains("OK");
 					if (Variables_globales.protocole7Valide == true)
 					{
@@ -290,7 +290,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -304,11 +304,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3C B0 10 F1
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					Variables_globales.protocole8Valide = data.Contains("STOPPED");
 					if (Variables_globales.protocole8Valide == true)
 					{
@@ -333,7 +333,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -347,11 +347,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATMA
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					// The ATMA step runs twice. The first result is kept in protocole9Valide and the second in
 					// protocole11Valide, so the two results are not merged.
 					Variables_globales.protocole9Valide = data.Contains("ACT");
@@ -378,7 +378,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -392,11 +392,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATSH3 A0 2F 11
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					Variables_globales.protocole10Valide = data.Contains("STOPPED");
 					if (Variables_globales.protocole10Valide == true)
 					{
@@ -421,7 +421,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -435,11 +435,11 @@ namespace ObdDiagScanWpf
 				while (true)
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 					Variables_globales.Log("麝艟悞杳臟麯湿笓杘艞麞", true);
 					string data;
 					// lecture des donn忙es du vehicule apr峄s envoi ATMA
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out data, Variables_globales.ShortTimeout);
+					CanAdapter.LireReponse(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out data, Variables_globales.ShortTimeout);
 					Variables_globales.protocole11Valide = data.Contains("ACT");
 					if (Variables_globales.protocole11Valide == true)
 					{
@@ -464,7 +464,7 @@ namespace ObdDiagScanWpf
 					{
 						break;
 					}
-					CanAdapter.cz(CanAdapter.co, CanAdapter.cp, CanAdapter.cm);
+					CanAdapter.Reinitialiser(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
 				}
 				if (found == false)
 				{
@@ -731,28 +731,28 @@ namespace ObdDiagScanWpf
 				do
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 
 					Variables_globales.Log("Envoi : " + Variables_globales.EnteteRequetes + "01 00 21 5F ", true);
 
 					CanAdapter.CanFrame[] frames;
-					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
+					uint num_msg = CanAdapter.LireTrames(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out frames, 1000u);
 					Variables_globales.Log("num_msg = " + num_msg.ToString(), false);
 
 					if (num_msg > 0)
 					{
-						string temp_data_id = frames[0].hn.ToString("X8");
+						string temp_data_id = frames[0].Identifiant.ToString("X8");
 
-						temp_data_id = temp_data_id + '\n' + frames[0].ht.ToString("X2") + ' ';
-						for (int j = 0; j < frames[0].ht; j++)
+						temp_data_id = temp_data_id + '\n' + frames[0].Longueur.ToString("X2") + ' ';
+						for (int j = 0; j < frames[0].Longueur; j++)
 						{
-							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
+							temp_data_id = temp_data_id + " 0x" + frames[0].Donnees[j].ToString("X2");
 						}
 						Variables_globales.Log(temp_data_id, false);
 
 						// This is an exact string comparison against upper-case "X8" output, so
 						// EcuRetenu must be written in upper-case hex to match.
-						if ((frames[0].hn.ToString("X8").Substring(6, 2)) != Variables_globales.EcuRetenu)
+						if ((frames[0].Identifiant.ToString("X8").Substring(6, 2)) != Variables_globales.EcuRetenu)
 						{
 							Variables_globales.Log("Connexion Vehicule non OK", false);
 							Variables_globales.connectionValide = false;
@@ -762,11 +762,11 @@ namespace ObdDiagScanWpf
 							string en = string.Empty;
 							for (int i = 0; i < 6; i++)
 							{
-								// Data bytes hu[1..6] are joined, skipping hu[0]. For example, 06
+								// Data bytes Donnees[1..6] are joined, skipping Donnees[0]. For example, 06
 								// 41 00 BE 1F A8 13 becomes "41 00 BE 1F A8 13", which is the
-								// layout StoreKeyBlock expects. If hu holds fewer than 7 bytes,
+								// layout StoreKeyBlock expects. If Donnees holds fewer than 7 bytes,
 								// this throws and the method returns false.
-								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
+								en = en + frames[0].Donnees[i + 1].ToString("X2") + " ";
 							}
 							en = en.TrimEnd();
 							Variables_globales.Log("Echange Requete Vitesse Moteur = " + en, false);
@@ -843,28 +843,28 @@ namespace ObdDiagScanWpf
 				do
 				{
 					// clear vehicle receive buffer
-					CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cn, "麝艟悞杳臟麯湿笓杘艞麞");
+					CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "麝艟悞杳臟麯湿笓杘艞麞");
 
 					Variables_globales.Log("Envoi : " + Variables_globales.EnteteRequetes + "01 00 21 5F ", true);
 
 					CanAdapter.CanFrame[] frames;
-					uint num_msg = CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint)CanAdapter.cm, out frames, 1000u);
+					uint num_msg = CanAdapter.LireTrames(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out frames, 1000u);
 					Variables_globales.Log("num_msg = " + num_msg.ToString(), false);
 
 					if (num_msg > 0)
 					{
-						string temp_data_id = frames[0].hn.ToString("X8");
+						string temp_data_id = frames[0].Identifiant.ToString("X8");
 
-						temp_data_id = temp_data_id + '\n' + frames[0].ht.ToString("X2") + ' ';
-						for (int j = 0; j < frames[0].ht; j++)
+						temp_data_id = temp_data_id + '\n' + frames[0].Longueur.ToString("X2") + ' ';
+						for (int j = 0; j < frames[0].Longueur; j++)
 						{
-							temp_data_id = temp_data_id + " 0x" + frames[0].hu[j].ToString("X2");
+							temp_data_id = temp_data_id + " 0x" + frames[0].Donnees[j].ToString("X2");
 						}
 						Variables_globales.Log(temp_data_id, false);
 
 						// The whole 3-digit id must equal EcuRetenu ("7E8") exactly, unlike
 						// ReceiveSecurityKeyA, which compares only the last two digits.
-						if ((frames[0].hn.ToString("X3")) != Variables_globales.EcuRetenu)
+						if ((frames[0].Identifiant.ToString("X3")) != Variables_globales.EcuRetenu)
 						{
 							Variables_globales.Log("Connexion Vehicule non OK", false);
 							Variables_globales.connectionValide = false;
@@ -874,7 +874,7 @@ namespace ObdDiagScanWpf
 							string en = string.Empty;
 							for (int i = 0; i < 6; i++)
 							{
-								en = en + frames[0].hu[i + 1].ToString("X2") + " ";
+								en = en + frames[0].Donnees[i + 1].ToString("X2") + " ";
 							}
 							en = en.TrimEnd();
 							Variables_globales.Log("Echange Requete Vitesse Moteur = " + en, false);

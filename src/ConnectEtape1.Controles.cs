@@ -309,11 +309,11 @@ namespace ObdDiagScanWpf
                 // frame.
                 do
                 {
-                    CanAdapter.Transfer(CanAdapter.DeviceHandle, CanAdapter.ChannelHandle, (uint)CanAdapter.TxId, "10C");
+                    CanAdapter.Transfer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "10C");
                     Variables_globales.ajouter_texte_infos_clipboard("P Host ECU " + Variables_globales.mon_pc_can_req + " ", true);
 
                     CanAdapter.CanFrame[] p_rx;
-                    uint temp = CanAdapter.Transfer(CanAdapter.DeviceHandle, CanAdapter.ChannelHandle, (uint)CanAdapter.RxId, out p_rx, 1000);
+                    uint temp = CanAdapter.Transfer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out p_rx, 1000);
 
                     Variables_globales.ajouter_texte_infos_clipboard("P Host ECU Retour lirepc " + temp.ToString(), false);
 

@@ -815,10 +815,9 @@ namespace ObdDiagScanWpf
             Dispatcher.Invoke(busyUpdate, true);
             var statusUpdate = new ControlMessageAction(SetControlText);
             Dispatcher.Invoke(statusUpdate, StatusLabel, Localizer.ge(617576331) + protocol);
-            // Both counters are zeroed before configuration, because cn and cm are passed to cr
-            // and cs below.
-            CanAdapter.cm = 0;
-            CanAdapter.cn = 0;
+            // The channel is zeroed before configuration, because it is passed to Envoyer and
+            // LireTrames below.
+            CanAdapter.canal = 0;
             switch (protocol)
             {
                 case ProtocolType.CAN_11bit_500:
@@ -867,10 +866,10 @@ namespace ObdDiagScanWpf
                     return false;
             }
 
-            CanAdapter.cr(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cn, Localizer.ge(617576486));
+            CanAdapter.Envoyer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, Localizer.ge(617576486));
             Variables_globales.Log(Localizer.ge(617576466) + Variables_globales.EnteteRequetes + Localizer.ge(617576551), true);
             CanAdapter.CanFrame[] frames;
-            var frameCount = CanAdapter.cs(CanAdapter.co, CanAdapter.cp, (uint) CanAdapter.cm, out frames, 1000u);
+            var frameCount = CanAdapter.LireTrames(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out frames, 1000u);
             Variables_globales.Log(Localizer.ge(617576528) + frameCount, false);
             if (frameCount == 0u)
             {
@@ -882,24 +881,24 @@ namespace ObdDiagScanWpf
             var found = false;
             for (var i = 0; i < (long) (ulong) frameCount; i++)
             {
-                var line = frames[i].hn.ToString(Localizer.ge(617576525));
+                var line = frames[i].Identifiant.ToString(Localizer.ge(617576525));
                 line = line + Localizer.ge(617576884) +
-                       frames[i].ht.ToString(Localizer.ge(617576892)) + Localizer.ge(617576875);
-                for (var j = 0; j < frames[i].ht; j++)
+                       frames[i].Longueur.ToString(Localizer.ge(617576892)) + Localizer.ge(617576875);
+                for (var j = 0; j < frames[i].Longueur; j++)
                 {
                     line = line + Localizer.ge(617571137) +
-                           frames[i].hu[j].ToString(Localizer.ge(617576892));
+                           frames[i].Donnees[j].ToString(Localizer.ge(617576892));
                 }
 
                 Variables_globales.Log(line, false);
-                string identifier = frames[i].hn.ToString(Localizer.ge(617576525));
+                string identifier = frames[i].Identifiant.ToString(Localizer.ge(617576525));
                 string payload = string.Empty;
-                // Bytes hu[1] to hu[6] are read whatever ht says, so hu must always hold at least
-                // 7 entries. For example, a frame with ht of 3 still yields six payload bytes.
+                // Bytes Donnees[1] to Donnees[6] are read whatever Longueur says, so Donnees must always hold at least
+                // 7 entries. For example, a frame with Longueur of 3 still yields six payload bytes.
                 for (var k = 0; k < 6; k++)
                 {
                     payload = payload +
-                              frames[i].hu[k + 1].ToString(Localizer.ge(617576892)) +
+                              frames[i].Donnees[k + 1].ToString(Localizer.ge(617576892)) +
                               Localizer.ge(617576851);
                 }
 

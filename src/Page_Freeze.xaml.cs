@@ -139,7 +139,7 @@ namespace ObdDiagScanWpf
             switch (Variables_globales.ActiveInterface)
             {
                 case Variables_globales.Interface.USBCAN_2A:
-                    CanAdapter.OBD_init(CanAdapter.Kline, CanAdapter.J1850, CanAdapter.PWMCan);
+                    CanAdapter.OBD_init(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
                     break;
                 case Variables_globales.Interface.GODIAG_J2534:
                     Variables_globales.OBD_initj2534();
@@ -188,7 +188,7 @@ namespace ObdDiagScanWpf
                 switch (Variables_globales.ActiveInterface)
                 {
                     case Variables_globales.Interface.USBCAN_2A:
-                        CanAdapter.USB_CAN_Write_OBD2(CanAdapter.Kline, CanAdapter.J1850, (uint)CanAdapter.PWMCan, ValeurOBD2);
+                        CanAdapter.USB_CAN_Write_OBD2(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, ValeurOBD2);
                         break;
                     case Variables_globales.Interface.GODIAG_J2534:
                         Variables_globales.OBD_sendj2534_msg_and_print(ValeurOBD2);
@@ -206,7 +206,7 @@ namespace ObdDiagScanWpf
                     switch (Variables_globales.ActiveInterface)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
-                            CanAdapter.USB_CAN_Read_OBD2(CanAdapter.Kline, CanAdapter.J1850, (uint)CanAdapter.PWMCan, out Data, Variables_globales.TimeOut);
+                            CanAdapter.USB_CAN_Read_OBD2(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out Data, Variables_globales.TimeOut);
                             break;
                         case Variables_globales.Interface.GODIAG_J2534:
                             Data = Variables_globales.OBD_receivej2534_msg_and_print().Data;
@@ -251,7 +251,7 @@ namespace ObdDiagScanWpf
             switch (Variables_globales.ActiveInterface)
             {
                 case Variables_globales.Interface.USBCAN_2A:
-                    CanAdapter.OBD_init(CanAdapter.Kline, CanAdapter.J1850, CanAdapter.PWMCan);
+                    CanAdapter.OBD_init(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
                     break;
                 case Variables_globales.Interface.GODIAG_J2534:
                     Variables_globales.OBD_initj2534();
@@ -274,7 +274,7 @@ namespace ObdDiagScanWpf
                 switch (Variables_globales.ActiveInterface)
                 {
                     case Variables_globales.Interface.USBCAN_2A:
-                        CanAdapter.USB_CAN_Write_OBD2(CanAdapter.Kline, CanAdapter.J1850, (uint)CanAdapter.PWMCan, Etat);
+                        CanAdapter.USB_CAN_Write_OBD2(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, Etat);
                         break;
                     case Variables_globales.Interface.GODIAG_J2534:
                         Variables_globales.OBD_sendj2534_msg_and_print(Etat);
@@ -290,7 +290,7 @@ namespace ObdDiagScanWpf
                     switch (Variables_globales.ActiveInterface)
                     {
                         case Variables_globales.Interface.USBCAN_2A:
-                            CanAdapter.USB_CAN_Read_OBD2(CanAdapter.Kline, CanAdapter.J1850, (uint)CanAdapter.PWMCan, out Data, Variables_globales.TimeOut);
+                            CanAdapter.USB_CAN_Read_OBD2(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, out Data, Variables_globales.TimeOut);
                             break;
                         case Variables_globales.Interface.GODIAG_J2534:
                             Data = Variables_globales.OBD_receivej2534_msg_and_print().Data;
@@ -335,7 +335,7 @@ namespace ObdDiagScanWpf
             switch (Variables_globales.ActiveInterface)
             {
                 case Variables_globales.Interface.USBCAN_2A:
-                    CanAdapter.OBD_init(CanAdapter.Kline, CanAdapter.J1850, CanAdapter.PWMCan);
+                    CanAdapter.OBD_init(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal);
                     break;
                 case Variables_globales.Interface.GODIAG_J2534:
                     Variables_globales.OBD_initj2534();
