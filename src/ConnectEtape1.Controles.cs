@@ -139,8 +139,7 @@ namespace ObdDiagScanWpf
             // prints it.
             Variables_globales.mon_pc_can_req = "Aucun";
 
-            // 3 : FLOW_CONTROL_FILTER
-            Res = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.p_mon_Id_channel_can, 3, TxMsg, FCMsg_MaskMsg, FCMsg_TxMsg, out Variables_globales.FilterID);
+            Res = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.p_mon_Id_channel_can, WrapperGodiagJ2534.FLOW_CONTROL_FILTER, TxMsg, FCMsg_MaskMsg, FCMsg_TxMsg, out Variables_globales.FilterID);
             if (Res != 0)
             {
                 Variables_globales.ajouter_texte_infos_clipboard(

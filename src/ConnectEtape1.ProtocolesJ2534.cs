@@ -650,7 +650,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.canality_protocole = Localizer.Tx335;
                     // 0x100 is the J2534 CAN_29BIT_ID connect flag, so the channel uses 29-bit
                     // identifiers.
-                    ulRet = WrapperGodiagJ2534.ConnectChannel(Variables_globales.ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, 0x100, 500000, out Variables_globales.ulChannelID);
+                    ulRet = WrapperGodiagJ2534.ConnectChannel(Variables_globales.ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, (uint)PassthroughTxMsgFlags.CAN_29BIT_ID, 500000, out Variables_globales.ulChannelID);
                     if (ulRet != (uint)ErrorCode.STATUS_NOERROR)
                     {
                         String sErr = Localizer.Tx554 + ulRet.ToString("X") + Localizer.Tx555 + ((ErrorCode)ulRet).ToString();
@@ -876,7 +876,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.ulChannelID = 0;
                     Variables_globales.canality_protocole = Localizer.Tx624;
                     // 0x100 again selects 29-bit identifiers.
-                    ulRet = WrapperGodiagJ2534.ConnectChannel(Variables_globales.ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, 0x100, 250000, out Variables_globales.ulChannelID);
+                    ulRet = WrapperGodiagJ2534.ConnectChannel(Variables_globales.ulDeviceId, (uint)WrapperGodiagJ2534.ProtocolID.CAN, (uint)PassthroughTxMsgFlags.CAN_29BIT_ID, 250000, out Variables_globales.ulChannelID);
                     if (ulRet != (uint)ErrorCode.STATUS_NOERROR)
                     {
                         String sErr = Localizer.Tx554 + ulRet.ToString("X") + Localizer.Tx555 + ((ErrorCode)ulRet).ToString();

@@ -25,7 +25,7 @@ namespace ObdDiagScanWpf
             WrapperGodiagJ2534.PASSTHRU_MSG[] rcv_msg = new WrapperGodiagJ2534.PASSTHRU_MSG[0];
             uint retval;
             // Connexion au Bus J1850 VPW
-            retval = WrapperGodiagJ2534.ConnectChannel(Variables_globales.glo_device_id, 1, 0, 10416, out Variables_globales.glo_channel_id);
+            retval = WrapperGodiagJ2534.ConnectChannel(Variables_globales.glo_device_id, (uint)WrapperGodiagJ2534.ProtocolID.J1850VPW, 0, 10416, out Variables_globales.glo_channel_id);
             // In J2534, ProtocolID 1 is J1850 VPW and 10416 is its standard bit rate. A nonzero
             // return is a J2534 status code. It is logged both as a number, using the localized
             // format, and as its ErrorCode name.
@@ -95,7 +95,7 @@ namespace ObdDiagScanWpf
             swt_msg3.Data[2] = 0x00;
             // Filter type 1 is a J2534 pass filter. Its id is written to glo_filter_id, which
             // other code may rely on.
-            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, 1, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
+            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, (uint)WrapperGodiagJ2534.Filter.PASS_FILTER, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
             if (retval != 0)
             {
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcada + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
@@ -227,7 +227,7 @@ namespace ObdDiagScanWpf
             WrapperGodiagJ2534.PASSTHRU_MSG[] rcv_msg = new WrapperGodiagJ2534.PASSTHRU_MSG[0];
             uint retval;
             // Connexion au Bus J1850 PWM
-            retval = WrapperGodiagJ2534.ConnectChannel(Variables_globales.glo_device_id, 2, 0, 41666, out Variables_globales.glo_channel_id);
+            retval = WrapperGodiagJ2534.ConnectChannel(Variables_globales.glo_device_id, (uint)WrapperGodiagJ2534.ProtocolID.J1850PWM, 0, 41666, out Variables_globales.glo_channel_id);
             if (retval != 0)
             {
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjc + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
@@ -286,7 +286,7 @@ namespace ObdDiagScanWpf
             swt_msg3.Data[0] = 0x00;
             swt_msg3.Data[1] = 0x00;
             swt_msg3.Data[2] = 0x00;
-            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, 1, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
+            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, (uint)WrapperGodiagJ2534.Filter.PASS_FILTER, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
             if (retval != 0)
             {
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjcada + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
@@ -629,7 +629,7 @@ namespace ObdDiagScanWpf
             swt_msg3.Data[3] = 0xDF;
             // glo_value_msgbox is reset before it appears in the success log line below.
             Variables_globales.glo_value_msgbox = Localisation_ObdDiagScan.Resources.default_value;
-            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, 3, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
+            retval = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.glo_channel_id, WrapperGodiagJ2534.FLOW_CONTROL_FILTER, swt_msg1, swt_msg2, swt_msg3, out Variables_globales.glo_filter_id);
             if (retval != 0)
                 Variables_globales.perso_rtb(Localisation_ObdDiagScan.Resources.gdjce + retval.ToString(Localizer.GetString(617573217)) + Localisation_ObdDiagScan.Resources.txt_retval + ((WrapperGodiagJ2534.ErrorCode)retval).ToString(), false);
             else

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using ObdDiagScanWpf.diagport.cmglob;
 namespace ObdDiagScanWpf
 {
     public sealed partial class ConnectEtape1 : Page
@@ -250,12 +251,12 @@ namespace ObdDiagScanWpf
             {
                 // Flag 0x100 is CAN_29BIT_ID in J2534. The four-byte filter and request IDs below
                 // are 29-bit IDs and depend on it.
-                ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 6, 0x100, 500000, out Variables_globales.uint32_ChannelId); // CAN_29BIT_ID
+                ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 6, (uint)PassthroughTxMsgFlags.CAN_29BIT_ID, 500000, out Variables_globales.uint32_ChannelId);
                 Baudrate = 500000;
             }
             else
             {
-                ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 6, 0x100, 250000, out Variables_globales.uint32_ChannelId); // CAN_29BIT_ID
+                ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 6, (uint)PassthroughTxMsgFlags.CAN_29BIT_ID, 250000, out Variables_globales.uint32_ChannelId);
                 Baudrate = 250000;
             }
             if (ret != 0)
@@ -441,7 +442,7 @@ namespace ObdDiagScanWpf
         public bool InitKwpSession()
         {
             // Protocol 4 is ISO14230 in J2534, opened with flag 0 at 10400 baud.
-            uint ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 4, 0, 10400, out Variables_globales.uint32_ChannelId);
+            uint ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, (uint)WrapperGodiagJ2534.ProtocolID.ISO14230, 0, 10400, out Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("J1850VPW Connect Status Error : " + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -502,7 +503,7 @@ namespace ObdDiagScanWpf
             PassThruFlowControlMsg1.Data[2] = 0x00;
             // Filter type 1 keeps matching frames and drops all others. A pass filter does not use
             // the flow-control message, which is why it is zero-filled.
-            ret = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.uint32_ChannelId, 1, // PASS_FILTER
+            ret = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.uint32_ChannelId, (uint)WrapperGodiagJ2534.Filter.PASS_FILTER,
                                                             PassThruMaskMsg1, PassThruPatternMsg1, PassThruFlowControlMsg1, out Variables_globales.uint32_MsgId);
             if (ret != 0)
             {
@@ -615,7 +616,7 @@ namespace ObdDiagScanWpf
         public bool InitIso9141Session()
         {
             // Protocol 3 is ISO9141 in J2534, opened with flag 0 at 10400 baud.
-            uint ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, 3, 0, 10400, out Variables_globales.uint32_ChannelId);
+            uint ret = WrapperGodiagJ2534.ConnectChannel(Variables_globales.uint32_DeviceId, (uint)WrapperGodiagJ2534.ProtocolID.ISO9141, 0, 10400, out Variables_globales.uint32_ChannelId);
             if (ret != 0)
             {
                 Variables_globales.BULD_TRAME("J1850VPW Connect Status Error : " + ret.ToString(Localizer.ge(617573217)) + " " + ((WrapperGodiagJ2534.ErrorCode)ret).ToString(), false);
@@ -679,7 +680,7 @@ namespace ObdDiagScanWpf
             PassThruFlowControlMsg1.Data[2] = 0x00;
             // Filter type 1 keeps matching frames and drops all others. The zero-filled
             // flow-control message is not used by a pass filter.
-            ret = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.uint32_ChannelId, 1, // PASS_FILTER
+            ret = WrapperGodiagJ2534.StartMessageFilter(Variables_globales.uint32_ChannelId, (uint)WrapperGodiagJ2534.Filter.PASS_FILTER,
                                                             PassThruMaskMsg1, PassThruPatternMsg1, PassThruFlowControlMsg1, out Variables_globales.uint32_MsgId);
             if (ret != 0)
             {
