@@ -291,7 +291,7 @@ namespace ObdDiagScanWpf
                 UInt32 mask2 = 0x0;
                 // Only protocol values 7 (500) and 9 (250) reconfigure CAN. Any other value leaves
                 // the previous CAN setup in place.
-                switch ((int)Variables_globales.mon_protocole)
+                switch (Variables_globales.mon_protocole)
                 {
                     case 7:
                         Variables_globales.configurer_can(500, mask1, mask2);

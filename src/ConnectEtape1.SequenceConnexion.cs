@@ -48,7 +48,7 @@ namespace ObdDiagScanWpf
                 // Covers only as many lines as the read reported, which may be fewer than
                 // requested. The uint is widened through ulong to long so the comparison with the
                 // int index is not signed against unsigned.
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -61,7 +61,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -74,7 +74,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -90,7 +90,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -103,7 +103,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -118,7 +118,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, false);
                 }
@@ -131,7 +131,7 @@ namespace ObdDiagScanWpf
                     Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                     Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), false);
                 }
-                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                for (int i = 0; i < Variables_globales.MessageCount; i++)
                 {
                     Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                 }
@@ -174,7 +174,7 @@ namespace ObdDiagScanWpf
                         Variables_globales.Log(Localizer.ge(617563452), true);
                         Variables_globales.MessageCount = 1u;
                         Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
@@ -188,7 +188,7 @@ namespace ObdDiagScanWpf
                         Variables_globales.Log(Localizer.ge(617563432), true);
                         Variables_globales.MessageCount = 1u;
                         Variables_globales.ReceiveStatus = Variables_globales.Adapter.Receive(out Variables_globales.Responses, ref Variables_globales.MessageCount, Variables_globales.LongTimeout, false);
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
@@ -206,7 +206,7 @@ namespace ObdDiagScanWpf
                         Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                         Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                     }
-                    for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                    for (int i = 0; i < Variables_globales.MessageCount; i++)
                     {
                         Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                     }
@@ -214,7 +214,7 @@ namespace ObdDiagScanWpf
                     // Stops at the first line after which connectionValide is true, so lineIndex still points
                     // at that line when it is logged below. Nothing in this method sets connectionValide to
                     // true; the scan ends early only if StoreKeyBlock or other code does.
-                    while (lineIndex < (long)((ulong)Variables_globales.MessageCount) & !Variables_globales.connectionValide)
+                    while (lineIndex < Variables_globales.MessageCount & !Variables_globales.connectionValide)
                     {
                         if (Variables_globales.Responses[lineIndex].Text != null)
                         {
@@ -239,7 +239,7 @@ namespace ObdDiagScanWpf
                         // EcuCount is the expected unit count: the number of probe lines containing the
                         // marker text. Later passes must find exactly this many addresses.
                         Variables_globales.EcuCount = 0;
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             if (Variables_globales.Responses[i].Text.Contains(Localizer.ge(617563406)))
                             {
@@ -353,7 +353,7 @@ namespace ObdDiagScanWpf
                                 Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), false);
                                 Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                             }
-                            for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                            for (int i = 0; i < Variables_globales.MessageCount; i++)
                             {
                                 Variables_globales.Log(Localizer.ge(617572388) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                             }
@@ -364,7 +364,7 @@ namespace ObdDiagScanWpf
                             // field 2 is taken when field 1 matches a different marker.
                             if (Variables_globales.DetectedProtocol == 6 | Variables_globales.DetectedProtocol == 8)
                             {
-                                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                                for (int i = 0; i < Variables_globales.MessageCount; i++)
                                 {
                                     foreach (string token in Variables_globales.Responses[i].Text.Split(new char[]
                                     {
@@ -414,7 +414,7 @@ namespace ObdDiagScanWpf
                             }
                             else if (Variables_globales.DetectedProtocol == 9 | Variables_globales.DetectedProtocol == 7)
                             {
-                                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                                for (int i = 0; i < Variables_globales.MessageCount; i++)
                                 {
                                     string[] fields = Variables_globales.Responses[i].Text.Split(new char[]
                                     {
@@ -465,7 +465,7 @@ namespace ObdDiagScanWpf
                             }
                             else if (Variables_globales.DetectedProtocol == 5 | Variables_globales.DetectedProtocol == 4)
                             {
-                                for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                                for (int i = 0; i < Variables_globales.MessageCount; i++)
                                 {
                                     string[] fields = Variables_globales.Responses[i].Text.Split(new char[]
                                     {
@@ -684,7 +684,7 @@ namespace ObdDiagScanWpf
                             Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
@@ -697,7 +697,7 @@ namespace ObdDiagScanWpf
                             Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }
@@ -710,7 +710,7 @@ namespace ObdDiagScanWpf
                             Variables_globales.Log(Variables_globales.Adapter.GetStatusText(Variables_globales.ReceiveStatus), true);
                             Variables_globales.Log(Localizer.ge(617563375) + Variables_globales.MessageCount.ToString(), true);
                         }
-                        for (int i = 0; i < (long)((ulong)Variables_globales.MessageCount); i++)
+                        for (int i = 0; i < Variables_globales.MessageCount; i++)
                         {
                             Variables_globales.Log(Localizer.ge(617563343) + i.ToString() + Localizer.ge(617572372) + Variables_globales.Responses[i].ElapsedMs.ToString() + Localizer.ge(617572362) + Variables_globales.Responses[i].Text, true);
                         }

@@ -879,7 +879,7 @@ namespace ObdDiagScanWpf
             // found becomes true only when connectionValide accepts a frame, so frames that none accepts make
             // this attempt fail and the search moves on to the next protocol.
             var found = false;
-            for (var i = 0; i < (long) (ulong) frameCount; i++)
+            for (var i = 0; i < frameCount; i++)
             {
                 var line = frames[i].Identifiant.ToString(Localizer.ge(617576525));
                 line = line + Localizer.ge(617576884) +
