@@ -149,9 +149,8 @@ internal sealed partial class MapiMailSender
 			return IntPtr.Zero;
 		}
 		// With no attachments or more than 20, none are attached and fileCount stays 0.
-		bool flag = this.m_attachments.Count <= 0 || this.m_attachments.Count > 20;
 		IntPtr result;
-		if (flag)
+		if (this.m_attachments.Count <= 0 || this.m_attachments.Count > 20)
 		{
 			result = IntPtr.Zero;
 		}
@@ -193,8 +192,7 @@ internal sealed partial class MapiMailSender
 			}
 			Marshal.FreeHGlobal(message.Recipients);
 		}
-		bool flag = message.Files != IntPtr.Zero;
-		if (flag)
+		if (message.Files != IntPtr.Zero)
 		{
 			num = Marshal.SizeOf(typeof(MapiFileDesc));
 			num2 = (int)message.Files;

@@ -17,8 +17,7 @@ internal sealed class Strings
 
 	internal static ResourceManager GetResourceManager()
 	{
-		bool flag = object.ReferenceEquals(resourceManager, null);
-		if (flag)
+		if (object.ReferenceEquals(resourceManager, null))
 		{
 			resourceManager = new ResourceManager(StringTable.ge(617608254), typeof(Strings).Assembly);
 		}
