@@ -40,12 +40,12 @@ namespace ObdDiagScanWpf
 					if (Variables_globales.connectionValide == true)
 					{
 						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.ChoixDuVehicule.ProtocoleCarr1 = data;
+						Variables_globales.divObjPub.ProtocoleCarr1 = data;
 						break;
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr1 = "啕 KO 覂觀";
+					Variables_globales.divObjPub.ProtocoleCarr1 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
 					// The count is checked after it is incremented, so every step makes at least
 					// one attempt even when nbreTentative is zero or negative.
@@ -76,12 +76,12 @@ namespace ObdDiagScanWpf
 					if (Variables_globales.connectionValide == true)
 					{
 						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.ChoixDuVehicule.ProtocoleCarr2 = data;
+						Variables_globales.divObjPub.ProtocoleCarr2 = data;
 						break;
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr2 = "啕 KO 觀觏";
+					Variables_globales.divObjPub.ProtocoleCarr2 = "啕 KO 觀觏";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -106,12 +106,12 @@ namespace ObdDiagScanWpf
 					if (Variables_globales.connectionValide == true)
 					{
 						Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
-						Variables_globales.ChoixDuVehicule.ProtocoleCarr3 = data;
+						Variables_globales.divObjPub.ProtocoleCarr3 = data;
 						break;
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr3 = "啕 KO 覂觀";
+					Variables_globales.divObjPub.ProtocoleCarr3 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -142,7 +142,7 @@ namespace ObdDiagScanWpf
 						try
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr4 = data;
+							Variables_globales.divObjPub.ProtocoleCarr4 = data;
 							break;
 						}
 						catch
@@ -152,7 +152,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr4 = "啕 KO 覂觀";
+					Variables_globales.divObjPub.ProtocoleCarr4 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -184,7 +184,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr5 = data;
+							Variables_globales.divObjPub.ProtocoleCarr5 = data;
 							break;
 						}
 						catch
@@ -194,7 +194,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr5 = "啕 KO 覂觀";
+					Variables_globales.divObjPub.ProtocoleCarr5 = "啕 KO 覂觀";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -231,7 +231,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data, true);
 							Variables_globales.Log("脪 Protocole OBD = Connection impossibla", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr6 = data;
+							Variables_globales.divObjPub.ProtocoleCarr6 = data;
 							break;
 						}
 						catch
@@ -241,7 +241,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr6 = "啕 KO 觀脝";
+					Variables_globales.divObjPub.ProtocoleCarr6 = "啕 KO 觀脝";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -274,7 +274,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr7 = data;
+							Variables_globales.divObjPub.ProtocoleCarr7 = data;
 							break;
 						}
 						catch
@@ -284,7 +284,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr7 = "啕 KO 觀觀";
+					Variables_globales.divObjPub.ProtocoleCarr7 = "啕 KO 觀觀";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -317,7 +317,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr8 = data;
+							Variables_globales.divObjPub.ProtocoleCarr8 = data;
 							break;
 						}
 						catch
@@ -327,7 +327,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr8 = "啕 KO CAN_MSZ";
+					Variables_globales.divObjPub.ProtocoleCarr8 = "啕 KO CAN_MSZ";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -362,7 +362,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr9 = data;
+							Variables_globales.divObjPub.ProtocoleCarr9 = data;
 							break;
 						}
 						catch
@@ -372,7 +372,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr9 = "啕 KO 觀观";
+					Variables_globales.divObjPub.ProtocoleCarr9 = "啕 KO 觀观";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -405,7 +405,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr10 = data;
+							Variables_globales.divObjPub.ProtocoleCarr10 = data;
 							break;
 						}
 						catch
@@ -415,7 +415,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr10 = "啕 KO";
+					Variables_globales.divObjPub.ProtocoleCarr10 = "啕 KO";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{
@@ -448,7 +448,7 @@ namespace ObdDiagScanWpf
 						{
 							Variables_globales.Log("啜 ATZ Echange OK = " + data + " - Protocole OBD = " + Variables_globales.ecumasteraddr, true);
 							Variables_globales.Log("脪 Protocole OBD = Detection en cours", false);
-							Variables_globales.ChoixDuVehicule.ProtocoleCarr11 = data;
+							Variables_globales.divObjPub.ProtocoleCarr11 = data;
 							break;
 						}
 						catch
@@ -458,7 +458,7 @@ namespace ObdDiagScanWpf
 					}
 					// erreur de lecture
 					Variables_globales.Log("啕 EXP 藶峹 = " + data, true);
-					Variables_globales.ChoixDuVehicule.ProtocoleCarr11 = "啕 KO 觀虜";
+					Variables_globales.divObjPub.ProtocoleCarr11 = "啕 KO 觀虜";
 					nbr_essai = nbr_essai + 1;
 					if (nbr_essai >= Variables_globales.nbreTentative)
 					{

@@ -29,12 +29,11 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Choix du véhicule (Marche à Finition, MenuVehicle), nom du protocole (NomProtocole) et
-		/// résultat de chaque étape de la recherche (ProtocoleCarr1 à ProtocoleCarr11, ConnectEtape1)
+		/// Choix du véhicule (Marche à Finition, MenuVehicle) et nom du protocole (NomProtocole, ConnectEtape1)
 		///</summary>
 		public class ChoixVehicule
 		{
-			public string Marche, Annee, Marque, Modele, Moteur, Finition, NomProtocole, ProtocoleCarr1, ProtocoleCarr2, ProtocoleCarr3, ProtocoleCarr4, ProtocoleCarr5, ProtocoleCarr6, ProtocoleCarr7, ProtocoleCarr8, ProtocoleCarr9, ProtocoleCarr10, ProtocoleCarr11;
+			public string Marche, Annee, Marque, Modele, Moteur, Finition, NomProtocole;
 		}
 
 		public static ChoixVehicule ChoixDuVehicule = new ChoixVehicule();

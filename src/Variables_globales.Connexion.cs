@@ -49,21 +49,11 @@ namespace ObdDiagScanWpf
 		}
 
 		///<summary>
-		/// Résultat de chaque étape de la recherche (1 à 11), gardé dans ChoixDuVehicule.ProtocoleCarr1 à ChoixDuVehicule.ProtocoleCarr11
+		/// Résultat de chaque étape de la recherche (1 à 11)
 		///</summary>
 		public class ResultatsRecherche
 		{
-			public string ProtocoleCarr1 { get { return ChoixDuVehicule.ProtocoleCarr1; } set { ChoixDuVehicule.ProtocoleCarr1 = value; } }
-			public string ProtocoleCarr2 { get { return ChoixDuVehicule.ProtocoleCarr2; } set { ChoixDuVehicule.ProtocoleCarr2 = value; } }
-			public string ProtocoleCarr3 { get { return ChoixDuVehicule.ProtocoleCarr3; } set { ChoixDuVehicule.ProtocoleCarr3 = value; } }
-			public string ProtocoleCarr4 { get { return ChoixDuVehicule.ProtocoleCarr4; } set { ChoixDuVehicule.ProtocoleCarr4 = value; } }
-			public string ProtocoleCarr5 { get { return ChoixDuVehicule.ProtocoleCarr5; } set { ChoixDuVehicule.ProtocoleCarr5 = value; } }
-			public string ProtocoleCarr6 { get { return ChoixDuVehicule.ProtocoleCarr6; } set { ChoixDuVehicule.ProtocoleCarr6 = value; } }
-			public string ProtocoleCarr7 { get { return ChoixDuVehicule.ProtocoleCarr7; } set { ChoixDuVehicule.ProtocoleCarr7 = value; } }
-			public string ProtocoleCarr8 { get { return ChoixDuVehicule.ProtocoleCarr8; } set { ChoixDuVehicule.ProtocoleCarr8 = value; } }
-			public string ProtocoleCarr9 { get { return ChoixDuVehicule.ProtocoleCarr9; } set { ChoixDuVehicule.ProtocoleCarr9 = value; } }
-			public string ProtocoleCarr10 { get { return ChoixDuVehicule.ProtocoleCarr10; } set { ChoixDuVehicule.ProtocoleCarr10 = value; } }
-			public string ProtocoleCarr11 { get { return ChoixDuVehicule.ProtocoleCarr11; } set { ChoixDuVehicule.ProtocoleCarr11 = value; } }
+			public string ProtocoleCarr1, ProtocoleCarr2, ProtocoleCarr3, ProtocoleCarr4, ProtocoleCarr5, ProtocoleCarr6, ProtocoleCarr7, ProtocoleCarr8, ProtocoleCarr9, ProtocoleCarr10, ProtocoleCarr11;
 		}
 
 		public static DescriptionInterface AdapterInfo = new DescriptionInterface();
@@ -393,7 +383,7 @@ namespace ObdDiagScanWpf
 		public static void Sauvegarde_ECU_TYPE_protocoleVALABLE_defaut()
 		{
 			Log("ECU " + EcuRetenu + " (" + ecumasteraddr + "), protocole " + ChoixDuVehicule.NomProtocole + " / " + DetectedProtocolName, false);
-			string[] etapes = { ChoixDuVehicule.ProtocoleCarr1, ChoixDuVehicule.ProtocoleCarr2, ChoixDuVehicule.ProtocoleCarr3, ChoixDuVehicule.ProtocoleCarr4, ChoixDuVehicule.ProtocoleCarr5, ChoixDuVehicule.ProtocoleCarr6, ChoixDuVehicule.ProtocoleCarr7, ChoixDuVehicule.ProtocoleCarr8, ChoixDuVehicule.ProtocoleCarr9, ChoixDuVehicule.ProtocoleCarr10, ChoixDuVehicule.ProtocoleCarr11 };
+			string[] etapes = { divObjPub.ProtocoleCarr1, divObjPub.ProtocoleCarr2, divObjPub.ProtocoleCarr3, divObjPub.ProtocoleCarr4, divObjPub.ProtocoleCarr5, divObjPub.ProtocoleCarr6, divObjPub.ProtocoleCarr7, divObjPub.ProtocoleCarr8, divObjPub.ProtocoleCarr9, divObjPub.ProtocoleCarr10, divObjPub.ProtocoleCarr11 };
 			for (int i = 0; i < etapes.Length; i++)
 			{
 				Log("Étape " + (i + 1) + " : " + etapes[i], false);
