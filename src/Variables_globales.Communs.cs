@@ -39,22 +39,33 @@ namespace ObdDiagScanWpf
 		public static ChoixVehicule ChoixDuVehicule = new ChoixVehicule();
 
 		///<summary>
-		/// Requête OBD écrite en hexadécimal ("01 0C", "03\r") mise en trame unique ISO 15765 de 8
-		/// octets, longueur en tête ; null pour un texte qui n'en est pas une
+		/// Octets d'une requête OBD écrite en hexadécimal ("01 0C", "03\r") ; null pour un texte qui
+		/// n'en est pas une
+		///</summary>
+		public static byte[] OctetsRequete(string requete)
+		{
+			string hexa = (requete ?? string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
+			if (hexa.Length == 0 || hexa.Length % 2 != 0 || !hexa.All(Uri.IsHexDigit))
+			{
+				return null;
+			}
+			return Enumerable.Range(0, hexa.Length / 2).Select(i => Convert.ToByte(hexa.Substring(2 * i, 2), 16)).ToArray();
+		}
+
+		///<summary>
+		/// Requête OBD écrite en hexadécimal mise en trame unique ISO 15765 de 8 octets, longueur en
+		/// tête ; null pour un texte qui n'en est pas une ou qui dépasse 7 octets
 		///</summary>
 		public static byte[] TrameUniqueISO15765(string requete)
 		{
-			string hexa = (requete ?? string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
-			if (hexa.Length == 0 || hexa.Length % 2 != 0 || hexa.Length > 14 || !hexa.All(Uri.IsHexDigit))
+			byte[] octets = OctetsRequete(requete);
+			if (octets == null || octets.Length > 7)
 			{
 				return null;
 			}
 			byte[] donnees = new byte[8];
-			donnees[0] = (byte)(hexa.Length / 2);
-			for (int i = 0; i < donnees[0]; i++)
-			{
-				donnees[i + 1] = Convert.ToByte(hexa.Substring(2 * i, 2), 16);
-			}
+			donnees[0] = (byte)octets.Length;
+			octets.CopyTo(donnees, 1);
 			return donnees;
 		}
 

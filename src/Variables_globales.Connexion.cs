@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ObdDiagScanWpf.diagport.cmglob;
 
 namespace ObdDiagScanWpf
 {
@@ -234,7 +235,7 @@ namespace ObdDiagScanWpf
 			{
 				fin = Math.Min(fin, debut + (trame.Data[4] & 0x0F));
 			}
-			return string.Join(" ", trame.Data.Skip(debut).Take(Math.Max(0, fin - debut)).Select(o => o.ToString("X2")));
+			return J2534_Texte(trame.Data.Skip(debut).Take(Math.Max(0, fin - debut)));
 		}
 
 		public static string Rebuild_Can_Direct_Rsp(WrapperGodiagJ2534.PASSTHRU_MSG trame, int protocole) { return Trame_PASSTHRU_MSG_to_string(trame, protocole); }
@@ -276,14 +277,13 @@ namespace ObdDiagScanWpf
 		///</summary>
 		public static void SendCommand(string commande)
 		{
-			string hexa = (commande ?? string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
+			byte[] donnees = OctetsRequete(commande);
 			int protocole = ProtocoleJ2534();
-			if (hexa.Length == 0 || hexa.Length % 2 != 0 || !hexa.All(Uri.IsHexDigit) || protocole == 0)
+			if (donnees == null || protocole == 0)
 			{
 				Log("J2534 : texte non envoyé, ce n'est pas une requête OBD : " + commande, false);
 				return;
 			}
-			byte[] donnees = Enumerable.Range(0, hexa.Length / 2).Select(i => Convert.ToByte(hexa.Substring(2 * i, 2), 16)).ToArray();
 			byte[] entete;
 			uint options = 0;
 			switch (DetectedProtocol)
@@ -334,7 +334,7 @@ namespace ObdDiagScanWpf
 				uint nombre = 1;
 				WrapperGodiagJ2534.ReadMessages(ulChannelID, out messages, ref nombre, ShortTimeout);
 				// Les trames émises par le testeur (bit 8) et les débuts de message (bit 2) ne sont pas des réponses
-				if (nombre >= 1 && (messages[0].RxStatus & 0x0A) == 0)
+				if (nombre >= 1 && (messages[0].RxStatus & (uint)(RxStatusFlags.TX_INDICATION | RxStatusFlags.START_OF_MESSAGE)) == 0)
 				{
 					return new ResponseLine { Text = Trame_PASSTHRU_MSG_to_string(messages[0], ProtocoleJ2534()) };
 				}
