@@ -106,9 +106,7 @@ internal sealed partial class MapiMailSender
 		}
 		// Runs after every send, including failed ones, so each message starts with empty
 		// recipient and attachment lists.
-		int error = this.m_error;
 		this.CleanupRecipientsAttachments(ref mapiMessage);
-		this.m_error = error;
 		return this.m_error;
 	}
 
@@ -205,7 +203,6 @@ internal sealed partial class MapiMailSender
 		}
 		this.m_recips.Clear();
 		this.m_attachments.Clear();
-		this.m_error = 0;
 	}
 
 	public string GetErrorMessage()
