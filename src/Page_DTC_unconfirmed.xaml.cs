@@ -804,8 +804,9 @@ namespace ObdDiagScanWpf
             // open a dialog.
             foreach (string aa in affiche_etat_pass)
             {
-                // Entries that contain this localized string get no database lookup.
-                if (!(aa.Contains(Localizer.GetString(617561025))))
+                // Entries that contain this localized string, and the parser's failure and
+                // no-code markers, get no database lookup.
+                if (!(aa.Contains(Localizer.GetString(617561025))) && aa != Localizer.GetString(617558286) && aa != Localizer.GetString(617558374))
                 {
                     Amelioration_affichage.Add(infos_dtc(aa));
                 }
@@ -830,9 +831,8 @@ namespace ObdDiagScanWpf
                 }
             }
             int numero = 1;
-            // This branch needs at least one looked-up code. A list that held only filtered
-            // entries or markers falls through to the last branch, and an empty list goes to the
-            // "no code" branch.
+            // This branch needs at least one looked-up code. A valid read without codes goes to
+            // the "no code" branch, and a failed read to the last branch.
             if (Amelioration_affichage.Count > 0)
             {
                 rapport.ListeDesObjets.Add(Localizer.GetString(617561036) + Amelioration_affichage.Count.ToString() + Localizer.GetString(617560852));
@@ -876,7 +876,7 @@ namespace ObdDiagScanWpf
                     numero++;
                 }
             }
-            else if (affiche_etat_pass.Count == 0)
+            else if (temp_validee)
             {
                 Variables_globales.Log(Localizer.GetString(617558374), false);
                 this.codeListBox.Items.Add(Localizer.GetString(617558374));

@@ -1119,7 +1119,7 @@ namespace ObdDiagScanWpf
             // "05" = "010105".
             Resultat += B1.ToString("X2");
             Resultat += low.ToString("X2");
-            if (Resultat == "00FF") 
+            if (Resultat == "000000") 
                 Resultat = "Pas en freeze";
             return Resultat;
         }
