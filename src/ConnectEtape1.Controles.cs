@@ -308,7 +308,7 @@ namespace ObdDiagScanWpf
                 // frame.
                 do
                 {
-                    CanAdapter.Transfer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "10C");
+                    CanAdapter.Transfer(CanAdapter.typePeripherique, CanAdapter.indexPeripherique, CanAdapter.canal, "0100");
                     Variables_globales.ajouter_texte_infos_clipboard("P Host ECU " + Variables_globales.mon_pc_can_req + " ", true);
 
                     CanAdapter.CanFrame[] p_rx;

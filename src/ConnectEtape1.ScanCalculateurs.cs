@@ -14,8 +14,7 @@ namespace ObdDiagScanWpf
         /// Opens a J1850 VPW channel, lets through only frames from the selected unit, sends a mode
         /// 01 PID 00 request and reads up to three replies. A failed J2534 call is logged and the
         /// sequence carries on, so later calls use whatever glo_channel_id holds. The return value
-        /// is glo_flag_ECU_ok, which this method never sets itself. If no frame is accepted, it
-        /// keeps the value it had before the call.
+        /// is glo_flag_ECU_ok, cleared before the read, so it is false when no frame is accepted.
         /// </summary>
         public bool ConnectVpwScan()
         {
@@ -143,6 +142,7 @@ namespace ObdDiagScanWpf
             // The read loop makes at most three passes of up to 200 ms each. It stops at the first
             // frame that is neither a transmit indication nor a start-of-message notice. An
             // accepted frame ends the loop even when the unit is then judged not ok.
+            Variables_globales.glo_flag_ECU_ok = false;
             bool flag_inner = false;
             int cnt_inner = 0;
             uint NumMsgs = 0;
@@ -218,8 +218,7 @@ namespace ObdDiagScanWpf
         /// <summary>
         /// Same sequence as ConnectVpwScan, but for J1850 PWM: protocol 2 at 41666 bit/s, pattern
         /// 41 6B &lt;unit&gt; and request 61 6A F1 01 00. Keep the two methods in step when
-        /// changing either. The return value is glo_flag_ECU_ok, which this method does not set
-        /// itself.
+        /// changing either. The return value is glo_flag_ECU_ok, cleared before the read.
         /// </summary>
         public bool ConnectPwmScan()
         {
@@ -328,6 +327,7 @@ namespace ObdDiagScanWpf
 
             // Up to three reads of 200 ms each, stopping at the first frame that is neither an
             // echo nor a start-of-message notice.
+            Variables_globales.glo_flag_ECU_ok = false;
             bool flag_inner = false;
             int cnt_inner = 0;
             uint NumMsgs = 0;

@@ -212,8 +212,9 @@ namespace ObdDiagScanWpf
                     }
                     int lineIndex = 0;
                     // Stops at the first line after which connectionValide is true, so lineIndex still points
-                    // at that line when it is logged below. Nothing in this method sets connectionValide to
-                    // true; the scan ends early only if StoreKeyBlock or other code does.
+                    // at that line when it is logged below. The flag is cleared first, so only StoreKeyBlock
+                    // accepting a line of this read ends the scan early.
+                    Variables_globales.connectionValide = false;
                     while (lineIndex < Variables_globales.MessageCount & !Variables_globales.connectionValide)
                     {
                         if (Variables_globales.Responses[lineIndex].Text != null)

@@ -277,8 +277,8 @@ namespace ObdDiagScanWpf
                     }
                     // The scan stops at the first line for which StoreKeyBlock leaves VinFound
                     // true, so index then points at that line and is used to log it below.
-                    // VinFound is tested as it stands on entry: if it is already true, no line
-                    // reaches StoreKeyBlock and index stays 0.
+                    // VinFound is cleared first, so an earlier connection does not count.
+                    ObdDiagScanWpf.Variables_globales.VinFound = false;
                     int index = 0;
                     while (index < ObdDiagScanWpf.Variables_globales.MessageCount & !ObdDiagScanWpf.Variables_globales.VinFound) {
                         // Null lines are skipped without calling StoreKeyBlock.
