@@ -13,7 +13,8 @@ namespace ObdDiagScanWpf
 		/// <summary>
 		/// Each lookup stage sets RequestUrl and TargetElementId, starts a worker running
 		/// DownloadList, and reads ParsedLines and LoadFailed in its completion handler. All four
-		/// stages share these fields.
+		/// stages share these fields, so DownloadList runs one lookup at a time and only the
+		/// latest worker's completion handler reads them.
 		/// </summary>
 		public HtmlWeb WebLoader;
 		
@@ -96,6 +97,7 @@ namespace ObdDiagScanWpf
 		/// </summary>
 		private void DownloadList(object sender, DoWorkEventArgs e)
 		{
+			lock (this)
 			try
 			{
 				this.WebLoader = new HtmlWeb();
@@ -166,6 +168,8 @@ namespace ObdDiagScanWpf
 		/// </summary>
 		private void MakesLoaded(object sender, RunWorkerCompletedEventArgs e)
 		{
+			// A lookup replaced by a later one fills nothing.
+			if (sender != this.Worker) return;
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			int index;
 			if (this.LoadFailed)
@@ -245,6 +249,8 @@ namespace ObdDiagScanWpf
 		
 		private void ModelsLoaded(object sender, RunWorkerCompletedEventArgs e)
 		{
+			// A lookup replaced by a later one fills nothing.
+			if (sender != this.Worker) return;
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			int index;
 			if (this.LoadFailed)
@@ -313,6 +319,8 @@ namespace ObdDiagScanWpf
 		
 		private void EnginesLoaded(object sender, RunWorkerCompletedEventArgs e)
 		{
+			// A lookup replaced by a later one fills nothing.
+			if (sender != this.Worker) return;
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			int index;
 			if (this.LoadFailed)
@@ -332,9 +340,10 @@ namespace ObdDiagScanWpf
 			{
 				if (!string.IsNullOrEmpty(this.ParsedLines[i]))
 				{
-					// Every non-empty line must appear in EngineKeys. The shown label is the one
-					// at the same index in EngineLabels.
-					string label = MenuVehicle.EngineLabels[Array.IndexOf(MenuVehicle.EngineKeys, this.ParsedLines[i])];
+					// A line found in EngineKeys shows the label at the same index in
+					// EngineLabels; any other line is shown as it is.
+					int keyIndex = Array.IndexOf(MenuVehicle.EngineKeys, this.ParsedLines[i]);
+					string label = keyIndex >= 0 ? MenuVehicle.EngineLabels[keyIndex] : this.ParsedLines[i];
 					this.EngineList.Items.Add(label);
 				}
 			}
@@ -365,8 +374,10 @@ namespace ObdDiagScanWpf
 			
 			if (!string.IsNullOrEmpty(engine))
 			{
-				// Maps the shown label back to its key for the request.
-				string engineKey = MenuVehicle.EngineKeys[Array.IndexOf(MenuVehicle.EngineLabels, engine)];
+				// Maps the shown label back to its key for the request; a line shown as it is
+				// is its own key.
+				int labelIndex = Array.IndexOf(MenuVehicle.EngineLabels, engine);
+				string engineKey = labelIndex >= 0 ? MenuVehicle.EngineKeys[labelIndex] : engine;
 				this.RequestUrl = Localizer.ge(617553203) + year + Localizer.ge(617552516) + market + Localizer.ge(617553087) + make + Localizer.ge(617553003) + model + Localizer.ge(617553270) + engineKey;
 				this.TargetElementId = Localizer.ge(617553258);
 				this.StatusLabel.Content = Localizer.ge(617552623);
@@ -379,6 +390,8 @@ namespace ObdDiagScanWpf
 		
 		private void TrimsLoaded(object sender, RunWorkerCompletedEventArgs e)
 		{
+			// A lookup replaced by a later one fills nothing.
+			if (sender != this.Worker) return;
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 			int index;
 			if (this.LoadFailed)
