@@ -294,7 +294,8 @@ namespace ObdDiagScanWpf
 					break;
 			}
 			// For every variant except the two STN ones, GODIAG_J2534 and USBCAN_2A, the method
-			// ends after this dialog. The startupInfo built above is then never started.
+			// ends after this dialog. The startupInfo built above is then never started, and the
+			// serial port closed above is opened again.
 			if (!(Variables_globales.PcInterfaceVariante == Variables_globales.Interface.STN_Usb_16_bits || Variables_globales.PcInterfaceVariante == Variables_globales.Interface.STN_Bluetooth_16bits || Variables_globales.PcInterfaceVariante == Variables_globales.Interface.GODIAG_J2534 || Variables_globales.PcInterfaceVariante == Variables_globales.Interface.USBCAN_2A))
 			{
 				string text;
@@ -310,6 +311,7 @@ namespace ObdDiagScanWpf
 				}
 				DialogCanMonitor dialog_Can_Monitor = new DialogCanMonitor("Configuration", text, true);
 				bool dialogResult = (bool)dialog_Can_Monitor.ShowDialog();
+				Variables_globales.is_adapter.Open_port();
 				return;
 			}
 			// Si pas de custom mode
@@ -318,6 +320,9 @@ namespace ObdDiagScanWpf
 			{
 				DialogCanMonitor dialog_Can_Monitor = new DialogCanMonitor("Monitoring", "Godiag J2534 custom", false);
 				bool dialogResult = (bool)dialog_Can_Monitor.ShowDialog();
+				// The STN adapters get back the serial port closed above.
+				if (Variables_globales.PcInterfaceVariante == Variables_globales.Interface.STN_Usb_16_bits || Variables_globales.PcInterfaceVariante == Variables_globales.Interface.STN_Bluetooth_16bits)
+					Variables_globales.is_adapter.Open_port();
 				return;
 			}
 			if (MessageBox.Show("Cliquez OK pour lancer la configuration!", "Procédure de configuration", MessageBoxButton.OK, MessageBoxImage.Question) == MessageBoxResult.OK)
