@@ -522,24 +522,24 @@ namespace ObdDiagScanWpf
 			}
 
 			int nombreMode = clibMoniteurCommOBD.HexaVersEntier(clibMoniteurCommOBD.code_mode[indicesAxes[axePrecedent]]);
-			// octets are ints, so divisions without a double operand truncate. Mode 0x04 with 128
-			// gives 12800 / 255 = 50, and 0x0C with 1A F8 gives 6904 / 4 = 1726.
+			// Every divisor is a double, so the fraction is kept: mode 0x04 with 128 gives
+			// 12800 / 255.0 = 50.2, and 0x0C with 1A F9 gives 6905 / 4.0 = 1726.25.
 			switch (nombreMode)
 			{
-				case 0x04: valeur = octets[0] * 100 / 255; break;
+				case 0x04: valeur = octets[0] * 100 / 255.0; break;
 				case 0x05: valeur = octets[0] - 40; break;
-				case 0x06: valeur = (octets[0] - 128) * 100 / 128; break;
-				case 0x07: valeur = (octets[0] - 128) * 100 / 128; break;
-				case 0x08: valeur = (octets[0] - 128) * 100 / 128; break;
-				case 0x09: valeur = (octets[0] - 128) * 100 / 128; break;
+				case 0x06: valeur = (octets[0] - 128) * 100 / 128.0; break;
+				case 0x07: valeur = (octets[0] - 128) * 100 / 128.0; break;
+				case 0x08: valeur = (octets[0] - 128) * 100 / 128.0; break;
+				case 0x09: valeur = (octets[0] - 128) * 100 / 128.0; break;
 				case 0x0A: valeur = octets[0] * 3; break;
 				case 0x0B: valeur = octets[0]; break;
-				case 0x0C: valeur = (octets[0] * 256 + octets[1]) / 4; break;
+				case 0x0C: valeur = (octets[0] * 256 + octets[1]) / 4.0; break;
 				case 0x0D: valeur = octets[0]; break;
-				case 0x0E: valeur = octets[0] / 2 - 64; break;
+				case 0x0E: valeur = octets[0] / 2.0 - 64; break;
 				case 0x0F: valeur = octets[0] - 40; break;
-				case 0x10: valeur = (256 * octets[0] + octets[1]) / 100; break;
-				case 0x11: valeur = octets[0] * 100 / 255; break;
+				case 0x10: valeur = (256 * octets[0] + octets[1]) / 100.0; break;
+				case 0x11: valeur = octets[0] * 100 / 255.0; break;
 				case 0x14: valeur = octets[0] * 0.005; break;
 				case 0x15: valeur = octets[0] * 0.005; break;
 				case 0x16: valeur = octets[0] * 0.005; break;
@@ -560,12 +560,12 @@ namespace ObdDiagScanWpf
 				case 0x29: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x2A: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x2B: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
-				case 0x2C: valeur = octets[0] * 100 / 255; break;
+				case 0x2C: valeur = octets[0] * 100 / 255.0; break;
 				case 0x2D: valeur = octets[0] * 0.78125 - 100; break;
-				case 0x2E: valeur = octets[0] * 100 / 255; break;
-				case 0x2F: valeur = octets[0] * 100 / 255; break;
+				case 0x2E: valeur = octets[0] * 100 / 255.0; break;
+				case 0x2F: valeur = octets[0] * 100 / 255.0; break;
 				case 0x31: valeur = octets[0] * 256 + octets[1]; break;
-				case 0x32: valeur = (octets[0] * 256 + octets[1]) / 4 + 8.192; break;
+				case 0x32: valeur = (octets[0] * 256 + octets[1]) / 4.0 + 8.192; break;
 				case 0x33: valeur = octets[0]; break;
 				case 0x34: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x35: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
@@ -575,23 +575,23 @@ namespace ObdDiagScanWpf
 				case 0x39: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x3A: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
 				case 0x3B: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
-				case 0x3C: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
-				case 0x3D: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
-				case 0x3E: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
-				case 0x3F: valeur = (octets[0] * 256 + octets[1]) / 10 - 40; break;
+				case 0x3C: valeur = (octets[0] * 256 + octets[1]) / 10.0 - 40; break;
+				case 0x3D: valeur = (octets[0] * 256 + octets[1]) / 10.0 - 40; break;
+				case 0x3E: valeur = (octets[0] * 256 + octets[1]) / 10.0 - 40; break;
+				case 0x3F: valeur = (octets[0] * 256 + octets[1]) / 10.0 - 40; break;
 				case 0x42: valeur = (octets[0] * 256 + octets[1]) / 1000.0; break;
-				case 0x43: valeur = (octets[0] * 256 + octets[1]) * 100 / 255; break;
+				case 0x43: valeur = (octets[0] * 256 + octets[1]) * 100 / 255.0; break;
 				case 0x44: valeur = (octets[0] * 256 + octets[1]) * 0.0000305; break;
-				case 0x45: valeur = octets[0] * 100 / 255; break;
+				case 0x45: valeur = octets[0] * 100 / 255.0; break;
 				case 0x46: valeur = octets[0] - 40; break;
-				case 0x47: valeur = octets[0] * 100 / 255; break;
-				case 0x48: valeur = octets[0] * 100 / 255; break;
-				case 0x49: valeur = octets[0] * 100 / 255; break;
-				case 0x4A: valeur = octets[0] * 100 / 255; break;
-				case 0x4B: valeur = octets[0] * 100 / 255; break;
-				case 0x4C: valeur = octets[0] * 100 / 255; break;
+				case 0x47: valeur = octets[0] * 100 / 255.0; break;
+				case 0x48: valeur = octets[0] * 100 / 255.0; break;
+				case 0x49: valeur = octets[0] * 100 / 255.0; break;
+				case 0x4A: valeur = octets[0] * 100 / 255.0; break;
+				case 0x4B: valeur = octets[0] * 100 / 255.0; break;
+				case 0x4C: valeur = octets[0] * 100 / 255.0; break;
 				case 0x4D: valeur = octets[0] * 256 + octets[1]; break;
-				case 0x50: valeur = octets[0] * 100 / 255; break;
+				case 0x50: valeur = octets[0] * 100 / 255.0; break;
 				// A mode not listed here yields 0.0, and that value is still plotted and recorded
 				// as valid.
 				default: valeur = 0.0; break;
