@@ -257,26 +257,26 @@ namespace ObdDiagScanWpf {
         // The case labels are the decimal values of the hex PID strings, so PID "0C" lands in case
         // 12 and "2F" in case 47.
         case 4: // Engine load
-          // The arithmetic stays in int until it is assigned, so the fraction is dropped. A byte
-          // of 128 gives 12800 / 255 = 50, not 50.2.
-          ov_value = _data[0] * 100 / 255;
+          // The divisor is a double, so the fraction is kept: a byte of 128 gives 12800 / 255.0
+          // = 50.2.
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 5: // Engine coolant temperature
           ov_value = _data[0] - 40;
           break;
         case 6: // Short term B1
-          // The result is centred on 128 and truncated toward zero. A byte of 144 gives 16 * 100 /
-          // 128 = 12, and a byte of 128 gives 0.
-          ov_value = ((_data[0]) - 128) * 100 / 128;
+          // The result is centred on 128. A byte of 144 gives 16 * 100 / 128.0 = 12.5, and a byte
+          // of 128 gives 0.
+          ov_value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 7: // Long term B1
-          ov_value = ((_data[0]) - 128) * 100 / 128;
+          ov_value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 8: // Short term B2
-          ov_value = ((_data[0]) - 128) * 100 / 128;
+          ov_value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 9: // Long term B2
-          ov_value = ((_data[0]) - 128) * 100 / 128;
+          ov_value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 10: // Fuel pressure
           ov_value = 3 * (double)(_data[0]);
@@ -285,15 +285,15 @@ namespace ObdDiagScanWpf {
           ov_value = (double)(_data[0]);
           break;
         case 12: // Engine RPM
-          // For bytes 0x1A and 0xF8 this is (26 * 256 + 248) / 4 = 6904 / 4 = 1726.
-          ov_value = ((_data[0] * 256) + _data[1]) / 4;
+          // For bytes 0x1A and 0xF9 this is (26 * 256 + 249) / 4.0 = 6905 / 4.0 = 1726.25.
+          ov_value = ((_data[0] * 256) + _data[1]) / 4.0;
           break;
         case 13: // Vehicle speed
           ov_value = (double)(_data[0]);
           break;
         case 14: // Timing advance
-          // The halving is integer division, so a byte of 133 gives 66 - 64 = 2.
-          ov_value = (_data[0] / 2) - 64;
+          // A byte of 133 gives 66.5 - 64 = 2.5.
+          ov_value = (_data[0] / 2.0) - 64;
           break;
         case 15: // Intake air temp
           ov_value = _data[0] - 40.0;
@@ -304,7 +304,7 @@ namespace ObdDiagScanWpf {
           ov_value = ((256.0 * _data[0]) + _data[1]) / 100.0;
           break;
         case 17: // Throttle position
-          ov_value = (_data[0] * 100) / 255;
+          ov_value = (_data[0] * 100) / 255.0;
           break;
         case 20: // O2S11
           ov_value = _data[0] * 0.005;
@@ -367,22 +367,22 @@ namespace ObdDiagScanWpf {
           ov_value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 44: // Commanded EGR
-          ov_value = (_data[0] * 100) / 255;
+          ov_value = (_data[0] * 100) / 255.0;
           break;
         case 45: // EGR Error
           ov_value = _data[0] * 0.78125 - 100;
           break;
         case 46: // Commanded evaporative purge
-          ov_value = (_data[0] * 100) / 255;
+          ov_value = (_data[0] * 100) / 255.0;
           break;
         case 47: // Fuel Tank Level Input
-          ov_value = (_data[0] * 100) / 255;
+          ov_value = (_data[0] * 100) / 255.0;
           break;
         case 49: // Distance since MIL
           ov_value = (_data[0] * 256) + _data[1];
           break;
         case 50: // Evap System Vapor Pressure
-          ov_value = ((_data[0] * 256) + _data[1]) / 4 + 8.192;
+          ov_value = ((_data[0] * 256) + _data[1]) / 4.0 + 8.192;
           break;
         case 51: // Barometric Pressure
           ov_value = _data[0];
@@ -412,57 +412,57 @@ namespace ObdDiagScanWpf {
           ov_value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 60: // Catalyst temperature Bank1
-          // Integer division comes before the offset. Bytes 0x11 and 0x94 give 4500 / 10 - 40 =
-          // 410.
-          ov_value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          // The division comes before the offset. Bytes 0x11 and 0x95 give 4501 / 10.0 - 40 =
+          // 410.1.
+          ov_value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 61: // Catalyst temperature Bank2
-          ov_value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          ov_value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 62: // Catalyst temperature Bank3
-          ov_value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          ov_value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 63: // Catalyst temperature Bank4
-          ov_value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          ov_value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 66: // Control Unit Voltage
           ov_value = ((_data[0] * 256) + _data[1]) / 1000.0;
           break;
         case 67: // Absolute load Value
-          ov_value = ((_data[0] * 256) + _data[1]) * 100 / 255;
+          ov_value = ((_data[0] * 256) + _data[1]) * 100 / 255.0;
           break;
         case 68: // Fuel/Air commanded equivalence ratio
           ov_value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 69: // Relative Throttle position
-          ov_value = (_data[0]) * 100 / 255;
+          ov_value = (_data[0]) * 100 / 255.0;
           break;
         case 70: // Ambient Air Temperature
           ov_value = _data[0] - 40;
           break;
         case 71: // Absolute Throttle Position B
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 72: // Absolute Throttle Position C
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 73: // Absolute Throttle Position D
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 74: // Absolute Throttle Position E
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 75: // Absolute Throttle Position F
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 76: // Cmd Throttle actuator cntrl
-          ov_value = _data[0] * 100 / 255;
+          ov_value = _data[0] * 100 / 255.0;
           break;
         case 77: // Engine Run time while MIL
           ov_value = (_data[0] * 256) + _data[1];
           break;
         case 80: // Cmd hybrid battery pack control
-          ov_value = (_data[0] * 100 / 255);
+          ov_value = (_data[0] * 100 / 255.0);
           break;
         // An unlisted PID still returns true with a value of 0, so its row shows 0 rather than "No
         // Data!".
@@ -517,22 +517,22 @@ namespace ObdDiagScanWpf {
       int xPidScanLevel = g.HexString2Int(g._PIDStrings[_iCurrentSample]);
       switch (xPidScanLevel) {
         case 4: // Engine load
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 5: // Engine coolant temperature
           _value = _data[0] - 40;
           break;
         case 6: // Short term B1
-          _value = ((_data[0]) - 128) * 100 / 128;
+          _value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 7: // Long term B1
-          _value = ((_data[0]) - 128) * 100 / 128;
+          _value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 8: // Short term B2
-          _value = ((_data[0]) - 128) * 100 / 128;
+          _value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 9: // Long term B2
-          _value = ((_data[0]) - 128) * 100 / 128;
+          _value = ((_data[0]) - 128) * 100 / 128.0;
           break;
         case 10: // Fuel pressure
           _value = 3 * (double)(_data[0]);
@@ -541,13 +541,13 @@ namespace ObdDiagScanWpf {
           _value = (double)(_data[0]);
           break;
         case 12: // Engine RPM
-          _value = ((_data[0] * 256) + _data[1]) / 4;
+          _value = ((_data[0] * 256) + _data[1]) / 4.0;
           break;
         case 13: // Vehicle speed
           _value = (double)(_data[0]);
           break;
         case 14: // Timing advance
-          _value = (_data[0] / 2) - 64;
+          _value = (_data[0] / 2.0) - 64;
           break;
         case 15: // Intake air temp
           _value = _data[0] - 40.0;
@@ -556,7 +556,7 @@ namespace ObdDiagScanWpf {
           _value = ((256.0 * _data[0]) + _data[1]) / 100.0;
           break;
         case 17: // Throttle position
-          _value = (_data[0] * 100) / 255;
+          _value = (_data[0] * 100) / 255.0;
           break;
         case 20: // O2S11
           _value = _data[0] * 0.005;
@@ -619,22 +619,22 @@ namespace ObdDiagScanWpf {
           _value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 44: // Commanded EGR
-          _value = (_data[0] * 100) / 255;
+          _value = (_data[0] * 100) / 255.0;
           break;
         case 45: // EGR Error
           _value = _data[0] * 0.78125 - 100;
           break;
         case 46: // Commanded evaporative purge
-          _value = (_data[0] * 100) / 255;
+          _value = (_data[0] * 100) / 255.0;
           break;
         case 47: // Fuel Tank Level Input
-          _value = (_data[0] * 100) / 255;
+          _value = (_data[0] * 100) / 255.0;
           break;
         case 49: // Distance since MIL
           _value = (_data[0] * 256) + _data[1];
           break;
         case 50: // Evap System Vapor Pressure
-          _value = ((_data[0] * 256) + _data[1]) / 4 + 8.192;
+          _value = ((_data[0] * 256) + _data[1]) / 4.0 + 8.192;
           break;
         case 51: // Barometric Pressure
           _value = _data[0];
@@ -664,55 +664,55 @@ namespace ObdDiagScanWpf {
           _value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 60: // Catalyst temperature Bank1
-          _value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          _value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 61: // Catalyst temperature Bank2
-          _value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          _value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 62: // Catalyst temperature Bank3
-          _value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          _value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 63: // Catalyst temperature Bank4
-          _value = ((_data[0] * 256) + _data[1]) / 10 - 40;
+          _value = ((_data[0] * 256) + _data[1]) / 10.0 - 40;
           break;
         case 66: // Control Unit Voltage
           _value = ((_data[0] * 256) + _data[1]) / 1000.0;
           break;
         case 67: // Absolute load Value
-          _value = ((_data[0] * 256) + _data[1]) * 100 / 255;
+          _value = ((_data[0] * 256) + _data[1]) * 100 / 255.0;
           break;
         case 68: // Fuel/Air commanded equivalence ratio
           _value = ((_data[0] * 256) + _data[1]) * 3.05E-05;
           break;
         case 69: // Relative Throttle position
-          _value = (_data[0]) * 100 / 255;
+          _value = (_data[0]) * 100 / 255.0;
           break;
         case 70: // Ambient Air Temperature
           _value = _data[0] - 40;
           break;
         case 71: // Absolute Throttle Position B
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 72: // Absolute Throttle Position C
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 73: // Absolute Throttle Position D
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 74: // Absolute Throttle Position E
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 75: // Absolute Throttle Position F
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 76: // Cmd Throttle actuator cntrl
-          _value = _data[0] * 100 / 255;
+          _value = _data[0] * 100 / 255.0;
           break;
         case 77: // Engine Run time while MIL
           _value = (_data[0] * 256) + _data[1];
           break;
         case 80: // Cmd hybrid battery pack control
-          _value = (_data[0] * 100 / 255);
+          _value = (_data[0] * 100 / 255.0);
           break;
         default:
           _value = 0;
@@ -868,26 +868,26 @@ namespace ObdDiagScanWpf {
     private string DecodeDtC(int iv_nByte0, int iv_nByte1) {
       int xFirstDigit = 0;
       string xDtC = string.Empty;
-      // The top two bits of the first byte choose the prefix, and the low six bits give the next
-      // digit. Bytes 0x01 and 0x33 give "P0" + "1" + "33" = "P0133".
+      // The top two bits of the first byte choose the letter, and the low six bits give the next
+      // two digits. Bytes 0x01 and 0x33 give "P" + "01" + "33" = "P0133".
       xFirstDigit = (iv_nByte0 & 0xC0) >> 6;
       switch (xFirstDigit) {
         case 0:
-          xDtC += "P0";
+          xDtC += "P";
           break;
         case 1:
-          xDtC += "P2";
+          xDtC += "C";
           break;
         case 2:
-          xDtC += "P1";
+          xDtC += "B";
           break;
         case 3:
-          xDtC += "P3";
+          xDtC += "U";
           break;
       }
 
       xFirstDigit = iv_nByte0 & 0x3F;
-      xDtC += xFirstDigit.ToString("X");
+      xDtC += xFirstDigit.ToString("X2");
       xDtC += iv_nByte1.ToString("X2");
 
       if (xDtC == "P0000") {
